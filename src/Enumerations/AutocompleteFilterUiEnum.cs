@@ -1,0 +1,11 @@
+namespace Talrotro.FunctionBuilder.UI.Enumerations
+{
+    /// <summary>
+    /// Extra filter control shown above the autocomplete list.
+    /// </summary>
+    public enum AutocompleteFilterUiEnum
+    {
+        AcFilterUiNone,
+        AcFilterUiParameterId
+    }
+}

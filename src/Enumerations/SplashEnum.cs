@@ -1,0 +1,21 @@
+using System;
+
+namespace Talrotro.FunctionBuilder.UI.Enumerations
+{
+    /// <summary>
+    /// Flags that choose how the descriptive text is first shown.
+    /// </summary>
+    [Flags]
+    public enum SplashEnum
+    {
+        None = 0,               // Leave text descriptions, usage parameters as-is (the default)
+        Startup = 1 << 0,       // The form is just starting to open -- show a generic description and usage.
+        /// <summary>
+        /// This member has the value 0, the same as None, so a HasFlag test on it is always true
+        /// and it cannot be told apart from None by value.
+        /// </summary>
+        FbFunctionId = 0,       // The function name is FB -- show a special, stripped-down UI (autocomplete is
+                                // irrelevant for FB and no Edit UI is available) with its own text and parameter
+                                // descriptions
+    }
+}

@@ -1,0 +1,6 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Talrotro.FunctionBuilder.UI.Events {
+    public class HostTitleChangedEvent : CompositePresentationEvent<object> {
+    }
+}

@@ -1,0 +1,8 @@
+using Microsoft.Practices.Prism.Events;
+
+namespace Talrotro.FunctionBuilder.UI.Events
+{
+    public class UserActionEvent : CompositePresentationEvent<UserActionData>
+    {
+    }
+}

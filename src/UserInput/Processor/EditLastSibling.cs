@@ -1,0 +1,30 @@
+using Talrotro.FunctionBuilder.Model.Enumerations;
+using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
+using Microsoft.Practices.Unity;
+
+namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
+{
+	/// <summary>
+	/// Jumps to the last selectable sibling and edits it; nothing changes when there is no
+	/// selection or no such sibling.
+	/// </summary>
+	public class EditLastSibling : BaseUserActionProcessor
+	{
+		[Dependency]
+		public EditTokenValue EditTokenValue { get; set; }
+
+		public override void UpdateContext(IUserActionContext context)
+		{
+			LogAndDebugWrite("EditLastSibling");
+			if (context.SelectedToken != null)
+			{
+				var token = context.SelectedToken.GetSelectable(FbTokenDirectionEnum.LastSibling);
+				if (token != null)
+				{
+					context.DoSelectToken(token);
+					EditTokenValue.UpdateContext(context);
+				}
+			}
+		}
+	}
+}
