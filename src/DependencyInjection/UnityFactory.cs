@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Talrotro.FunctionBuilder.Common.Log;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Lifetime;
 
 namespace Talrotro.FunctionBuilder.UI.DependencyInjection
 {
@@ -81,7 +81,7 @@ namespace Talrotro.FunctionBuilder.UI.DependencyInjection
                     // The concrete type is registered in the container without a name. If several
                     // names map to the same implementation, they all share this one lifetime
                     // setting.
-                    Container.RegisterType(typeof (TActualType), lifetimeManager);
+                    Container.RegisterType(typeof (TActualType), (ITypeLifetimeManager)lifetimeManager);
                 }
                 else
                 {

@@ -8,7 +8,7 @@ using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.Common.Threading;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement {
     /// <summary>

@@ -7,12 +7,11 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 	using Talrotro.FunctionBuilder.Common.Enumerations;
 	using Talrotro.FunctionBuilder.Common.Exceptions;
 	using Talrotro.FunctionBuilder.Common.ExtensionMethods;
-	using Talrotro.FunctionBuilder.Model;
 	using Talrotro.FunctionBuilder.Model.DataModel;
 	using Talrotro.FunctionBuilder.Metadata.Enumerations;
 	using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 	using Talrotro.FunctionBuilder.Services.Preferences;
-	using Microsoft.Practices.Unity;
+	using Unity;
 
 	public class ExpressionFormatter : IExpressionFormatter, IFbTokenDispatchee<StringBuilder>
 	{

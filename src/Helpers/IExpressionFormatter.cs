@@ -1,4 +1,3 @@
-using Talrotro.FunctionBuilder.Model;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using System.Text;
 

@@ -8,7 +8,7 @@ using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.UserInput.Processor;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.Helpers
 {

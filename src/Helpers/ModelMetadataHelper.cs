@@ -16,10 +16,9 @@ using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.Services.FunctionDataResolver;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
-using Talrotro.FunctionBuilder.UI.ModelExtensions;
 using Talrotro.FunctionBuilder.UI.UserInput.Processor;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using FunctionData = Talrotro.FunctionBuilder.Metadata.Data.FunctionData;
 using IFunctionData = Talrotro.FunctionBuilder.Metadata.Data.Interfaces.IFunctionData;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Talrotro.FunctionBuilder.Common.Data.Recipe;
 using Talrotro.FunctionBuilder.Common.Enumerations;
-using Talrotro.FunctionBuilder.Common.Extensions;
 using Talrotro.FunctionBuilder.Common.Resources;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.Model.DataModel;

@@ -2,7 +2,7 @@ using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Diagnostics;
 

@@ -1,8 +1,5 @@
-using Markout.Common.Container;
 using Markout.Common.DataModel.Attribute;
-using Markout.Common.Elements;
 using Markout.Input.Interfaces;
-using Markout.Input.Settings;
 using System;
 
 namespace Talrotro.FunctionBuilder.UI.MarkoutTagResolvers

@@ -7,9 +7,8 @@ using Talrotro.FunctionBuilder.UI.DependencyInjection;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
-using Talrotro.FunctionBuilder.UI.ScreenerHelper;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 // ReSharper disable LoopCanBeConvertedToQuery
 

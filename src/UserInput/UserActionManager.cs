@@ -1,4 +1,3 @@
-using Talrotro.FunctionBuilder.Common.AappTestInterceptor;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Common.Logging;
@@ -11,10 +10,8 @@ using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Talrotro.FunctionBuilder.ValueService.Data;
-using Talrotro.FunctionBuilder.ValueService.Requests;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -7,7 +7,7 @@ using Talrotro.FunctionBuilder.Common.Enumerations;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Microsoft.Practices.Unity;
+using Unity;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Talrotro.FunctionBuilder.Common.Resources;
 

@@ -9,7 +9,6 @@ using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.ViewModel;
-using Microsoft.Practices.ObjectBuilder2;
 
 namespace Talrotro.FunctionBuilder.UI.View
 {

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Windows.Controls;
-using Markout.Common;
-using Markout.Output.Inlines.Controls;
 
 namespace Talrotro.FunctionBuilder.UI.View
 {

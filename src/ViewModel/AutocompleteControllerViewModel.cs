@@ -13,7 +13,7 @@ using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel

@@ -1,25 +1,16 @@
 using System;
-using Talrotro.FunctionBuilder.Model.Data;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Talrotro.FunctionBuilder.UI.ValueObjects;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
-using Talrotro.FunctionBuilder.Common.Core;
+using Unity;
 using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.Common.Tuples;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.UserInput;
-using Talrotro.FunctionBuilder.UI.Utilities;
 using System.Collections.Generic;
-using Talrotro.FunctionBuilder.Common.Properties;
-using Talrotro.FunctionBuilder.Model.Physical;
-using Talrotro.FunctionBuilder.Services.Cache;
 using Talrotro.FunctionBuilder.UI.Hintage;
-using Talrotro.FunctionBuilder.UI.Services;
-using Talrotro.FunctionBuilder.UI.Utilities.Analytics;
 using Talrotro.FunctionBuilder.UI.ViewModel.Controllers;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 

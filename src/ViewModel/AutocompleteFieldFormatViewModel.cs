@@ -15,7 +15,7 @@ using Talrotro.FunctionBuilder.UI.ViewModel.Content;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

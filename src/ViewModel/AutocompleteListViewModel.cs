@@ -20,7 +20,7 @@ using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Talrotro.FunctionBuilder.ValueService;
 
 using Microsoft.Practices.Prism;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

@@ -22,7 +22,7 @@ using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.ValueService;
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;

@@ -13,7 +13,6 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
     using Talrotro.FunctionBuilder.Model.DataModel;
     using Talrotro.FunctionBuilder.Services.BChain;
     using Talrotro.FunctionBuilder.Services.BChain.Enumerations;
-    using Talrotro.FunctionBuilder.Services.Bql;
     using Talrotro.FunctionBuilder.UI.Data;
     using Talrotro.FunctionBuilder.UI.Enumerations;
     using Talrotro.FunctionBuilder.UI.Events;
@@ -23,7 +22,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
     using Talrotro.FunctionBuilder.UI.ViewModel.AC;
     using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// View Model for BChain parameter.

@@ -1,7 +1,7 @@
 using System;
 using Talrotro.FunctionBuilder.Common.Logging;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

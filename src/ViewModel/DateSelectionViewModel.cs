@@ -9,7 +9,7 @@ using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.Util;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

@@ -3,14 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Talrotro.FunctionBuilder.Common.Enumerations;
-using Talrotro.FunctionBuilder.Model.BiParser;
-using Talrotro.FunctionBuilder.Model.DataAdaptors;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
-using Talrotro.FunctionBuilder.UI.Parameter;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Talrotro.FunctionBuilder.UI.View.Tokens;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Microsoft.Practices.Prism.Commands;
 

@@ -17,8 +17,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
     using Microsoft.Practices.Prism;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Prism.ViewModel;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     using EventArgs = System.EventArgs;
     using ErrorInfo = Talrotro.FunctionBuilder.Common.Errors.ErrorInfo;

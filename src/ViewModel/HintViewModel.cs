@@ -7,8 +7,8 @@ using Talrotro.FunctionBuilder.UI.Events;
 using Markout.Input.Parser;
 using Markout.Output.Inlines;
 using Microsoft.Practices.Prism.Events;
-using Markout.Common.DataModel.Elements;
-using Microsoft.Practices.Unity;
+using Unity;
+using Unity.Resolution;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.Common.Enumerations;
@@ -20,7 +20,6 @@ using Talrotro.FunctionBuilder.Services.Preferences;
 using Talrotro.FunctionBuilder.UI.Hintage;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Microsoft.Practices.Prism.Commands;
-using ApiV3DataAdaptor;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

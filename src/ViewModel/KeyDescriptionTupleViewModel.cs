@@ -8,7 +8,7 @@ using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Microsoft.Practices.Prism.Events;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

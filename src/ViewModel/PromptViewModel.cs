@@ -15,7 +15,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
   using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
   using Microsoft.Practices.Prism.Commands;
   using Microsoft.Practices.Prism.Events;
-  using Microsoft.Practices.Unity;
+  using Unity;
 
   /// <summary>
   /// Context prompt shown for the selected part of an expression, with an optional hint whose

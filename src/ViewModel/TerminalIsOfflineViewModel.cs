@@ -1,6 +1,4 @@
 using Microsoft.Practices.Prism.Commands;
-using Talrotro.FunctionBuilder.Common.ComponentFramework;
-using Talrotro.FunctionBuilder.Common.Extension;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

@@ -4,7 +4,7 @@ using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
 {

@@ -7,12 +7,11 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using Talrotro.FunctionBuilder.Common.Interfaces;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Talrotro.FunctionBuilder.Common.Presentation;
 using Talrotro.FunctionBuilder.Common.Threading;
 using Talrotro.FunctionBuilder.Services.Preferences;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.Util;
-using Microsoft.Practices.Unity;
+using Unity;
 using WindowLocation = Talrotro.Util.WindowLocation;
 
 namespace Talrotro.FunctionBuilder.UI.WIndowManagement

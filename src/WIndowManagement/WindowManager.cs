@@ -10,7 +10,6 @@ using Talrotro.FunctionBuilder.Common.ApiSettings;
 using Talrotro.FunctionBuilder.Common.Helpers;
 using Talrotro.FunctionBuilder.Common.Interfaces;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Talrotro.FunctionBuilder.Common.Presentation;
 using Talrotro.FunctionBuilder.Common.Threading;
 using Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Win32;
 using Talrotro.FunctionBuilder.Services.Preferences;
@@ -18,7 +17,7 @@ using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.Util;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.WIndowManagement
 {

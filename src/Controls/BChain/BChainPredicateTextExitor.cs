@@ -13,7 +13,7 @@ using Talrotro.FunctionBuilder.UI.ViewModel;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Talrotro.Util;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 {

@@ -6,7 +6,6 @@ using System.Text.RegularExpressions;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.UI.Parser.ExpressionTree.Implementation;
-using Talrotro.FunctionBuilder.UI.Parser.Util;
 using Talrotro.Util;
 using Talrotro.Util.ExcelFormulaParser4.ExpressionTree.Interfaces;
 

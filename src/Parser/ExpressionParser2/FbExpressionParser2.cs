@@ -8,7 +8,7 @@ using Talrotro.FunctionBuilder.Services.DynamicParameter;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.Parser.ExpressionTree.Implementation;
 using Talrotro.FunctionBuilder.UI.Parser.Factories;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Linq;
 using Talrotro.FunctionBuilder.Model.Analyzers;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
-using Talrotro.FunctionBuilder.UI.Implementation;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Analyzers
 {

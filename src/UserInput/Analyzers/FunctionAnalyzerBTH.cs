@@ -1,5 +1,4 @@
 using Talrotro.FunctionBuilder.Model.Analyzers;
-using Talrotro.FunctionBuilder.Model.Auxiliary;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
 

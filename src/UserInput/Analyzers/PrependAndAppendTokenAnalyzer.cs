@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using Talrotro.FunctionBuilder.Model.Auxiliary;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Analyzers
 {

@@ -7,24 +7,17 @@ using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.Errors;
 using Talrotro.FunctionBuilder.Common.Interfaces;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Talrotro.FunctionBuilder.Common.Services.MWS;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
-using Talrotro.FunctionBuilder.Metadata.Helpers;
 using Talrotro.FunctionBuilder.Metadata.Data.Interfaces;
-using Talrotro.FunctionBuilder.Model.Auxiliary;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Parsers.Interfaces;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.ExternalValueManagement;
 using Talrotro.FunctionBuilder.UI.Helpers;
-using Talrotro.FunctionBuilder.UI.UserInput.Data;
-using Talrotro.FunctionBuilder.UI.UserInput.Model;
 using Talrotro.FunctionBuilder.UI.ViewModel;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Microsoft.Practices.Unity;
-using DataModelHelper = Talrotro.FunctionBuilder.Model.Helpers.Helper;
+using Unity;
 using Talrotro.FunctionBuilder.Metadata.Data;
-using Talrotro.FunctionBuilder.Metadata.Cache;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings
 {

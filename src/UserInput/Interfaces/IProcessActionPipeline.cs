@@ -1,6 +1,6 @@
 using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.UI.Enumerations;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
 {

@@ -1,5 +1,5 @@
 using Talrotro.FunctionBuilder.Common.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
 {

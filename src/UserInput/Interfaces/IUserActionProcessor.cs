@@ -1,7 +1,6 @@
 using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
-using Talrotro.FunctionBuilder.Services.Interfaces;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;

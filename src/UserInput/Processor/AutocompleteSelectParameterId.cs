@@ -8,7 +8,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
     using Talrotro.FunctionBuilder.UI.Data;
     using Talrotro.FunctionBuilder.UI.Enumerations;
     using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// Implements method for UpdateContext corresponding to UserActionEnum.AutocompleteSelectParameterId

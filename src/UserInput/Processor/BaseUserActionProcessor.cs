@@ -10,7 +10,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
     using Talrotro.FunctionBuilder.UI.Interfaces;
     using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
     using Microsoft.Practices.Prism.Events;
-    using Microsoft.Practices.Unity;
+    using Unity;
 
     /// <summary>
     /// Base class for FunctionBuilderUI user action processors

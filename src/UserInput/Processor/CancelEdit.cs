@@ -1,4 +1,3 @@
-using Talrotro.FunctionBuilder.Metadata.Elements;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
@@ -7,7 +6,7 @@ using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Processor;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor

@@ -2,7 +2,7 @@ using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Metadata.Parsers;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

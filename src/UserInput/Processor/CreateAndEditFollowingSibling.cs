@@ -94,7 +94,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 
         #region Dependencies
         // dependency injection
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public AppendToken AppendToken { get; set; }
         #endregion
     }

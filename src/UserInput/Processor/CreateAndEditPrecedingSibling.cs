@@ -2,7 +2,7 @@ using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using System;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

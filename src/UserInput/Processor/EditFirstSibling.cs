@@ -1,6 +1,6 @@
 using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

@@ -1,6 +1,6 @@
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using Talrotro.FunctionBuilder.Model.DataModel;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor

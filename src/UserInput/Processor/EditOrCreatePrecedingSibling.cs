@@ -28,11 +28,11 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 
         #region Dependencies
         // dependency injection
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public EditPrecedingSibling EditPrecedingSibling { get; set; }
 
         // dependency injection
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public CreateAndEditPrecedingSibling CreateAndEditPrecedingSibling { get; set; }
         #endregion
     }

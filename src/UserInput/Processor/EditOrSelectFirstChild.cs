@@ -26,11 +26,11 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 
         #region Dependencies
         // dependency injection
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public SelectFirstChild SelectFirstChild { get; set; }
 
         // dependency injection
-        [Microsoft.Practices.Unity.Dependency]
+        [Unity.Dependency]
         public EditTokenValue EditTokenValue { get; set; }
         #endregion
     }

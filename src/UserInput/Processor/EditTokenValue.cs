@@ -1,6 +1,5 @@
 using System.Linq;
-using Microsoft.Practices.Unity;
-using Microsoft.Practices.Prism.Logging;
+using Unity;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.DependencyInjection;

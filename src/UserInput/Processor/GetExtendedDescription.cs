@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.Metadata.Enumerations;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows.Threading;
 using Talrotro.FunctionBuilder.ScreenerService;
 

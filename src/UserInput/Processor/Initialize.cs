@@ -4,7 +4,7 @@ using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
-using Microsoft.Practices.Unity;
+using Unity;
 using Talrotro.FunctionBuilder.Services.FunctionDataResolver;
 using Talrotro.FunctionBuilder.Metadata.Parsers;
 using Talrotro.FunctionBuilder.UI.Interfaces;

@@ -1,4 +1,3 @@
-using Microsoft.Practices.Prism.PubSubEvents;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.UI.Enumerations;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Talrotro.FunctionBuilder.Common;
 using Talrotro.FunctionBuilder.Common.Enumerations;
-using Talrotro.FunctionBuilder.Metadata;
 using Talrotro.FunctionBuilder.Metadata.Data;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.Metadata.Interfaces;
@@ -10,7 +9,7 @@ using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.DependencyInjection;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor

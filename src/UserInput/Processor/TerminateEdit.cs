@@ -4,8 +4,6 @@ using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using Talrotro.FunctionBuilder.Common.Helpers;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
-using Talrotro.FunctionBuilder.Metadata.SearchWithQuery.Services.Interfaces;
-using Talrotro.FunctionBuilder.Model.Auxiliary;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.Model.Helpers;
@@ -13,18 +11,12 @@ using Talrotro.FunctionBuilder.Model.Parsers.Interfaces;
 using Talrotro.FunctionBuilder.Services.DynamicParameter;
 using Talrotro.FunctionBuilder.Services.FunctionDataResolver;
 using Talrotro.FunctionBuilder.UI.Data;
-using Talrotro.FunctionBuilder.UI.Data.Interfaces;
 using Talrotro.FunctionBuilder.UI.Enumerations;
-using Talrotro.FunctionBuilder.UI.Enums;
-using Talrotro.FunctionBuilder.UI.EventAggregator;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.Interfaces;
-using Talrotro.FunctionBuilder.UI.Views.FunctionBuildingSpace.AutocompleteLogic.Interfaces;
-using Talrotro.FunctionBuilder.UI.UserInput.Data;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.Util;
-using Microsoft.Practices.Unity;
-using VMHelper = Talrotro.FunctionBuilder.UI.Views.FunctionBuildingSpace.Helper.Helper;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

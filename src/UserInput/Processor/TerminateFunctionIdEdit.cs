@@ -5,10 +5,8 @@ using Talrotro.FunctionBuilder.Services.DynamicParameter;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Data;
-using Talrotro.FunctionBuilder.UI.Data.Interfaces;
-using Talrotro.FunctionBuilder.UI.Enums;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

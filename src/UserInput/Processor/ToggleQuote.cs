@@ -5,7 +5,7 @@ using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Linq;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor

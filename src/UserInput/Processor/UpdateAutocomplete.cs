@@ -1,17 +1,13 @@
 using System;
 using Talrotro.FunctionBuilder.Common.Parsers;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
-using Talrotro.FunctionBuilder.Metadata.SearchWithQuery.Data;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Data;
-using Talrotro.FunctionBuilder.UI.Data.Interfaces;
-using Talrotro.FunctionBuilder.UI.Enums;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
-using Talrotro.FunctionBuilder.UI.Views.FunctionBuildingSpace.AutocompleteLogic.Interfaces;
 using Talrotro.Util;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 {

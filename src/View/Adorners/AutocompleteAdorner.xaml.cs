@@ -1,5 +1,5 @@
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

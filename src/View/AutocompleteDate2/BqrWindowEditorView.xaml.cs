@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2;
-using Microsoft.Practices.Prism.PubSubEvents;
 
 namespace Talrotro.FunctionBuilder.UI.View.AutocompleteDate2 {
     public partial class BqrWindowEditorView {

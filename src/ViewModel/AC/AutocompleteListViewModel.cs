@@ -8,7 +8,7 @@ using System;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Talrotro.FunctionBuilder.Common.Tuples;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
 {

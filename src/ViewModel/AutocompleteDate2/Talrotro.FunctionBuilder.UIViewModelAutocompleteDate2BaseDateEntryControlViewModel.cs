@@ -1,10 +1,8 @@
 using System;
 using System.Windows.Threading;
-using Talrotro.FunctionBuilder.Common.BaseClasses;
 using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.Common.Tuples;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
-using Talrotro.FunctionBuilder.Metadata.Elements.MetadataPocos;
 using Talrotro.FunctionBuilder.Model.Enumerations;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
@@ -15,7 +13,7 @@ using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
 {

@@ -1,4 +1,3 @@
-using Talrotro.FunctionBuilder.Common.BaseClasses;
 using Talrotro.FunctionBuilder.Common.Tuples;
 using Talrotro.FunctionBuilder.UI.Hintage;
 

@@ -1,4 +1,3 @@
-using Talrotro.FunctionBuilder.Common.BaseClasses;
 using Talrotro.FunctionBuilder.UI.Hintage;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 

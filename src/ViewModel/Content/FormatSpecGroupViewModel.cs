@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Linq;
 

@@ -7,7 +7,7 @@ using System.Xml.Serialization;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.Content
 {

@@ -10,7 +10,7 @@ using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.Interfaces
 {

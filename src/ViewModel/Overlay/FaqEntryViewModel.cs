@@ -10,13 +10,12 @@ using Talrotro.FunctionBuilder.Common.Logging;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Markout.Common.DataModel.Attribute;
-using Markout.Common.DataModel.Elements;
 using Markout.Input.Interfaces;
 using Markout.Input.Parser;
 using Markout.Output.Inlines;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
-using IUnityContainer = Microsoft.Practices.Unity.IUnityContainer;
+using Unity;
+using IUnityContainer = Unity.IUnityContainer;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.Overlay
 {

@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.ExtensionMethods;
 using Microsoft.Practices.Prism.Commands;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.Overlay
 {

@@ -15,7 +15,7 @@ using Markout.Input.Interfaces;
 using Markout.Input.Parser;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.Prism.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel.Overlay
 {

@@ -4,7 +4,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.Splashes
   using Talrotro.FunctionBuilder.UI.Events;
   using Microsoft.Practices.Prism.Commands;
   using Microsoft.Practices.Prism.Events;
-  using Microsoft.Practices.Unity;
+  using Unity;
 
   /// <summary>
   /// View model for a splash screen; the command asks the owner to hide the splash through the
