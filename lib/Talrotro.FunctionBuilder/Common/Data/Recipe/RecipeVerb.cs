@@ -1,0 +1,9 @@
+namespace Talrotro.FunctionBuilder.Common.Data.Recipe
+{
+    public enum RecipeVerb
+    {
+        Delete,
+        Set,
+        SetFunction
+    }
+}

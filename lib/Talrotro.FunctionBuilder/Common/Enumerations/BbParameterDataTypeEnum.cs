@@ -1,0 +1,9 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum BbParameterDataTypeEnum
+    {
+        Date,
+        DateTime,
+        PlainText
+    }
+}

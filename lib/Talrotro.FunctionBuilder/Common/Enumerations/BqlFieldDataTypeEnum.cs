@@ -1,0 +1,15 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum BqlFieldDataTypeEnum
+    {
+        BINARY,
+        DATE,
+        NUMERIC,
+        STRING,
+        Boolean,
+        Date,
+        DateTime,
+        Number,
+        String
+    }
+}

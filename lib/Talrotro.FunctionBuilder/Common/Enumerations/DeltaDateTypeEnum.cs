@@ -1,0 +1,10 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum DeltaDateTypeEnum
+    {
+        Days,
+        Months,
+        Weeks,
+        Years
+    }
+}

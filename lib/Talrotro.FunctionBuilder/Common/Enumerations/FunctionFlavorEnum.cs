@@ -1,0 +1,16 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum FunctionFlavorEnum
+    {
+        BsrchDefault,
+        DefaultIntraday,
+        DefaultIntradayPeriod,
+        DefaultMonthlyYearly,
+        DefaultNoSpecialization,
+        FIBsrch,
+        Leag,
+        NGFLOWBsrch,
+        VSLTRXBsrch,
+        WEATHERBsrch
+    }
+}

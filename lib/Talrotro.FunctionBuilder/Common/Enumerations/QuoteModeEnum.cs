@@ -1,0 +1,11 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum QuoteModeEnum
+    {
+        Always,
+        Literal,
+        Never,
+        NoQuote,
+        Unknown
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talrotro.FunctionBuilder.Common.Enumerations
+{
+    public enum UiListEnum
+    {
+        UiCommon,
+        UiSpecific
+    }
+}

@@ -1,0 +1,8 @@
+namespace Talrotro.FunctionBuilder.Common.Text
+{
+    public enum TextColorSchemeEnum
+    {
+        Default,
+        RevalidateRequired
+    }
+}

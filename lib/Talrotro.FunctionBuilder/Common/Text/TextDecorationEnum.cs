@@ -1,0 +1,9 @@
+namespace Talrotro.FunctionBuilder.Common.Text
+{
+    public enum TextDecorationEnum
+    {
+        Bold,
+        Hyperlink,
+        Underline
+    }
+}

@@ -1,0 +1,30 @@
+namespace Talrotro.FunctionBuilder.Common.Tuples
+{
+    public enum KeyDescriptionActionEnum
+    {
+        AcLiteralValueEditor,
+        CalendarPattern,
+        DatePattern,
+        DeltaHelp,
+        Enumerated,
+        GetPreviousMonthStart,
+        GetPreviousYearStart,
+        GetToday,
+        GetYesterday,
+        InsertText,
+        None,
+        Normal,
+        OpenCalendaOrPeriodHelp,
+        OpenRelativeToEndDateHelp,
+        OpenRelativeToStartDateHelp,
+        OpenRelativeToTodayHelp,
+        OpenTypeAHelp,
+        PickDateFromCalendar,
+        ShowBqrWindow,
+        TripleQuoteEditor,
+        UseKey,
+        UseKeyAndOverrideAction,
+        AutocompleteText,
+        StateMoveNext
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talrotro.FunctionBuilder.Metadata.Enumerations
+{
+    public enum ParameterSemanticsEnum
+    {
+        Security
+    }
+}

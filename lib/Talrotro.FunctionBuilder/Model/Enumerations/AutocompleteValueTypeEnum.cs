@@ -1,0 +1,11 @@
+namespace Talrotro.FunctionBuilder.Model.Enumerations
+{
+    public enum AutocompleteValueTypeEnum
+    {
+        Date,
+        FunctionNames,
+        FunctionOptions,
+        None,
+        ParameterNames
+    }
+}

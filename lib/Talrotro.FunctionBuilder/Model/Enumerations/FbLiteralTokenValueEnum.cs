@@ -1,0 +1,17 @@
+namespace Talrotro.FunctionBuilder.Model.Enumerations
+{
+    public enum FbLiteralTokenValueEnum
+    {
+        CloseParenthesis,
+        Comma,
+        Divider,
+        LCurly,
+        LParen,
+        LQuote,
+        RCurly,
+        RParen,
+        RQuote,
+        SingleQuote,
+        Undefined
+    }
+}

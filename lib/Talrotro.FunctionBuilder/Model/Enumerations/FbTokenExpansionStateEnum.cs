@@ -1,0 +1,7 @@
+namespace Talrotro.FunctionBuilder.Model.Enumerations
+{
+    public enum FbTokenExpansionStateEnum
+    {
+        Unexpanded
+    }
+}

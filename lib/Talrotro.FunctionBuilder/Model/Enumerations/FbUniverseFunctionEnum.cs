@@ -1,0 +1,10 @@
+namespace Talrotro.FunctionBuilder.Model.Enumerations
+{
+    public enum FbUniverseFunctionEnum
+    {
+        Bonds,
+        Members,
+        None,
+        Options
+    }
+}
