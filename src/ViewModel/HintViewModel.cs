@@ -6,6 +6,7 @@ using System.Windows;
 using Talrotro.FunctionBuilder.UI.Events;
 using Markout.Input.Parser;
 using Markout.Output.Inlines;
+using Markout.Common.DataModel.Elements;
 using Microsoft.Practices.Prism.Events;
 using Unity;
 using Unity.Resolution;

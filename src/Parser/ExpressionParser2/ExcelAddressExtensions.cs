@@ -64,7 +64,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
         /// The address is returned whenever parsing succeeds, even for a single cell, so it can be
         /// non-null while the result is false.
         /// </summary>
-        public static bool IsExcelRange( string s, out ExcelAddress rangeCellAddress )
+        public static bool IsExcelRange( this string s, out ExcelAddress rangeCellAddress )
         {
             if ( s != null )
             {
