@@ -212,9 +212,8 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors
                 case Key.Enter:
                     {
                         args.Handled = true;
-                        // Alt+Enter is sent as ShiftEnter.
                         SendUserAction(KeyboardDeviceHelper.IsAlt(args.KeyboardDevice)
-                                            ? UserActionEnum.ShiftEnter
+                                            ? UserActionEnum.AltEnter
                                             : UserActionEnum.Enter);
                         break;
                     }

@@ -7,9 +7,9 @@ namespace Talrotro.FunctionBuilder.UI.Data
         public AutocompleteDisplayEnum CurrentAutocompleteDisplay { get; set; }
         public AutocompleteSubdisplayEnum Subdisplay { get; set; }
         /// <summary>
-        /// The AcFields subdisplay does not count as a subpanel, nor does None.
+        /// The AcFields subdisplay does not count as a subpanel, nor does AcNone.
         /// </summary>
-        public bool IsShowingSubpanel => Subdisplay != AutocompleteSubdisplayEnum.None && Subdisplay != AutocompleteSubdisplayEnum.AcFields;
+        public bool IsShowingSubpanel => Subdisplay != AutocompleteSubdisplayEnum.AcNone && Subdisplay != AutocompleteSubdisplayEnum.AcFields;
         public bool IsLiteralValueEditorSelected { get; set; }
     }
 }

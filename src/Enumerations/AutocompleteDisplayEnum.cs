@@ -23,5 +23,14 @@ namespace Talrotro.FunctionBuilder.UI.Enumerations
         AcDerivativeIdentifier,
         AcBqrWindowEditor,
         AcBqlPredicateEditor,
+        // No action opens these displays here; ConditionalSwitchFromActionOk lists them.
+        AcCurrencyRate,
+        AcDateRange,
+        AcDateRangeList,
+        AcNybfeEntitiesList,
+        AcNybfeFieldList,
+        AcNybfeFieldListFilter,
+        AcNybfeFundamentalsList,
+        AcNybfeFundamentalsNumList,
     }
 }

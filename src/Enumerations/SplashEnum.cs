@@ -10,6 +10,7 @@ namespace Talrotro.FunctionBuilder.UI.Enumerations
     {
         None = 0,               // Leave text descriptions, usage parameters as-is (the default)
         Startup = 1 << 0,       // The form is just starting to open -- show a generic description and usage.
+        NonModalSplash = 1 << 1, // Stays up: SplashViewModel.HideSplashCommand sends no hide request for it.
         /// <summary>
         /// This member has the value 0, the same as None, so a HasFlag test on it is always true
         /// and it cannot be told apart from None by value.

@@ -53,6 +53,7 @@ namespace Talrotro.FunctionBuilder.UI.Enumerations
         EditOptionalParameter,
         GetExtendedDescription,
         DisplayExtendedDescription,
+        AddChainElement,
 
         // Keep Initialize last user action - it's special case.
         // When UserActionEnum value >= Initialize (not very intuitive),

@@ -129,8 +129,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
                         context.FunctionToken = paramToken.Function;
                         context.ParameterToken = paramToken;
                         context.ParameterValueToken = valueToken;
-                        context.UserInputMode = paramToken.IsSupportsMultiValue ? UserInputModeEnum.EditMultiValueParameter : 
-                            UserInputModeEnum.EditParameterValue;
+                        context.UserInputMode = paramToken.IsSupportsMultiValue ? UserInputModeEnum.EditMultiValueParameterValue : 
+                            UserInputModeEnum.EditSingleValueParameter;
                     }
                 }
 

@@ -37,7 +37,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         private readonly Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
         private ITerminalNode _currentTerminalNode;
         private IEventAggregator _eventAggregator;
-        private AutocompleteListViewModel _autocompleteListVm;
+        private AC.AutocompleteListViewModel _autocompleteListVm;
         private string _chainType;
         private ISearchService _bChainFieldsService;
         private ISearchService _bqlRelationalOperatorsService;
@@ -202,7 +202,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         /// Gets or sets for AutocompleteListViewModel.
         /// </summary>
         [Dependency("BChainPredicateAutocompleteList")]
-        public AutocompleteListViewModel AutocompleteListVm
+        public AC.AutocompleteListViewModel AutocompleteListVm
         {
             get
             {

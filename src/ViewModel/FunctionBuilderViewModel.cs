@@ -733,8 +733,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			AppendResultEnum append = PrependAndAppendTokenAnalyzer.AnalyzeAppend(context);
 
 			// The insert control shows when at least one of prepend or append is possible, that
-			// is, when either analysis gives a result other than Error_unknown.
-			IsInsertTokenVisible = (prepend != PrependResultEnum.Error_unknown || append != AppendResultEnum.Error_unknown);
+			// is, when either analysis gives a result other than None.
+			IsInsertTokenVisible = (prepend != PrependResultEnum.None || append != AppendResultEnum.None);
 			IsSelectedTokenInTextMode = context.IsTextMode;
 			// Items in action group 1 always stay in the menu. Other groups stay only when the
 			// function supports overrides.

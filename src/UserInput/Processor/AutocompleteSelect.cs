@@ -32,7 +32,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             LogAndDebugWrite(@"AutocompleteSelect");
             // Nothing is selectable when no autocomplete list is showing, so the selection is
             // ignored.
-            if (context.CurrentAutocompleteDisplay == AutocompleteDisplayEnum.None)
+            if (context.CurrentAutocompleteDisplay == AutocompleteDisplayEnum.AcInactive)
             {
                 return;
             }

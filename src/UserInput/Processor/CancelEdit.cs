@@ -118,7 +118,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 
             // An open suggestion panel is set inactive, not closed, when the cancel falls through
             // to here.
-            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.None)
+            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcInactive)
                 context.AutocompleteActions.Add(new AutocompleteViewModelAction { Action = AutocompleteViewModelActionEnum.ShowInactive });
 
             // Every path that does not return early ends by running EditTokenValue on the same

@@ -23,10 +23,10 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                 var prependResult = PrependAndAppendTokenAnalyzer.AnalyzePrepend(context);
 
                 var enabledActions = new System.Collections.Generic.List<UserActionEnum>();
-                if( appendResult != AppendResultEnum.Invalid )
+                if( appendResult != AppendResultEnum.None )
                     enabledActions.Add( UserActionEnum.AppendToken );
 
-                if( prependResult != PrependResultEnum.Invalid )
+                if( prependResult != PrependResultEnum.None )
                     enabledActions.Add( UserActionEnum.InsertToken );
 
                 var parameterTokenForSelected = context.SelectedToken as IFbParameterToken;

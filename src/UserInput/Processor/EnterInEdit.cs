@@ -15,7 +15,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             
             // When in edit mode, if Enter is pressed when Autocomplete is active we re-run last action
             // but force a complete selection, which is equivalent to Tab
-            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.None)
+            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcInactive)
                 ReinitializeContextForAction(UserActionEnum.Tab, context);
         }
     }

@@ -43,7 +43,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 
             // Toggle edit/pane state on parameter token by restoring the previous autocomplete display...
             // N.B. prior commit checked Autocomplete lists only but doesn't seem needed, as fallthrough performs same.
-            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.None
+            if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcInactive
                 && context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcList
                 && context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcFieldList
                 && context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcDerivativeIdentifier

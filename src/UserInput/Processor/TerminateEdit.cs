@@ -81,7 +81,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     }
                 }
                 // An autocomplete that is showing is kept visible but inactive, not closed.
-                if (context.CurrentAutocompleteDisplay != AutocompleteViewModelActionEnum.None)
+                if (context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcInactive)
                 {
                     context.AutocompleteActions.Add(new AutocompleteViewModelAction
                     {

@@ -46,8 +46,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     valueToken.IsValueLiteral = !valueToken.IsValueLiteral;
                     // The autocomplete toggle is sent only when the panel state does not match the
                     // new mode: literal with a panel open, or non-literal with none shown.
-                    if (valueToken.IsValueLiteral && context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.None
-                        || !valueToken.IsValueLiteral && context.CurrentAutocompleteDisplay == AutocompleteDisplayEnum.None)
+                    if (valueToken.IsValueLiteral && context.CurrentAutocompleteDisplay != AutocompleteDisplayEnum.AcInactive
+                        || !valueToken.IsValueLiteral && context.CurrentAutocompleteDisplay == AutocompleteDisplayEnum.AcInactive)
                     {
                         // Only for Blank<->Literal switch, handle switching from Literal->None or None->Literal, where the EditTokenValue is the edit token,
                         // else for Literal<->FieldList handle differently

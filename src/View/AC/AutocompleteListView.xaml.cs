@@ -258,15 +258,15 @@ namespace Talrotro.FunctionBuilder.UI.View.AC {
         /// Lets lifecycle handlers skip work when no view model is set, where GetVm would throw.
         /// </summary>
         private bool HasVm() {
-	        return DataContext is AutocompleteListViewModel;
+	        return DataContext is ViewModel.AC.AutocompleteListViewModel;
         }
 
         /// <summary>
         /// Never returns null. It throws when DataContext is not an AutocompleteListViewModel, and
         /// the input handlers swallow that exception.
         /// </summary>
-        private AutocompleteListViewModel GetVm() {
-            var vm = DataContext as AutocompleteListViewModel;
+        private ViewModel.AC.AutocompleteListViewModel GetVm() {
+            var vm = DataContext as ViewModel.AC.AutocompleteListViewModel;
             if (vm != null) {
                 return vm;
             }

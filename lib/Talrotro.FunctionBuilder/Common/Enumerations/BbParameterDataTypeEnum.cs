@@ -2,8 +2,8 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum BbParameterDataTypeEnum
     {
+        PlainText,
         Date,
-        DateTime,
-        PlainText
+        DateTime
     }
 }

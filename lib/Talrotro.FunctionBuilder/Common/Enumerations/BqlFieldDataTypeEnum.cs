@@ -2,10 +2,10 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum BqlFieldDataTypeEnum
     {
+        STRING,
         BINARY,
         DATE,
         NUMERIC,
-        STRING,
         Boolean,
         Date,
         DateTime,

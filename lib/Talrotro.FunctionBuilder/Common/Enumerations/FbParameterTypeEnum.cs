@@ -2,6 +2,7 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum FbParameterTypeEnum
     {
+        Undefined,
         Builtin,
         Comma,
         Function,
@@ -15,7 +16,6 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
         Standard,
         Static,
         Unassigned,
-        Undefined,
         Unspecified,
         UserDefinedVariable,
         VariableName

@@ -2,6 +2,7 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum FieldDataTypeEnum
     {
+        String,
         Bool,
         Currency,
         Date,
@@ -9,7 +10,6 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
         Float,
         Number,
         Shares,
-        String,
         Time
     }
 }

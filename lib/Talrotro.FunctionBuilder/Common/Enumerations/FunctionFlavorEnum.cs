@@ -2,11 +2,11 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum FunctionFlavorEnum
     {
+        DefaultNoSpecialization,
         BsrchDefault,
         DefaultIntraday,
         DefaultIntradayPeriod,
         DefaultMonthlyYearly,
-        DefaultNoSpecialization,
         FIBsrch,
         Leag,
         NGFLOWBsrch,

@@ -2,6 +2,7 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum HostingAppEnum
     {
+        Unknown,
         Bb,
         CommandLine,
         CustomModelHost,
@@ -9,7 +10,6 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
         ExcelDesktopAddIn,
         MarketsDesktop,
         TactilePanel,
-        Unknown,
         Word
     }
 }

@@ -2,10 +2,10 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
 {
     public enum QuoteModeEnum
     {
+        Unknown,
         Always,
         Literal,
         Never,
-        NoQuote,
-        Unknown
+        NoQuote
     }
 }

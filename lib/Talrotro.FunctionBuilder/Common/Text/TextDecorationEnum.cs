@@ -1,9 +1,13 @@
+using System;
+
 namespace Talrotro.FunctionBuilder.Common.Text
 {
+    [Flags]
     public enum TextDecorationEnum
     {
-        Bold,
-        Hyperlink,
-        Underline
+        None = 0,
+        Bold = 1,
+        Underline = 2,
+        Hyperlink = 4
     }
 }

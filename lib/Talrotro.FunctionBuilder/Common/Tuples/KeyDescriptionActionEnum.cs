@@ -2,6 +2,7 @@ namespace Talrotro.FunctionBuilder.Common.Tuples
 {
     public enum KeyDescriptionActionEnum
     {
+        None,
         AcLiteralValueEditor,
         CalendarPattern,
         DatePattern,
@@ -12,7 +13,6 @@ namespace Talrotro.FunctionBuilder.Common.Tuples
         GetToday,
         GetYesterday,
         InsertText,
-        None,
         Normal,
         OpenCalendaOrPeriodHelp,
         OpenRelativeToEndDateHelp,

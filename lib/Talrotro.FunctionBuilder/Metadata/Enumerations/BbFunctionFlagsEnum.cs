@@ -1,7 +1,12 @@
+using System;
+
 namespace Talrotro.FunctionBuilder.Metadata.Enumerations
 {
+    [Flags]
     public enum BbFunctionFlagsEnum
     {
-        SP
+        None = 0,
+        /// <summary>Values of a multi-value parameter are written separated by "|".</summary>
+        SP = 1
     }
 }

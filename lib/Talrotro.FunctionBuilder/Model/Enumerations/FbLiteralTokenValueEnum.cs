@@ -2,16 +2,19 @@ namespace Talrotro.FunctionBuilder.Model.Enumerations
 {
     public enum FbLiteralTokenValueEnum
     {
-        CloseParenthesis,
+        Undefined,
+        LParen,
+        RParen,
+        LCurly,
+        RCurly,
+        LQuote,
+        RQuote,
         Comma,
         Divider,
-        LCurly,
-        LParen,
-        LQuote,
-        RCurly,
-        RParen,
-        RQuote,
-        SingleQuote,
-        Undefined
+
+        // The quotes around a universe-function value: the literal view model shows them as
+        // "members(' and ')" and looks their text up under the quote entries.
+        SingleQuote = LQuote,
+        CloseParenthesis = RQuote
     }
 }

@@ -1,0 +1,21 @@
+using System;
+
+namespace Talrotro.FunctionBuilder.Model.DataModel
+{
+    /// <summary>
+    /// The function name; the formula text takes it from the function token.
+    /// </summary>
+    public class FbFunctionIdToken : FbTextToken, IFbFunctionIdToken
+    {
+        public override Type PrimaryInterfaceType => typeof(IFbFunctionIdToken);
+
+        public override bool IsSelectable => true;
+
+        public IFbFunctionToken Function => Parent as IFbFunctionToken;
+
+        public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
+        {
+            dispatchee.Receive((IFbFunctionIdToken)this, arg);
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+
+namespace Talrotro.FunctionBuilder.Model.DataModel
+{
+    /// <summary>
+    /// Formula text around function tokens.
+    /// </summary>
+    public class FbTextBlockToken : FbTextToken, IFbTextBlockToken
+    {
+        public override Type PrimaryInterfaceType => typeof(IFbTextBlockToken);
+
+        public override bool IsSelectable => true;
+    }
+}
