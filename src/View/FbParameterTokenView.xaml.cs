@@ -8,26 +8,36 @@ namespace Talrotro.FunctionBuilder.UI.View
 {
     /// <summary>
     /// Shows a parameter token and asks for its menu: the menu button, or the token's IsShowMenu
-    /// turning true, publishes ShowParameterContextMenuEvent with this view, which FunctionBuilderView
-    /// places the parameter context menu beside.
+    /// turning true while this view is loaded, publishes ShowParameterContextMenuEvent with this
+    /// view, beside which FunctionBuilderView places the parameter context menu.
     /// </summary>
     public partial class FbParameterTokenView : UserControl
     {
         public FbParameterTokenView()
         {
             InitializeComponent();
-            DataContextChanged += OnDataContextChanged;
+
+            DataContextChanged += (sender, args) =>
+            {
+                Watch(args.OldValue, false);
+                Watch(args.NewValue, IsLoaded);
+            };
+            Loaded += (sender, args) => Watch(DataContext, true);
+            Unloaded += (sender, args) => Watch(DataContext, false);
         }
 
-        private void OnDataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
+        /// <summary>
+        /// The handler is removed first, so a view model is never watched twice by one view.
+        /// </summary>
+        private void Watch(object dataContext, bool doWatch)
         {
-            if (e.OldValue is FbParameterTokenViewModel oldVm)
+            if (dataContext is FbParameterTokenViewModel vm)
             {
-                oldVm.PropertyChanged -= OnVmPropertyChanged;
-            }
-            if (e.NewValue is FbParameterTokenViewModel newVm)
-            {
-                newVm.PropertyChanged += OnVmPropertyChanged;
+                vm.PropertyChanged -= OnVmPropertyChanged;
+                if (doWatch)
+                {
+                    vm.PropertyChanged += OnVmPropertyChanged;
+                }
             }
         }
 

@@ -537,12 +537,12 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 {
                     if (_defaultItem != null)
                     {
-                        var result = new AutocompleteActionOnSelect
+                        var defaultResult = new AutocompleteActionOnSelect
                                      {
                                          Selection = _defaultItem.Kdt
                                          ,CurrentValue = _defaultItem.CurrentValue
                                      };
-                        return result;
+                        return defaultResult;
                     }
 
                     // This second lookup runs synchronously on the calling thread. It blocks until

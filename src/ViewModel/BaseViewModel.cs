@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using Talrotro.FunctionBuilder.UI.ViewModel.Interfaces;
 
 namespace Talrotro.FunctionBuilder.UI.ViewModel
@@ -26,7 +27,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         public event PropertyChangedEventHandler PropertyChanged;
         public BaseViewModel(){}
 
-        public virtual void OnPropertyChanged(string propertyName)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             // The handler is copied first so an unsubscribe on another thread cannot make it null
             // between the check and the call.

@@ -139,7 +139,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             this.OverloadedFunctionId = fbFunctionToken.OverloadedFunctionId;
             this.BbFunctionFlags = fbFunctionToken.BbFunctionFlags;
             // get parts specific
-            base.GetPartsFrom(fbToken);
+            base.GetPartsFrom<IFbToken>(fbToken);
             // Selection is applied only after the parts are loaded, so the highlight notification
             // fires once the new parts are already in place.
             this.IsOrContainsSelection = fbFunctionToken.IsOrContainsSelection;
@@ -164,7 +164,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             fbFunctionToken.BbFunctionFlags = this.BbFunctionFlags;
 
             // set parts specific
-            base.SetPartsTo(fbToken);
+            base.SetPartsTo<IFbToken>(fbToken);
         }
      
         #endregion Methods

@@ -445,7 +445,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             if (parameterToken == null)
                 throw new ArgumentException(string.Format("Token is of the wrong type: {0} in {1}", fbToken.GetType().Name, GetType().Name), "fbToken");
 
-            this.GetPartsFrom(fbToken);
+            this.GetPartsFrom<IFbToken>(fbToken);
 
             // Parts are loaded before the settings so that the ParameterId fallback behind
             // DisplayName reads the new id token when the setters raise their change events.
@@ -490,7 +490,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
             // The parts go first, the same order GetValuesFrom uses, so the id and value tokens
             // are in the model before the settings.
-            this.SetPartsTo(fbToken);
+            this.SetPartsTo<IFbToken>(fbToken);
 
             parameterToken.ParameterType = ParameterType;
             // The backing fields are written rather than the properties, so the fallbacks are

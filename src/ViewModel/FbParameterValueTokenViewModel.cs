@@ -253,7 +253,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             this.UniverseFunction = fbValueToken.UniverseFunction;
 
             // get parts specific
-            base.GetPartsFrom(fbToken);
+            base.GetPartsFrom<IFbToken>(fbToken);
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             fbValueToken.UniverseFunction = this.UniverseFunction;
 
             // set parts specific
-            base.SetPartsTo(fbToken);
+            base.SetPartsTo<IFbToken>(fbToken);
         }
         #endregion
 

@@ -84,7 +84,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                     throw new ArgumentException(string.Format("Token is of the wrong type: {0} in {1}", fbToken.GetType().Name, GetType().Name), "fbToken");
                 }
 
-                GetPartsFrom(fbToken);
+                GetPartsFrom<IFbToken>(fbToken);
 
                 if (hierarchyToken.ChildHierarchy != null)
                 {
@@ -124,7 +124,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                     throw new ArgumentException(string.Format("Token is of the wrong type: {0} in {1}", fbToken.GetType().Name, GetType().Name), "fbToken");
                 }
 
-                SetPartsTo(fbToken);
+                SetPartsTo<IFbToken>(fbToken);
 
                 // When this view model has no child, the target's ChildHierarchy is left as it
                 // was, not cleared.

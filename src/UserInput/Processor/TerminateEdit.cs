@@ -6,7 +6,6 @@ using Talrotro.FunctionBuilder.Common.Helpers;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.Model.Enumerations;
-using Talrotro.FunctionBuilder.Model.Helpers;
 using Talrotro.FunctionBuilder.Model.Parsers.Interfaces;
 using Talrotro.FunctionBuilder.Services.DynamicParameter;
 using Talrotro.FunctionBuilder.Services.FunctionDataResolver;
