@@ -1,0 +1,67 @@
+using System.Reflection;
+using Talrotro.FunctionBuilder.Common.Enumerations;
+using Talrotro.FunctionBuilder.Model.DataModel;
+using Talrotro.FunctionBuilder.UI.Data;
+using Talrotro.FunctionBuilder.UI.DependencyInjection;
+using Talrotro.FunctionBuilder.UI.Enumerations;
+using Talrotro.FunctionBuilder.UI.Events;
+using Talrotro.FunctionBuilder.UI.Helpers;
+using Talrotro.FunctionBuilder.UI.Interfaces;
+using Talrotro.FunctionBuilder.UI.UserInput;
+using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
+using Unity;
+
+namespace Talrotro.FunctionBuilder.Tests.Jobs
+{
+    /// <summary>
+    /// A builder with the classes the start registers, driven from the analyzer on, the way
+    /// UserActionManager drives it. Under Mono no object can implement IHost (its members name WPF
+    /// types) and the main view model can't load, so the session stands where those two stand: it
+    /// hands the manager's route a hierarchy and applies the context's autocomplete actions.
+    /// </summary>
+    public class Session
+    {
+        private static readonly MethodInfo UpdateUserActionContext =
+            typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance);
+
+        public Session(string formula = null)
+        {
+            FunctionBuilderStart.Register(Container, null);
+            Resolve<IModelMetadataHelper>().HostingApp = HostingAppEnum.Excel;
+            if (formula == null)
+            {
+                Hierarchy = FbTokenHierarchy.CreateInitializedHierarchyWithFunctionToken();
+                var functionIdToken = Hierarchy.GetFirstFbFunctionToken().FunctionIdToken;
+                Hierarchy.Select(functionIdToken);
+                functionIdToken.IsEdit = true;
+            }
+            else
+            {
+                Hierarchy = Resolve<IExpressionParser>().Parse(formula);
+            }
+        }
+
+        public IUnityContainer Container { get; } = new UnityContainer();
+        public IFbTokenHierarchy Hierarchy { get; private set; }
+        public UserActionContext Context { get; private set; }
+        public string Formula => Resolve<IExpressionFormatter>().FormatAsExcelExpression(Hierarchy);
+
+        public T Resolve<T>() => Container.Resolve<T>();
+
+        public UserActionContext Act(UserActionEnum action, string text = null)
+        {
+            var autocomplete = Resolve<IAutocomplete>();
+            var autocompleteContext = new AutocompleteContext();
+            autocomplete.SetPropertiesInAutocompleteContext(autocompleteContext);
+            Context = Resolve<IUserActionAnalyzer>().CreateUserActionContext(Hierarchy, new UserActionData { UserAction = action, Text = text }, null, autocompleteContext, false);
+            if (text != null && Context.EditToken is IFbTextToken textToken)
+            {
+                textToken.Text = text;
+            }
+            UpdateUserActionContext.Invoke(Resolve<UserActionManager>(), new object[] { Context });
+            autocomplete.DoAutocompleteActions(Context);
+            Hierarchy = Context.TokenHierarchy;
+            return Context;
+        }
+    }
+}
