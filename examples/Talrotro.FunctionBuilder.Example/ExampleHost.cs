@@ -4,11 +4,13 @@ using System.Media;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using Microsoft.Practices.Prism.Events;
 using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Common.Interfaces;
 using Talrotro.FunctionBuilder.DataServer;
 using Talrotro.FunctionBuilder.Model.DataModel;
+using Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Win32;
 using Talrotro.FunctionBuilder.UI.DependencyInjection;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
@@ -26,11 +28,13 @@ namespace Talrotro.FunctionBuilder.Example
     /// </summary>
     public class ExampleHost : Window, IHost
     {
+        private const uint SwpNoSize = 0x0001;
+        private const uint SwpShowWindow = 0x0040;
         private readonly IUnityContainer _container = new UnityContainer();
         private readonly Grid _cells = new Grid();
-        private readonly UserControl _panel;
+        private readonly Window _builderWindow;
+        private readonly IEventAggregator _eventAggregator;
         private TextBox _target;
-        private Window _builderWindow;
         private WindowManager _windowManager;
         private WidthManager _widthManager;
         private DragManager _dragManager;
@@ -52,10 +56,16 @@ namespace Talrotro.FunctionBuilder.Example
             panel.Children.Add(edit);
             Content = panel;
 
-            _panel = FunctionBuilderStart.Start(_container, this);
-            var eventAggregator = _container.Resolve<IEventAggregator>();
-            eventAggregator.GetEvent<CloseFunctionBuilderEvent>().Subscribe(o => _builderWindow?.Close());
-            eventAggregator.GetEvent<SoundEvent>().Subscribe(s => SystemSounds.Beep.Play());
+            // One builder window for the host's life: the builder's views subscribe their events once.
+            _builderWindow = new Window { Title = "Function builder", SizeToContent = SizeToContent.Height, Width = 910 };
+            _builderWindow.Content = FunctionBuilderStart.Start(_container, this);
+            _eventAggregator = _container.Resolve<IEventAggregator>();
+            _eventAggregator.GetEvent<CloseFunctionBuilderEvent>().Subscribe(o => _builderWindow.Hide());
+            _eventAggregator.GetEvent<SoundEvent>().Subscribe(s => SystemSounds.Beep.Play());
+            // The window manager hides the window while it takes it over and asks for it to be shown
+            // once its size is known: here, below the cells.
+            _eventAggregator.GetEvent<PositionAndShowFunctionBuilderEvent>().Subscribe(o =>
+                Win32ApiImports.SetWindowPos(new WindowInteropHelper(_builderWindow).Handle, IntPtr.Zero, (int)Left, (int)(Top + ActualHeight), 0, 0, SwpNoSize | SwpShowWindow));
         }
 
         public WindowHandlingEnum WindowHandling { get; set; }
@@ -100,23 +110,22 @@ namespace Talrotro.FunctionBuilder.Example
         /// </summary>
         public void SwitchTarget(string target)
         {
-            if (_builderWindow != null)
-            {
-                _builderWindow.Content = null;
-                _builderWindow.Close();
-            }
             _target = _cells.Children.OfType<TextBox>().First(t => t.Name == target.Replace("$", ""));
             var spreadsheet = (Spreadsheet)_container.Resolve<IExternalValueService>();
             _cells.Children.OfType<TextBox>().ToList().ForEach(t => spreadsheet.Cells[t.Name] = t.Text);
+            Title = "Example host - " + _target.Name;
+            _eventAggregator.GetEvent<HostTitleChangedEvent>().Publish(null);
 
             IsClosed = false;
-            _builderWindow = new Window { Owner = this, Title = "Function builder", SizeToContent = SizeToContent.Height, Width = 910 };
-            _builderWindow.Closed += (s, e) => { _windowManager?.Deactivate(); _dragManager?.Dispose(); _widthManager?.Dispose(); };
-            _builderWindow.Content = _panel;
+            _builderWindow.Owner = this;
             _builderWindow.Show();
             var formula = _target.Text.StartsWith("=") ? _container.Resolve<IExpressionParser>().Parse(_target.Text) : null;
             var viewModel = _container.Resolve<FunctionBuilderViewModel>();
-            if (formula != null) viewModel.Initialize(formula); else viewModel.Initialize();
+            // After the builder's views have loaded and subscribed their events.
+            Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
+            {
+                if (formula != null) viewModel.Initialize(formula); else viewModel.Initialize();
+            }));
         }
 
         private void AddCell(string name, string text)
@@ -135,7 +144,7 @@ namespace Talrotro.FunctionBuilder.Example
         [STAThread]
         public static void Main()
         {
-            new Application().Run(new ExampleHost());
+            new Application { ShutdownMode = ShutdownMode.OnMainWindowClose }.Run(new ExampleHost());
         }
     }
 }

@@ -38,12 +38,13 @@ namespace Talrotro.FunctionBuilder.UI.Hintage
         #endregion
 
         /// <summary>
-        /// Does nothing when no function token is present. The first rule to match wins: text
-        /// block, then known parameter, then optional parameter, then function ID.
+        /// Does nothing when neither a function token nor a text block is present. The first rule
+        /// to match wins: text block, then known parameter, then optional parameter, then function ID.
         /// </summary>
         public void GenerateHint(IFunctionBuilderViewModelContext context)
         {
-            if (context.FunctionToken != null)
+            // A text block stands beside the functions, so it has no function token.
+            if (context.FunctionToken != null || context.SelectedToken is IFbTextBlockTokenViewModel)
             {
                 string customTokenProcessorName = null;
 

@@ -90,7 +90,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
             { A.ContextMenu, M.Any, F.ContextMenu },
             { A.InsertToken, M.Any, F.InsertToken },
             { A.AppendToken, M.Any, F.AppendToken },
-            { A.Delete, M.Any, F.Delete },
+            // Delete leaves a token selected; editing it keeps a token in edit, as FinalProcessing requires.
+            { A.Delete, M.Any, F.Delete, F.EditTokenValue },
             { A.EditOptionalParameter, M.Any, F.EditOptionalParameter },
             { A.SelectUniverseFunction, M.Any, F.SelectUniverseFunction },
             { A.ToggleQuote, M.Any, F.ToggleQuote },

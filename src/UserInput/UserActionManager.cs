@@ -315,6 +315,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
 
         private void RequestExternalValues(UserActionContext context)
         {
+            ExternalValueManager.RequestExternalValues(context);
         }
 
         private void HandleExternalValueManagerResults(IEnumerable<ExternalValue> externalValues)

@@ -18,8 +18,11 @@ using Talrotro.FunctionBuilder.UI.Behaviors.Adorner;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.View.Adorners;
+using Talrotro.FunctionBuilder.UI.View.Splashes;
 using Talrotro.FunctionBuilder.UI.ViewModel;
 using Talrotro.FunctionBuilder.UI.ViewModel.Menu;
+using Talrotro.FunctionBuilder.UI.ViewModel.Splashes;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.View
 {
@@ -184,6 +187,9 @@ namespace Talrotro.FunctionBuilder.UI.View
 
                     // Sync view layer property with viewmodel property
                     BindingOperations.SetBinding(this, IsAdornerVisibleProperty, new Binding("IsAdornerVisible"));
+
+                    // The view model hands the loaded view to Host.StartWindowManagement.
+                    GetVm().EventAggregator.GetEvent<UiIsLoadedEvent>().Publish(this);
                 }
 
             };
@@ -317,6 +323,20 @@ namespace Talrotro.FunctionBuilder.UI.View
             {
                 return;
             }
+
+            // The welcome hints float over the builder until clicked; the click sends the hide
+            // request through the splash's view model.
+            DestroySplash();
+            var splashViewModel = vm.Container.Resolve<SplashViewModel>();
+            splashViewModel.Splash = SplashEnum.Startup;
+            var tokenSplash = new TokenSplash
+            {
+                DataContext = splashViewModel,
+                Inlines = GetSplashInlines(),
+                TailPosition = TokenSplash.TailPositionEnum.None
+            };
+            _frameworkElementAdorner = new FrameworkElementAdorner(tokenSplash, MainGrid) { RelativePositioning = RelativePositioningEnum.Center };
+            _frameworkElementAdorner.Show(true);
         }
 
         /// <summary>

@@ -1016,6 +1016,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 				// shown at most once for each preferences file.
 				PreferencesService.Preferences.ShowSplash = false;
 				PreferencesService.WritePreferences();
+				EventAggregator.GetEvent<EnumeratedSplashEvent>().Publish(new EnumeratedSplashEventData(SplashEnum.Startup, true));
 			}
 
 			// Hints are turned off when the host is Word.

@@ -117,6 +117,15 @@ namespace Talrotro.FunctionBuilder.UI.WIndowManagement
                     Delay = new TimeSpan(0, 0, 0, 0, 100)
                 };
             }
+            if (_windowSizeStableTimedAction == null)
+            {
+                _windowSizeStableTimedAction = new TimedAction<Object>
+                {
+                    Action = o => EventAggregator.GetEvent<WindowSizeStableEvent>().Publish(null),
+                    ActionDispatcher = Dispatcher.CurrentDispatcher,
+                    Delay = new TimeSpan(0, 0, 0, 0, WindowSizeStableDelayInMs)
+                };
+            }
 
             // One-shot timer; it stops itself on first tick so it fires once.
             new DispatcherTimer(new TimeSpan(0, 0, 0, 0, WindowSizeStableDelayInMs),
@@ -372,6 +381,8 @@ namespace Talrotro.FunctionBuilder.UI.WIndowManagement
             // border.
             int newWindowHeight = ((int)Math.Ceiling((height / _dpiTransform.ScaleY))) + borderHeight;
             ResizeTopWindowTo(wr.Width, newWindowHeight);
+            // The size counts as stable once no resize has followed for the delay.
+            _windowSizeStableTimedAction?.DoTimedAction(null);
             if (!_havePositionedAndShownWindow)
             {
                 _havePositionedAndShownWindow = true;

@@ -10,8 +10,9 @@ using Talrotro.FunctionBuilder.Metadata.Interfaces;
 namespace Talrotro.FunctionBuilder.DataServer
 {
     /// <summary>
-    /// Resolves a value through the tables: a cell reference to its cell's value, a range name to
-    /// the value of the cell it refers to, a quoted (literal) value to itself; anything else to null.
+    /// Resolves a value through the tables: a literal (unquoted) cell reference to its cell's value, a
+    /// literal range name to the value of the cell it refers to, a quoted value to itself; anything
+    /// else to null.
     /// The named ranges are also the literal values the lists offer.
     /// </summary>
     public class Spreadsheet : IExternalValueService, ILiteralValueConcurrentDictionary
@@ -38,7 +39,7 @@ namespace Talrotro.FunctionBuilder.DataServer
                 UniqueIdentifier = ev.UniqueIdentifier,
                 TextValue = ev.TextValue,
                 IsValueLiteral = ev.IsValueLiteral,
-                ResolvedValue = ev.IsValueLiteral ? ev.TextValue : ReadCell(this[ev.TextValue?.Trim()] ?? ev.TextValue)
+                ResolvedValue = ev.IsValueLiteral ? ReadCell(this[ev.TextValue?.Trim()] ?? ev.TextValue) : ev.TextValue
             }).ToList();
             return Task.FromResult<IEnumerable<ExternalValue>>(results);
         }

@@ -279,6 +279,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                 {
                     switch (field.BqlFieldDataType)
                     {
+                        case Common.Enumerations.BqlFieldDataTypeEnum.BINARY:
                         case Common.Enumerations.BqlFieldDataTypeEnum.Boolean:
                             var found = bool.TryParse(fieldValue, out bool fieldIsBool);
                             // "yes" and "no" are accepted alongside what bool.TryParse takes
@@ -290,6 +291,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                             }
                             break;
 
+                        case Common.Enumerations.BqlFieldDataTypeEnum.DATE:
                         case Common.Enumerations.BqlFieldDataTypeEnum.Date:
                             if (!DateStringValidator.ValidateAbsoluteDateString(fieldValue))
                             {
@@ -304,6 +306,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                             }
                             break;
 
+                        case Common.Enumerations.BqlFieldDataTypeEnum.NUMERIC:
                         case Common.Enumerations.BqlFieldDataTypeEnum.Number:
                             // This uses the current culture, so the accepted decimal separator
                             // depends on the user's locale, unlike the en-US rule for dates.

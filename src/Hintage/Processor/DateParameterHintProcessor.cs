@@ -28,8 +28,7 @@ namespace Talrotro.FunctionBuilder.UI.Hintage.Processor
                 }
                 if (context.EditToken != null)
                 {
-                    // The value token comes from the edit token's parent, unlike the fields and
-                    // securities processors, which use the selected token.
+                    // The value token comes from the edit token's parent.
                     var vtok = context.EditToken.Parent as IFbParameterValueTokenViewModel;
                     if (vtok != null)
                     {

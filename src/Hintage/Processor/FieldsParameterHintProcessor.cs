@@ -13,7 +13,8 @@ namespace Talrotro.FunctionBuilder.UI.Hintage.Processor
         public void UpdateContext(IFunctionBuilderViewModelContext context)
         {
             this.LogAndDebugWrite("FieldsParameterHintProcessor");
-            var vtok = context.SelectedToken as IFbParameterValueTokenViewModel;
+            // A single-value parameter is selected itself while its value is edited.
+            var vtok = context.SelectedToken as IFbParameterValueTokenViewModel ?? context.EditToken?.Parent as IFbParameterValueTokenViewModel;
             var pidtok = context.SelectedToken as IFbParameterTokenViewModel;
             if (vtok != null)
             {

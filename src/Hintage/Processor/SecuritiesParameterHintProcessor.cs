@@ -13,7 +13,8 @@ namespace Talrotro.FunctionBuilder.UI.Hintage.Processor
         public void UpdateContext(IFunctionBuilderViewModelContext context)
         {
             this.LogAndDebugWrite("SecuritiesParameterHintProcessor");
-            var vtok = context.SelectedToken as IFbParameterValueTokenViewModel;
+            // A single-value parameter is selected itself while its value is edited.
+            var vtok = context.SelectedToken as IFbParameterValueTokenViewModel ?? context.EditToken?.Parent as IFbParameterValueTokenViewModel;
             // Accepts either a selected parameter token or a selected value token, whose parent is
             // then used.
             var parameterToken = context.SelectedToken as IFbParameterTokenViewModel;

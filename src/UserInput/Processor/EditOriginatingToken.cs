@@ -21,17 +21,19 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
         {
             LogAndDebugWrite("EditOriginatingToken");
 
-            if (context.OriginatingToken is IFbParameterIdToken parameterIdToken)
+            // The text of a value stands for the nearest selectable token above it.
+            var originatingToken = context.OriginatingToken.SeekUp<IFbToken>(t => t.IsSelectable || t is IFbParameterIdToken);
+            if (originatingToken is IFbParameterIdToken parameterIdToken)
             {
                 context.DoSelectToken(parameterIdToken.Parameter);
             }
-            else if (context.OriginatingToken is IFbParameterToken parameterToken && !string.IsNullOrWhiteSpace(parameterToken.ParameterId) && !parameterToken.IsMandatory && parameterToken.Values.Any())
+            else if (originatingToken is IFbParameterToken parameterToken && !string.IsNullOrWhiteSpace(parameterToken.ParameterId) && !parameterToken.IsMandatory && parameterToken.Values.Any())
             {
                 context.DoSelectToken(parameterToken.Values.First());
             }
-            else if (context.OriginatingToken.IsSelectable)
+            else if (originatingToken != null)
             {
-                context.DoSelectToken(context.OriginatingToken);
+                context.DoSelectToken(originatingToken);
             }
 
             EditTokenValue.UpdateContext(context);

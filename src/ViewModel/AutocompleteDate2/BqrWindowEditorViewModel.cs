@@ -213,7 +213,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
             {
                 Selection = new KeyDescriptionTuple()
                 {
-                    Action = KeyDescriptionActionEnum.None,
+                    Action = KeyDescriptionActionEnum.UseKey,
                     Key = AutocompleteText
                 }
             };

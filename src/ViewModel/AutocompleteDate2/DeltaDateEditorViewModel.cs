@@ -62,6 +62,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
 
                 _deltaType = value;
                 OnPropertyChanged("DeltaType");
+                DateOrTimeTextUpdated();
             }
         }
 

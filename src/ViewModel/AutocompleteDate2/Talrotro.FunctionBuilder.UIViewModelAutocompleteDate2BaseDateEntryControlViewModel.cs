@@ -293,7 +293,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
             {
                 Selection = new KeyDescriptionTuple
                 {
-                    Action = KeyDescriptionActionEnum.Normal,
+                    Action = KeyDescriptionActionEnum.UseKey,
                     Key = TextResult
                 }
             };

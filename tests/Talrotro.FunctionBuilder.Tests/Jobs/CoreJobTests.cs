@@ -1,21 +1,140 @@
 using System.Linq;
+using System.Reflection;
+using Microsoft.Practices.Prism.Events;
+using Talrotro.FunctionBuilder.Model.DataModel;
+using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
+using Talrotro.FunctionBuilder.UI.Events;
+using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.Interfaces;
+using Talrotro.FunctionBuilder.UI.UserInput;
+using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
+using Talrotro.FunctionBuilder.UI.ViewModel;
 using Xunit;
 
 namespace Talrotro.FunctionBuilder.Tests.Jobs
 {
+    /// <summary>
+    /// Open on a cell, pick a function, write the formula back or cancel (jobs 1, 2, 16, 17).
+    /// </summary>
     public class CoreJobTests
     {
+        private static readonly MethodInfo UpdateUserActionContext =
+            typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance);
+
         [Fact]
-        public void TypingAFunctionNameAndTabCreatesItsParameters()
+        public void OpeningOnACellParsesItsFormulaIntoTokens()
+        {
+            var bdh = new Session("=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")");
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", bdh.Formula);
+
+            var bdp = new Session("=BDP(A1,\"PX_LAST\")");
+            Assert.Equal("=BDP(A1, \"PX_LAST\")", bdp.Formula);
+            Assert.True(bdp.Hierarchy.GetFirstFbFunctionToken().Parameters.First().Values.Single().IsValueLiteral);
+        }
+
+        [Fact]
+        public void TypingNarrowsTheListDownMovesAndTabPicksTheFunction()
         {
             var session = new Session();
+            session.Act(UserActionEnum.TextChanged, "B");
+            // The function list the Initialize step opens needs a host object; open the typed name's list as it would.
+            session.Context.AutocompleteActions.Add(new AutocompleteViewModelAction { Action = AutocompleteViewModelActionEnum.EditContextChanged, Token = session.Context.EditToken });
+            session.Resolve<IAutocomplete>().DoAutocompleteActions(session.Context);
+            Assert.Contains("BQL", Lookup(session));
+
             session.Act(UserActionEnum.TextChanged, "BD");
-            var matches = session.Resolve<IAutocomplete>();
+            Assert.Equal(new[] { "BDH", "BDP", "BDS" }, Lookup(session));
+            session.Act(UserActionEnum.Down);
+            session.Act(UserActionEnum.Tab);
+
+            Assert.Equal("=BDP(\"\", \"\")", session.Formula);
+            Assert.Equal("Security", session.Hierarchy.GetIsEditFbToken().SeekUp<IFbParameterToken>().ParameterId);
+        }
+
+        [Theory]
+        [InlineData("ZZZ")]
+        [InlineData("")]
+        public void AnUnknownOrEmptyFunctionIdIsRefusedWithABeep(string text)
+        {
+            var session = new Session();
+            int beeps = 0;
+            session.Resolve<IEventAggregator>().GetEvent<SoundEvent>().Subscribe(e => beeps++);
+            session.Act(UserActionEnum.TextChanged, text);
+
+            session.Act(UserActionEnum.Tab);
+            Assert.Equal(1, beeps);
+            Assert.Equal("=" + text + "()", session.Formula);
+            Assert.IsAssignableFrom<IFbFunctionIdToken>(session.Hierarchy.GetIsEditFbToken());
+
+            Assert.Empty(session.Act(UserActionEnum.Enter).ViewModelActions);
+        }
+
+        [Fact]
+        public void OkSavesTheFormulaAndClosesOnceTheFunctionIsComplete()
+        {
+            var session = new Session();
             session.Act(UserActionEnum.TextChanged, "BDP");
             session.Act(UserActionEnum.Tab);
-            System.Console.WriteLine("FORMULA " + session.Formula + " mode " + session.Context.UserInputMode);
+            Assert.Empty(PressWithOkButtonState(session, UserActionEnum.Ok).ViewModelActions);
+
+            session.Act(UserActionEnum.TextChanged, "IBM US Equity");
+            session.Act(UserActionEnum.Tab);
+            session.Act(UserActionEnum.TextChanged, "PX_LAST");
+            var context = PressWithOkButtonState(session, UserActionEnum.Ok);
+
+            Assert.Equal(new[] { ViewModelActionEnum.SaveFunctionToTarget, ViewModelActionEnum.Exit }, context.ViewModelActions.Select(a => a.Action).ToArray());
+            Assert.Equal("=BDP(\"IBM US Equity\", \"PX_LAST\")", session.Resolve<IExpressionFormatter>().FormatAsExcelExpression(context.TokenHierarchy));
+        }
+
+        [Fact]
+        public void EscapeUndoesTheEditThenAbandonsAndExitsAsCancelDoes()
+        {
+            var abandonAndExit = new[] { ViewModelActionEnum.AbandonEditToTarget, ViewModelActionEnum.Exit };
+            var session = new Session();
+            session.Act(UserActionEnum.TextChanged, "BDP");
+            session.Act(UserActionEnum.Tab);
+            session.Act(UserActionEnum.TextChanged, "IBM");
+
+            Assert.Empty(session.Act(UserActionEnum.Escape).ViewModelActions);
+            Assert.Equal("=BDP(\"\", \"\")", session.Formula);
+            Assert.Equal("Security", session.Hierarchy.GetIsEditFbToken().SeekUp<IFbParameterToken>().ParameterId);
+            Assert.Equal(abandonAndExit, session.Act(UserActionEnum.Escape).ViewModelActions.Select(a => a.Action).ToArray());
+
+            session = new Session();
+            Assert.Equal(abandonAndExit, session.Act(UserActionEnum.Escape).ViewModelActions.Select(a => a.Action).ToArray());
+
+            session = new Session();
+            session.Act(UserActionEnum.TextChanged, "BDP");
+            session.Act(UserActionEnum.Tab);
+            session.Act(UserActionEnum.TextChanged, "IBM");
+            Assert.Equal(abandonAndExit, session.Act(UserActionEnum.Exit).ViewModelActions.Select(a => a.Action).ToArray());
+        }
+
+        /// <summary>
+        /// The list's keys once its lookup is in. Under Mono the lookup can't come back through
+        /// Dispatcher.Invoke (not implemented), so it is handed over as AwaitAsyncUpdate hands it.
+        /// </summary>
+        private static string[] Lookup(Session session)
+        {
+            var list = (AutocompleteListViewModel)((AutocompleteControllerViewModel)session.Resolve<IAutocomplete>()).AutocompleteDisplay;
+            var helper = session.Resolve<ModelMetadataHelper>();
+            list.ProcessUpdate(helper.EndGetDisplayValues(helper.BeginGetDisplayValuesFunc(session.Context.EditToken)()));
+            return list.GetCurrentMatches().OfType<KeyDescriptionTupleViewModel>().Select(m => m.Key).ToArray();
+        }
+
+        /// <summary>
+        /// An action with the OK button's state, which the view model takes from the last context
+        /// and the manager copies into the next one (Session leaves it false).
+        /// </summary>
+        private static UserActionContext PressWithOkButtonState(Session session, UserActionEnum action)
+        {
+            var autocompleteContext = new AutocompleteContext();
+            session.Resolve<IAutocomplete>().SetPropertiesInAutocompleteContext(autocompleteContext);
+            var context = session.Resolve<IUserActionAnalyzer>().CreateUserActionContext(session.Hierarchy, new UserActionData { UserAction = action }, null, autocompleteContext, false);
+            context.IsSaveEnabled = session.Context.IsSaveEnabled;
+            UpdateUserActionContext.Invoke(session.Resolve<UserActionManager>(), new object[] { context });
+            return context;
         }
     }
 }

@@ -50,13 +50,18 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
 
         public UserActionContext Act(UserActionEnum action, string text = null)
         {
+            return Act(new UserActionData { UserAction = action, Text = text });
+        }
+
+        public UserActionContext Act(UserActionData userActionData)
+        {
             var autocomplete = Resolve<IAutocomplete>();
             var autocompleteContext = new AutocompleteContext();
             autocomplete.SetPropertiesInAutocompleteContext(autocompleteContext);
-            Context = Resolve<IUserActionAnalyzer>().CreateUserActionContext(Hierarchy, new UserActionData { UserAction = action, Text = text }, null, autocompleteContext, false);
-            if (text != null && Context.EditToken is IFbTextToken textToken)
+            Context = Resolve<IUserActionAnalyzer>().CreateUserActionContext(Hierarchy, userActionData, null, autocompleteContext, false);
+            if (userActionData.Text != null && Context.EditToken is IFbTextToken textToken)
             {
-                textToken.Text = text;
+                textToken.Text = userActionData.Text;
             }
             UpdateUserActionContext.Invoke(Resolve<UserActionManager>(), new object[] { Context });
             autocomplete.DoAutocompleteActions(Context);

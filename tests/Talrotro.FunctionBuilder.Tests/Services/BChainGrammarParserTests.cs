@@ -80,11 +80,15 @@ namespace Talrotro.FunctionBuilder.Tests.Services
             Assert.Equal("price", Text(At(11).AssociatedFieldTerminalNode));
             Assert.Equal(PredicateElementTokenTypeEnum.LogicalOperator, At(15).PredicateElementTokenType);
 
-            // Between elements the caret is on none.
+            // Past the last element the caret is on none, where the next element goes.
             var end = At(16);
-            Assert.Equal(PredicateElementTokenTypeEnum.Unknown, end.PredicateElementTokenType);
+            Assert.Equal(PredicateElementTokenTypeEnum.Field, end.PredicateElementTokenType);
             Assert.Null(end.TerminalNode);
             Assert.Equal("and", Text(end.TerminalNodeLeftOfCaret));
+            var value = Parse("price >= ").GetPredicateElementTokenContext(9);
+            Assert.Equal(PredicateElementTokenTypeEnum.FieldValue, value.PredicateElementTokenType);
+            Assert.Equal("price", Text(value.AssociatedFieldTerminalNode));
+            Assert.Equal(PredicateElementTokenTypeEnum.Unknown, Parse("price  >= 1").GetPredicateElementTokenContext(6).PredicateElementTokenType);
             Assert.Null(Parse("").GetPredicateElementTokenContext(0).TerminalNodeLeftOfCaret);
 
             // Cell references: as a value, or as the whole predicate.

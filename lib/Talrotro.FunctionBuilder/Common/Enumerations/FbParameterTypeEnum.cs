@@ -7,17 +7,21 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
         Comma,
         Function,
         Mandatory,
-        Modify,
-        Normal,
         Optional,
         Override,
         Positional,
         Required,
         Standard,
-        Static,
         Unassigned,
-        Unspecified,
         UserDefinedVariable,
-        VariableName
+        VariableName,
+
+        // The id list of an optional parameter offers the function's optional parameters (Comma), the
+        // overrides (Positional) or both (Unassigned). Its menu picks the list by these names, and a
+        // blanked id is Unspecified, which offers both again.
+        Modify = Comma,
+        Static = Positional,
+        Normal = Unassigned,
+        Unspecified = Unassigned
     }
 }

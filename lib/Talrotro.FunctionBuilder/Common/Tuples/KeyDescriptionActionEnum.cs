@@ -13,7 +13,6 @@ namespace Talrotro.FunctionBuilder.Common.Tuples
         GetToday,
         GetYesterday,
         InsertText,
-        Normal,
         OpenCalendaOrPeriodHelp,
         OpenRelativeToEndDateHelp,
         OpenRelativeToStartDateHelp,
@@ -21,10 +20,12 @@ namespace Talrotro.FunctionBuilder.Common.Tuples
         OpenTypeAHelp,
         PickDateFromCalendar,
         ShowBqrWindow,
-        TripleQuoteEditor,
         UseKey,
         UseKeyAndOverrideAction,
         AutocompleteText,
-        StateMoveNext
+        StateMoveNext,
+
+        // The list's literal value editor item is made as AcLiteralValueEditor and looked for as TripleQuoteEditor.
+        TripleQuoteEditor = AcLiteralValueEditor
     }
 }

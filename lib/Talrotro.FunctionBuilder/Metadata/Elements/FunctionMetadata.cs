@@ -104,8 +104,9 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
 
         public void GetOptionalParameterDisplayValues(List<KeyDescriptionTuple> displayValues, FunctionData functionData, FunctionFlavorEnum? functionFlavor, IFunctionMetadataCustomFilter functionMetadataCustomFilter)
         {
-            // A parameter already in the function is offered again only while its own id is edited.
-            displayValues.AddRange(Parameters
+            // A parameter already in the function is offered again only while its own id is edited;
+            // the ids are matched with the text typed as the id.
+            displayValues.AddRange(KeyDescriptionTuple.GetMatchingTuplesWithKeyStartPreference(Parameters
                 .Where(p => !p.IsMandatory && (p == functionData.CurrentParameter || !functionData.Parameters.ContainsKey(p)))
                 .Where(p => functionFlavor == null || p.FunctionFlavorVisibility == null || p.FunctionFlavorVisibility.Contains(functionFlavor.Value))
                 .Where(p => functionMetadataCustomFilter == null || functionMetadataCustomFilter.IsVisible(p, functionData))
@@ -116,7 +117,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
                     Description = p.LongDescription,
                     BbHelpId = p.BbHelpId,
                     Action = KeyDescriptionActionEnum.UseKey
-                }));
+                }).ToList(), functionData.CurrentParameterValue));
         }
 
         /// <summary>

@@ -136,8 +136,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             {
                 Key = v.Key,
                 Description = v.Description,
-                Action = v.Action,
-                IsNotFilterable = v.Action != KeyDescriptionActionEnum.UseKey
+                Action = v.Action
             }).ToList();
             return GenericAsyncResult<IEnumerable<KeyDescriptionTuple>>.CreateImmediateResult(null, values);
         }

@@ -1,10 +1,11 @@
 namespace Talrotro.FunctionBuilder.Model.Enumerations
 {
+    // In this order: the autocomplete list indexes its universe function choices by the value.
     public enum FbUniverseFunctionEnum
     {
-        Bonds,
-        Members,
         None,
+        Members,
+        Bonds,
         Options
     }
 }

@@ -32,6 +32,8 @@ namespace Talrotro.FunctionBuilder.Services.BChain
 
         private List<ErrorNodeImpl> _errors = new List<ErrorNodeImpl>();
         private int _unbalancedParentheses;
+        private PredicateElementTokenTypeEnum _expectedNext;
+        private RelevantNode _pendingField;
 
         public List<RelevantNode> RelevantTerminals { get; private set; } = new List<RelevantNode>();
 
@@ -128,6 +130,8 @@ namespace Talrotro.FunctionBuilder.Services.BChain
 
             RelevantTerminals = terminals;
             _errors = errors;
+            _expectedNext = expected;
+            _pendingField = expected == PredicateElementTokenTypeEnum.RelationalOperator || expected == PredicateElementTokenTypeEnum.FieldValue ? field : null;
             _unbalancedParentheses = depth > 0 ? depth : -strayCloses;
         }
 
@@ -143,7 +147,9 @@ namespace Talrotro.FunctionBuilder.Services.BChain
 
         /// <summary>
         /// The context at a caret: the terminal the caret is in or just after (or else the one that
-        /// starts at it), and the nearest terminal starting left of the caret.
+        /// starts at it), and the nearest terminal starting left of the caret. Past the last terminal
+        /// the caret is where the next element goes, so the context has the part expected there (and
+        /// the field of its term), with no terminal.
         /// </summary>
         public PredicateElementTokenContext GetPredicateElementTokenContext(int caretIndex)
         {
@@ -151,7 +157,13 @@ namespace Talrotro.FunctionBuilder.Services.BChain
             var node = left != null && caretIndex <= left.Symbol.StopIndex + 1
                 ? left
                 : RelevantTerminals.FirstOrDefault(n => n.Symbol.StartIndex == caretIndex);
-            return CreateContext(node, left);
+            var context = CreateContext(node, left);
+            if (node == null && left != null && left == RelevantTerminals.Last())
+            {
+                context.PredicateElementTokenType = _expectedNext;
+                context.AssociatedFieldTerminalNode = _pendingField;
+            }
+            return context;
         }
 
         public PredicateElementTokenContext GetPredicateElementTokenContext(RelevantNode relevantNode)

@@ -38,7 +38,7 @@ namespace Talrotro.FunctionBuilder.Services.FunctionDataResolver
             var requests = references
                 .Where(v => !_cache.ContainsKey(v.StringValue.Trim()))
                 .GroupBy(v => v.StringValue.Trim(), StringComparer.OrdinalIgnoreCase)
-                .Select(g => new ExternalValue { UniqueIdentifier = g.First().UniqueIdentifier, TextValue = g.Key })
+                .Select(g => new ExternalValue { UniqueIdentifier = g.First().UniqueIdentifier, TextValue = g.Key, IsValueLiteral = true })
                 .ToList();
             if (requests.Any())
             {

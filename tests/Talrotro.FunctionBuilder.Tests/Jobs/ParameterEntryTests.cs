@@ -1,0 +1,164 @@
+using System.Linq;
+using Talrotro.FunctionBuilder.Model.DataModel;
+using Talrotro.FunctionBuilder.UI.Enumerations;
+using Xunit;
+
+namespace Talrotro.FunctionBuilder.Tests.Jobs
+{
+    /// <summary>
+    /// Entering parameter values and moving between tokens (job 3). Under Mono the field list can't
+    /// take Tab (it reads the host's HostingApp), so Fields values are left with Ctrl+Right.
+    /// </summary>
+    public class ParameterEntryTests
+    {
+        private const string Bdh = "=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")";
+
+        private static IFbParameterToken Parameter(Session s, string id) =>
+            s.Hierarchy.GetTokensOfType<IFbParameterToken>().First(p => p.ParameterId == id);
+
+        private static IFbToken TextOf(Session s, string id) => Parameter(s, id).Values.First().ValueParts.First();
+
+        /// <summary>A click or key on a token's element: the token's view model is the originating (marked) token.</summary>
+        private static void On(Session s, IFbToken token, UserActionEnum action, string text = null)
+        {
+            s.Hierarchy.UnmarkAll();
+            token.IsMarked = true;
+            s.Act(action, text);
+            s.Hierarchy.UnmarkAll();
+        }
+
+        private static string EditText(Session s) => s.Hierarchy.GetIsEditFbToken()?.Text;
+
+        [Fact]
+        public void TypedValuesAndMovesBetweenTokensMakeTheFormula()
+        {
+            var s = new Session();
+            s.Act(UserActionEnum.TextChanged, "BDH");
+            s.Act(UserActionEnum.Tab);
+            s.Act(UserActionEnum.TextChanged, "IBM US Equity");
+            s.Act(UserActionEnum.Tab);
+            s.Act(UserActionEnum.TextChanged, "PX_LAST");
+            s.Act(UserActionEnum.CtrlRight);
+            s.Act(UserActionEnum.TextChanged, "PX_OPEN");
+            s.Act(UserActionEnum.CtrlRight);
+            // Ctrl+Right on the new empty field leaves Fields; the empty value is dropped.
+            s.Act(UserActionEnum.CtrlRight);
+            s.Act(UserActionEnum.TextChanged, "A1");
+            s.Act(UserActionEnum.Tab);
+            s.Act(UserActionEnum.TextChanged, "12/31/2020");
+
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST, PX_OPEN\", A1, \"12/31/2020\")", s.Formula);
+            Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, Parameter(s, "Fields").Values.Select(v => v.GetStringValue()));
+            Assert.Same(TextOf(s, "EndDate"), s.Hierarchy.GetIsEditFbToken());
+        }
+
+        [Theory]
+        [InlineData(UserActionEnum.Tab, "12/31/2020")]
+        [InlineData(UserActionEnum.ShiftTab, "PX_LAST")]
+        [InlineData(UserActionEnum.CtrlRight, "12/31/2020")]
+        [InlineData(UserActionEnum.CtrlLeft, "PX_LAST")]
+        [InlineData(UserActionEnum.Home, "BDH")]
+        [InlineData(UserActionEnum.End, "12/31/2020")]
+        public void EachMoveKeyEditsItsNeighbour(UserActionEnum key, string edited)
+        {
+            var s = new Session(Bdh);
+            On(s, TextOf(s, "StartDate"), UserActionEnum.Click);
+            s.Act(UserActionEnum.TextChanged, "A1");
+
+            s.Act(key);
+            Assert.Equal(edited, EditText(s));
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", A1, \"12/31/2020\")", s.Formula);
+        }
+
+        [Fact]
+        public void ClickingDoubleClickingOrTypingOnATokenEditsThatToken()
+        {
+            var s = new Session(Bdh);
+            // The text of a single value is not selectable: the click stands for its parameter.
+            On(s, TextOf(s, "StartDate"), UserActionEnum.Click);
+            Assert.Equal("1/1/2020", EditText(s));
+
+            On(s, TextOf(s, "Fields"), UserActionEnum.DoubleClick);
+            Assert.Equal("PX_LAST", EditText(s));
+
+            // Typing on the selected token: the manager writes the typed text into the token in edit.
+            On(s, Parameter(s, "Security"), UserActionEnum.Click);
+            On(s, Parameter(s, "Security"), UserActionEnum.TypeOnToken, "M");
+            Assert.Equal("=BDH(\"M\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
+            Assert.Same(TextOf(s, "Security"), s.Hierarchy.GetIsEditFbToken());
+        }
+
+        [Fact]
+        public void ValuesOfANestedFunctionAreEditedInPlace()
+        {
+            var s = new Session("=BDP(BDP(\"IBM US Equity\",\"ID_ISIN\"),\"PX_LAST\")");
+            var inner = s.Hierarchy.GetTokensOfType<IFbFunctionToken>().Last();
+            On(s, inner.Parameters.First().Values.First().ValueParts.First(), UserActionEnum.Click);
+            s.Act(UserActionEnum.TextChanged, "A1");
+            s.Act(UserActionEnum.Tab);
+
+            Assert.Equal("=BDP(BDP(A1, \"ID_ISIN\"), \"PX_LAST\")", s.Formula);
+            Assert.Same(inner.Parameters.Last(), s.Hierarchy.GetIsEditFbToken().SeekUp<IFbParameterToken>());
+        }
+
+        [Fact]
+        public void TabPastTheLastParameterOffersAnOptionalOneThenTextAfterTheFunction()
+        {
+            var s = new Session(Bdh);
+            On(s, TextOf(s, "EndDate"), UserActionEnum.Click);
+            s.Act(UserActionEnum.TextChanged, "B2");
+
+            s.Act(UserActionEnum.Tab);
+            var idToken = Assert.IsAssignableFrom<IFbParameterIdToken>(s.Hierarchy.GetIsEditFbToken());
+            Assert.False(idToken.Parameter.IsMandatory);
+            Assert.Equal(UserInputModeEnum.EditOptionalParameterId, s.Act(UserActionEnum.Tab).UserInputMode);
+            Assert.IsAssignableFrom<IFbTextBlockToken>(s.Hierarchy.GetIsEditFbToken());
+            Assert.Same(s.Hierarchy.Last(), s.Hierarchy.GetIsEditFbToken());
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", B2)", s.Formula);
+        }
+
+        [Fact]
+        public void ShiftTabBeforeTheFirstParameterEditsTheFunctionIdThenTextBeforeIt()
+        {
+            var s = new Session(Bdh);
+            On(s, TextOf(s, "Security"), UserActionEnum.Click);
+
+            s.Act(UserActionEnum.ShiftTab);
+            Assert.IsAssignableFrom<IFbFunctionIdToken>(s.Hierarchy.GetIsEditFbToken());
+            s.Act(UserActionEnum.ShiftTab);
+            Assert.Same(s.Hierarchy.First(), s.Hierarchy.GetIsEditFbToken());
+            s.Act(UserActionEnum.TextChanged, "Price: ");
+            Assert.Equal("=Price: BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
+        }
+
+        [Fact]
+        public void AnEmptyValueLeftBehindStaysInASingleValueParameterAndLeavesAMultiValueOne()
+        {
+            var s = new Session(Bdh);
+            On(s, TextOf(s, "Security"), UserActionEnum.Click);
+            s.Act(UserActionEnum.TextChanged, "");
+            s.Act(UserActionEnum.CtrlRight);
+            s.Act(UserActionEnum.CtrlRight);
+            s.Act(UserActionEnum.CtrlRight);
+
+            Assert.Equal("=BDH(\"\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
+            Assert.Single(Parameter(s, "Fields").Values);
+            Assert.Equal("1/1/2020", EditText(s));
+        }
+
+        [Theory]
+        [InlineData("Security", "B1:B3", "=BDH(B1:B3, \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")")]
+        [InlineData("Fields", "Sheet2!C1:C4", "=BDH(\"IBM US Equity\", Sheet2!C1:C4, \"1/1/2020\", \"12/31/2020\")")]
+        [InlineData("StartDate", "A$1", "=BDH(\"IBM US Equity\", \"PX_LAST\", A$1, \"12/31/2020\")")]
+        [InlineData("StartDate", "Q1 2020", "=BDH(\"IBM US Equity\", \"PX_LAST\", \"Q1 2020\", \"12/31/2020\")")]
+        public void AReferenceOrRangeTypedAsAValueIsWrittenUnquoted(string parameterId, string text, string formula)
+        {
+            var s = new Session(Bdh);
+            On(s, TextOf(s, parameterId), UserActionEnum.Click);
+            s.Act(UserActionEnum.TextChanged, text);
+            s.Act(UserActionEnum.CtrlRight);
+
+            Assert.Equal(formula, s.Formula);
+        }
+    }
+}
