@@ -31,6 +31,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var bdp = new Session("=BDP(A1,\"PX_LAST\")");
             Assert.Equal("=BDP(A1, \"PX_LAST\")", bdp.Formula);
             Assert.True(bdp.Hierarchy.GetFirstFbFunctionToken().Parameters.First().Values.Single().IsValueLiteral);
+
+            var fieldsAndOverride = new Session("=BDH(\"IBM US Equity\",\"PX_LAST,PX_OPEN\",\"1/1/2020\",\"12/31/2020\",\"Per=W\",\"EQY_FUND_CRNCY=EUR\")");
+            Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, fieldsAndOverride.Hierarchy.GetFirstFbFunctionToken().Parameters.ElementAt(1).Values.Select(v => v.GetStringValue()));
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST, PX_OPEN\", \"1/1/2020\", \"12/31/2020\", \"Per=W\", \"EQY_FUND_CRNCY=EUR\")", fieldsAndOverride.Formula);
         }
 
         [Fact]

@@ -22,18 +22,12 @@ using HelpProcessor = Talrotro.FunctionBuilder.UI.UserInput.Processor.ShowHelp;
 
 namespace Talrotro.FunctionBuilder.Tests.Jobs
 {
-    [CollectionDefinition(nameof(OverlayTests), DisableParallelization = true)]
-    public class OverlayTestsRunAlone
-    {
-    }
-
     /// <summary>
     /// Help, the help and FAQ overlays, preferences and the splash. The main view model, which shows
     /// the overlays, sends the terminal its help command and picks the offline overlay, can't load
     /// under Mono; nor can UserActionSender's dispatcher call, so the tests start where the
     /// commands' user actions and events arrive.
     /// </summary>
-    [Collection(nameof(OverlayTests))]
     public class OverlayTests
     {
         private const string Bdp = "=BDP(\"IBM US Equity\",\"PX_LAST\")";
@@ -97,7 +91,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         [Fact]
         public void PreferencesOkWritesTheChoicesCancelDropsThemAndBothClose()
         {
-            // Under Mono the application-data folder follows XDG_CONFIG_HOME; the class runs alone.
+            // Under Mono the application-data folder follows XDG_CONFIG_HOME.
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var saved = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);

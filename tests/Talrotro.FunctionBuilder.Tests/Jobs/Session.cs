@@ -10,6 +10,11 @@ using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
 using Unity;
+using Xunit;
+
+// The builder keeps some state in statics (behaviour caches, the terminal flag, the preferences folder):
+// the tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Talrotro.FunctionBuilder.Tests.Jobs
 {

@@ -29,7 +29,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             IsMandatory = (bool?)element.Attribute("IsMandatory") ?? false;
             MaxValueCount = (int?)element.Attribute("MaxValueCount") ?? 1;
             FbParameterType = FunctionBuilderMetadata.Read(element, "FbParameterType", IsMandatory ? FbParameterTypeEnum.Mandatory : FbParameterTypeEnum.Override);
-            BbParameterDataType = FunctionBuilderMetadata.Read(element, "BbParameterDataType", BbParameterDataTypeEnum.PlainText);
+            BbParameterDataType = FunctionBuilderMetadata.Read(element, "BbParameterDataType", BbParameterDataTypeEnum.Undefined);
             QuoteMode = FunctionBuilderMetadata.Read(element, "QuoteMode", QuoteModeEnum.Unknown);
             ValueFormatString = (string)element.Attribute("ValueFormatString");
             NoAutocomplete = (bool?)element.Attribute("NoAutocomplete") ?? false;
