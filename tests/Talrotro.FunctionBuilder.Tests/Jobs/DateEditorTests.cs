@@ -73,6 +73,17 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Equal($"=BDH(\"IBM US Equity\", \"PX_LAST\", \"{expected.ToShortDateString()}\", \"\")", s.Formula);
         }
 
+        [Fact]
+        public void ATypedDateThatNamesNoQuickPickIsKept()
+        {
+            var s = Editing(Bdh, "StartDate");
+
+            s.Act(UserActionEnum.TextChanged, "1/2/2020");
+            s.Act(UserActionEnum.Tab);
+
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", \"1/2/2020\", \"\")", s.Formula);
+        }
+
         [Theory]
         [InlineData("Pick a date")]
         [InlineData("Type a date")]
