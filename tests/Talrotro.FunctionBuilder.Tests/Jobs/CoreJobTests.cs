@@ -19,9 +19,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
     /// </summary>
     public class CoreJobTests
     {
-        private static readonly MethodInfo UpdateUserActionContext =
-            typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance);
-
         [Fact]
         public void OpeningOnACellParsesItsFormulaIntoTokens()
         {
@@ -80,12 +77,12 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var session = new Session();
             session.Act(UserActionEnum.TextChanged, "BDP");
             session.Act(UserActionEnum.Tab);
-            Assert.Empty(PressWithOkButtonState(session, UserActionEnum.Ok).ViewModelActions);
+            Assert.Empty(session.Act(UserActionEnum.Ok).ViewModelActions);
 
             session.Act(UserActionEnum.TextChanged, "IBM US Equity");
             session.Act(UserActionEnum.Tab);
             session.Act(UserActionEnum.TextChanged, "PX_LAST");
-            var context = PressWithOkButtonState(session, UserActionEnum.Ok);
+            var context = session.Act(UserActionEnum.Ok);
 
             Assert.Equal(new[] { ViewModelActionEnum.SaveFunctionToTarget, ViewModelActionEnum.Exit }, context.ViewModelActions.Select(a => a.Action).ToArray());
             Assert.Equal("=BDP(\"IBM US Equity\", \"PX_LAST\")", session.Resolve<IExpressionFormatter>().FormatAsExcelExpression(context.TokenHierarchy));
@@ -125,20 +122,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var helper = session.Resolve<ModelMetadataHelper>();
             list.ProcessUpdate(helper.EndGetDisplayValues(helper.BeginGetDisplayValuesFunc(session.Context.EditToken)()));
             return list.GetCurrentMatches().OfType<KeyDescriptionTupleViewModel>().Select(m => m.Key).ToArray();
-        }
-
-        /// <summary>
-        /// An action with the OK button's state, which the view model takes from the last context
-        /// and the manager copies into the next one (Session leaves it false).
-        /// </summary>
-        private static UserActionContext PressWithOkButtonState(Session session, UserActionEnum action)
-        {
-            var autocompleteContext = new AutocompleteContext();
-            session.Resolve<IAutocomplete>().SetPropertiesInAutocompleteContext(autocompleteContext);
-            var context = session.Resolve<IUserActionAnalyzer>().CreateUserActionContext(session.Hierarchy, new UserActionData { UserAction = action }, null, autocompleteContext, false);
-            context.IsSaveEnabled = session.Context.IsSaveEnabled;
-            UpdateUserActionContext.Invoke(session.Resolve<UserActionManager>(), new object[] { context });
-            return context;
         }
     }
 }

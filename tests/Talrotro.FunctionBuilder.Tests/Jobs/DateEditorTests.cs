@@ -25,8 +25,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         {
             var s = new Session(formula);
             var value = s.Hierarchy.GetFirstFbFunctionToken().Parameters.First(p => p.ParameterId == parameterId).Values.First();
-            value.IsMarked = true;
-            s.Act(UserActionEnum.DoubleClick);
+            s.On(value, UserActionEnum.DoubleClick);
             return s;
         }
 
@@ -38,18 +37,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             return (T)((AutocompleteControllerViewModel)s.Resolve<IAutocomplete>()).AutocompleteDisplay;
         }
 
-        /// <summary>Runs the dispatcher (the relative panel sets its default count on a timer).</summary>
-        private static void Pump(int milliseconds)
-        {
-            var frame = new DispatcherFrame();
-            new DispatcherTimer(TimeSpan.FromMilliseconds(milliseconds), DispatcherPriority.Normal, (o, e) => frame.Continue = false, Dispatcher.CurrentDispatcher).Start();
-            Dispatcher.PushFrame(frame);
-        }
-
         private static T Reset<T>(T panel) where T : BaseDateEntryControlViewModel
         {
             panel.Reset(new UserActionContext());
-            Pump(200);
+            Session.Pump(() => false, 200);
             return panel;
         }
 
@@ -95,7 +86,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         {
             var s = Editing(Bdh, "StartDate");
             var panel = Choose<BaseDateEntryControlViewModel>(s, key);
-            Pump(200);
+            Session.Pump(() => false, 200);
             Assert.True(panel.IsOkEnabled);
             Assert.NotEmpty(panel.TextResult);
 

@@ -93,9 +93,9 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             {
             }
             Assert.Equal("Getting details...", item.ExtendedDescription);
-            Send(session, new UserActionData { UserAction = UserActionEnum.GetExtendedDescription, Freight = item.Id });
-            Pump(() => sent != null);
-            Send(session, sent);
+            session.Act(new UserActionData { UserAction = UserActionEnum.GetExtendedDescription, Freight = item.Id });
+            Session.Pump(() => sent != null);
+            session.Act(sent);
 
             Assert.True(item.DoShowExtendedDescription);
             Assert.Equal("Criteria:\nIssuer = US Treasury N/B\nCoupon Type = Fixed", item.ExtendedDescription);
@@ -125,11 +125,11 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var session = new Session(formula);
             var last = session.Hierarchy.GetFirstFbFunctionToken()?.Parameters.Last();
             var clicked = where == "text block" ? session.Hierarchy.First() : where == "last value" ? last.Values.First() : (IFbToken)last;
-            Send(session, new UserActionData { UserAction = UserActionEnum.Click }, clicked);
+            session.Act(new UserActionData { UserAction = UserActionEnum.Click }, clicked);
             if (where == "after the last parameter")
             {
                 // A new parameter, its id in edit.
-                Send(session, new UserActionData { UserAction = UserActionEnum.CtrlRight });
+                session.Act(new UserActionData { UserAction = UserActionEnum.CtrlRight });
             }
 
             Assert.Equal(hint, Hint(session).HintText);
@@ -151,34 +151,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             session.Resolve<IHintManager>().GenerateHint(context);
             session.Resolve<IPrompt>().Update(context);
             return context;
-        }
-
-        /// <summary>As Session.Act, for action data with freight or an originating token (marked as the manager marks it).</summary>
-        private static void Send(Session session, UserActionData data, IFbToken originatingToken = null)
-        {
-            if (originatingToken != null)
-            {
-                originatingToken.IsMarked = true;
-            }
-            var autocomplete = session.Resolve<IAutocomplete>();
-            var autocompleteContext = new AutocompleteContext();
-            autocomplete.SetPropertiesInAutocompleteContext(autocompleteContext);
-            var context = session.Resolve<IUserActionAnalyzer>().CreateUserActionContext(session.Hierarchy, data, null, autocompleteContext, false);
-            typeof(UserActionManager).GetMethod("UpdateUserActionContext", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-                .Invoke(session.Resolve<UserActionManager>(), new object[] { context });
-            autocomplete.DoAutocompleteActions(context);
-            session.Hierarchy.UnmarkAll();
-        }
-
-        private static void Pump(Func<bool> condition)
-        {
-            var frame = new DispatcherFrame();
-            var deadline = DateTime.UtcNow.AddSeconds(10);
-            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
-                (o, e) => frame.Continue = !condition() && DateTime.UtcNow < deadline, Dispatcher.CurrentDispatcher);
-            poll.Start();
-            Dispatcher.PushFrame(frame);
-            poll.Stop();
         }
 
         /// <summary>Where the main view model stands for the errors processor: its token view models.</summary>

@@ -135,15 +135,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Send(session, new UserActionData { UserAction = action, Text = text }, originatingToken);
         }
 
-        /// <summary>Session.Act, with the originating token marked as UserActionManager marks it, then the list's results.</summary>
+        /// <summary>Session.Act, then the list's results.</summary>
         private static void Send(Session session, UserActionData data, IFbToken originatingToken = null)
         {
-            if (originatingToken != null)
-            {
-                originatingToken.IsMarked = true;
-            }
-            session.Act(data);
-            session.Hierarchy.UnmarkAll();
+            session.Act(data, originatingToken);
             Deliver(session);
         }
 

@@ -13,21 +13,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
     {
         private const string Bdh = "=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")";
 
-        private static IFbParameterToken Parameter(Session s, string id) =>
-            s.Hierarchy.GetTokensOfType<IFbParameterToken>().First(p => p.ParameterId == id);
-
-        private static IFbToken TextOf(Session s, string id) => Parameter(s, id).Values.First().ValueParts.First();
-
-        /// <summary>A click or key on a token's element: the token's view model is the originating (marked) token.</summary>
-        private static void On(Session s, IFbToken token, UserActionEnum action, string text = null)
-        {
-            s.Hierarchy.UnmarkAll();
-            token.IsMarked = true;
-            s.Act(action, text);
-            s.Hierarchy.UnmarkAll();
-        }
-
-        private static string EditText(Session s) => s.Hierarchy.GetIsEditFbToken()?.Text;
+        private static IFbToken TextOf(Session s, string id) => s.Parameter(id).Values.First().ValueParts.First();
 
         [Fact]
         public void TypedValuesAndMovesBetweenTokensMakeTheFormula()
@@ -48,7 +34,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             s.Act(UserActionEnum.TextChanged, "12/31/2020");
 
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST, PX_OPEN\", A1, \"12/31/2020\")", s.Formula);
-            Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, Parameter(s, "Fields").Values.Select(v => v.GetStringValue()));
+            Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, s.Parameter("Fields").Values.Select(v => v.GetStringValue()));
             Assert.Same(TextOf(s, "EndDate"), s.Hierarchy.GetIsEditFbToken());
         }
 
@@ -62,11 +48,11 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void EachMoveKeyEditsItsNeighbour(UserActionEnum key, string edited)
         {
             var s = new Session(Bdh);
-            On(s, TextOf(s, "StartDate"), UserActionEnum.Click);
+            s.On(TextOf(s, "StartDate"), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, "A1");
 
             s.Act(key);
-            Assert.Equal(edited, EditText(s));
+            Assert.Equal(edited, s.EditText);
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", A1, \"12/31/2020\")", s.Formula);
         }
 
@@ -75,15 +61,15 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         {
             var s = new Session(Bdh);
             // The text of a single value is not selectable: the click stands for its parameter.
-            On(s, TextOf(s, "StartDate"), UserActionEnum.Click);
-            Assert.Equal("1/1/2020", EditText(s));
+            s.On(TextOf(s, "StartDate"), UserActionEnum.Click);
+            Assert.Equal("1/1/2020", s.EditText);
 
-            On(s, TextOf(s, "Fields"), UserActionEnum.DoubleClick);
-            Assert.Equal("PX_LAST", EditText(s));
+            s.On(TextOf(s, "Fields"), UserActionEnum.DoubleClick);
+            Assert.Equal("PX_LAST", s.EditText);
 
             // Typing on the selected token: the manager writes the typed text into the token in edit.
-            On(s, Parameter(s, "Security"), UserActionEnum.Click);
-            On(s, Parameter(s, "Security"), UserActionEnum.TypeOnToken, "M");
+            s.On(s.Parameter("Security"), UserActionEnum.Click);
+            s.On(s.Parameter("Security"), UserActionEnum.TypeOnToken, "M");
             Assert.Equal("=BDH(\"M\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
             Assert.Same(TextOf(s, "Security"), s.Hierarchy.GetIsEditFbToken());
         }
@@ -93,7 +79,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         {
             var s = new Session("=BDP(BDP(\"IBM US Equity\",\"ID_ISIN\"),\"PX_LAST\")");
             var inner = s.Hierarchy.GetTokensOfType<IFbFunctionToken>().Last();
-            On(s, inner.Parameters.First().Values.First().ValueParts.First(), UserActionEnum.Click);
+            s.On(inner.Parameters.First().Values.First().ValueParts.First(), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, "A1");
             s.Act(UserActionEnum.Tab);
 
@@ -105,7 +91,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void TabPastTheLastParameterOffersAnOptionalOneThenTextAfterTheFunction()
         {
             var s = new Session(Bdh);
-            On(s, TextOf(s, "EndDate"), UserActionEnum.Click);
+            s.On(TextOf(s, "EndDate"), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, "B2");
 
             s.Act(UserActionEnum.Tab);
@@ -121,7 +107,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void ShiftTabBeforeTheFirstParameterEditsTheFunctionIdThenTextBeforeIt()
         {
             var s = new Session(Bdh);
-            On(s, TextOf(s, "Security"), UserActionEnum.Click);
+            s.On(TextOf(s, "Security"), UserActionEnum.Click);
 
             s.Act(UserActionEnum.ShiftTab);
             Assert.IsAssignableFrom<IFbFunctionIdToken>(s.Hierarchy.GetIsEditFbToken());
@@ -135,15 +121,15 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void AnEmptyValueLeftBehindStaysInASingleValueParameterAndLeavesAMultiValueOne()
         {
             var s = new Session(Bdh);
-            On(s, TextOf(s, "Security"), UserActionEnum.Click);
+            s.On(TextOf(s, "Security"), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, "");
             s.Act(UserActionEnum.CtrlRight);
             s.Act(UserActionEnum.CtrlRight);
             s.Act(UserActionEnum.CtrlRight);
 
             Assert.Equal("=BDH(\"\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
-            Assert.Single(Parameter(s, "Fields").Values);
-            Assert.Equal("1/1/2020", EditText(s));
+            Assert.Single(s.Parameter("Fields").Values);
+            Assert.Equal("1/1/2020", s.EditText);
         }
 
         [Theory]
@@ -154,7 +140,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void AReferenceOrRangeTypedAsAValueIsWrittenUnquoted(string parameterId, string text, string formula)
         {
             var s = new Session(Bdh);
-            On(s, TextOf(s, parameterId), UserActionEnum.Click);
+            s.On(TextOf(s, parameterId), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, text);
             s.Act(UserActionEnum.CtrlRight);
 

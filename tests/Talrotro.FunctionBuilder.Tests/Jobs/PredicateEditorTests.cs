@@ -18,8 +18,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         private static Session EditingFilter()
         {
             var s = new Session("=BCHAIN(\"SPX Index\",\"OPTIONS\",\"\")");
-            s.Hierarchy.GetFirstFbFunctionToken().Parameters.First(p => p.ParameterId == "Filter").Values.First().IsMarked = true;
-            s.Act(UserActionEnum.DoubleClick);
+            s.On(s.Parameter("Filter").Values.First(), UserActionEnum.DoubleClick);
             return s;
         }
 
@@ -36,13 +35,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var editor = (BChainPredicateAutocompleteViewModel)((AutocompleteControllerViewModel)s.Resolve<IAutocomplete>()).AutocompleteDisplay;
             editor.AutocompleteListVm.Matches.Clear();
             s.Resolve<IEventAggregator>().GetEvent<PredicateElementTokenContextEvent>().Publish(new PredicateElementTokenEventData { Context = context });
-            var frame = new DispatcherFrame();
-            var deadline = DateTime.UtcNow.AddSeconds(2);
-            new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background, (o, e) =>
-            {
-                frame.Continue = !editor.AutocompleteListVm.Matches.Any() && DateTime.UtcNow < deadline;
-            }, Dispatcher.CurrentDispatcher).Start();
-            Dispatcher.PushFrame(frame);
+            Session.Pump(() => editor.AutocompleteListVm.Matches.Any(), 2000);
             return editor;
         }
 

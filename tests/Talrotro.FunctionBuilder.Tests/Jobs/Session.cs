@@ -1,4 +1,7 @@
+using System;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Threading;
 using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.Data;
@@ -58,12 +61,29 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             return Act(new UserActionData { UserAction = action, Text = text });
         }
 
-        public UserActionContext Act(UserActionData userActionData)
+        /// <summary>
+        /// An action on a token's element: the token is the originating one, marked as the manager
+        /// marks the token of the view model that sent it.
+        /// </summary>
+        public UserActionContext On(IFbToken token, UserActionEnum action, string text = null)
         {
+            return Act(new UserActionData { UserAction = action, Text = text }, token);
+        }
+
+        public UserActionContext Act(UserActionData userActionData, IFbToken originatingToken = null)
+        {
+            Hierarchy.UnmarkAll();
+            if (originatingToken != null)
+            {
+                originatingToken.IsMarked = true;
+            }
             var autocomplete = Resolve<IAutocomplete>();
             var autocompleteContext = new AutocompleteContext();
             autocomplete.SetPropertiesInAutocompleteContext(autocompleteContext);
+            var isOkButtonEnabled = Context?.IsSaveEnabled ?? false;
             Context = Resolve<IUserActionAnalyzer>().CreateUserActionContext(Hierarchy, userActionData, null, autocompleteContext, false);
+            // The view model takes the OK button's state from the last context; the manager hands it on.
+            Context.IsSaveEnabled = isOkButtonEnabled;
             if (userActionData.Text != null && Context.EditToken is IFbTextToken textToken)
             {
                 textToken.Text = userActionData.Text;
@@ -71,7 +91,24 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             UpdateUserActionContext.Invoke(Resolve<UserActionManager>(), new object[] { Context });
             autocomplete.DoAutocompleteActions(Context);
             Hierarchy = Context.TokenHierarchy;
+            Hierarchy.UnmarkAll();
             return Context;
+        }
+
+        public IFbParameterToken Parameter(string id) => Hierarchy.GetTokensOfType<IFbParameterToken>().First(p => p.ParameterId == id);
+
+        public string EditText => Hierarchy.GetIsEditFbToken()?.Text;
+
+        /// <summary>Runs the dispatcher until the condition holds or the time is up.</summary>
+        public static void Pump(Func<bool> until, int milliseconds = 10000)
+        {
+            var frame = new DispatcherFrame();
+            var deadline = DateTime.UtcNow.AddMilliseconds(milliseconds);
+            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background,
+                (o, e) => frame.Continue = !until() && DateTime.UtcNow < deadline, Dispatcher.CurrentDispatcher);
+            poll.Start();
+            Dispatcher.PushFrame(frame);
+            poll.Stop();
         }
     }
 }

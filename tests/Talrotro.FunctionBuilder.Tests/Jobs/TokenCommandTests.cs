@@ -26,20 +26,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
     {
         private const string Bdh = "=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")";
 
-        private static IFbParameterToken Parameter(Session s, string id) =>
-            s.Hierarchy.GetTokensOfType<IFbParameterToken>().First(p => p.ParameterId == id);
-
-        /// <summary>A click on a token's element: the token is the originating (marked) one.</summary>
-        private static void Click(Session s, IFbToken token)
-        {
-            s.Hierarchy.UnmarkAll();
-            token.IsMarked = true;
-            s.Act(UserActionEnum.Click);
-            s.Hierarchy.UnmarkAll();
-        }
-
-        private static string EditText(Session s) => s.Hierarchy.GetIsEditFbToken()?.Text;
-
         /// <summary>
         /// The session's route up to the autocomplete actions, which here send a user action through
         /// the dispatcher (Dispatcher.BeginInvoke with arguments is not implemented under Mono).
@@ -58,11 +44,11 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void InsertAndAppendPutTextAndAFunctionAroundTheFunction()
         {
             var s = new Session(Bdh);
-            Click(s, s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken);
+            s.On(s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken, UserActionEnum.Click);
             s.Act(UserActionEnum.InsertToken);
             s.Act(UserActionEnum.TextChanged, "Total: ");
             s.Act(UserActionEnum.Tab);
-            Assert.Equal("BDH", EditText(s));
+            Assert.Equal("BDH", s.EditText);
 
             s.Act(UserActionEnum.AppendToken);
             s.Act(UserActionEnum.TextChanged, " and ");
@@ -77,29 +63,29 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void DeleteRemovesAValueClearsTheLastOneAndRemovesText()
         {
             var s = new Session(Bdh);
-            Click(s, Parameter(s, "Fields").Values.First().ValueParts.First());
+            s.On(s.Parameter("Fields").Values.First().ValueParts.First(), UserActionEnum.Click);
             s.Act(UserActionEnum.CtrlRight);
             s.Act(UserActionEnum.TextChanged, "PX_OPEN");
             s.Act(UserActionEnum.CtrlRight);
             s.Act(UserActionEnum.TextChanged, "PX_HIGH");
-            Click(s, Parameter(s, "Fields").Values.ElementAt(1));
+            s.On(s.Parameter("Fields").Values.ElementAt(1), UserActionEnum.Click);
 
             s.Act(UserActionEnum.Delete);
-            Assert.Equal(new[] { "PX_LAST", "PX_HIGH" }, Parameter(s, "Fields").Values.Select(v => v.GetStringValue()));
-            Assert.Equal("PX_HIGH", EditText(s));
+            Assert.Equal(new[] { "PX_LAST", "PX_HIGH" }, s.Parameter("Fields").Values.Select(v => v.GetStringValue()));
+            Assert.Equal("PX_HIGH", s.EditText);
             s.Act(UserActionEnum.Delete);
-            Assert.Equal("PX_LAST", EditText(s));
+            Assert.Equal("PX_LAST", s.EditText);
             s.Act(UserActionEnum.Delete);
-            Assert.Equal("", EditText(s));
-            Assert.Single(Parameter(s, "Fields").Values);
+            Assert.Equal("", s.EditText);
+            Assert.Single(s.Parameter("Fields").Values);
             Assert.Equal("=BDH(\"IBM US Equity\", \"\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
 
-            Click(s, s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken);
+            s.On(s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken, UserActionEnum.Click);
             s.Act(UserActionEnum.InsertToken);
             s.Act(UserActionEnum.TextChanged, "Total: ");
             s.Act(UserActionEnum.Delete);
             Assert.Equal("=BDH(\"IBM US Equity\", \"\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
-            Assert.Equal("BDH", EditText(s));
+            Assert.Equal("BDH", s.EditText);
         }
 
         [Fact]
@@ -111,14 +97,14 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             IEnumerable<ExternalValue> resolved = null;
             // The manager hands results to the main view model, which can't load under Mono.
             s.Resolve<IExternalValueManager>().ResultHandler = evs => resolved = evs.ToList();
-            Click(s, Parameter(s, "Fields"));
+            s.On(s.Parameter("Fields"), UserActionEnum.Click);
 
             var context = s.Act(UserActionEnum.CycleDisplayMode);
             Assert.Equal(ViewModelActionEnum.CycleDisplayMode, context.ViewModelActions.Single().Action);
             typeof(UserActionManager).GetMethod("RequestExternalValues", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(manager, new object[] { context });
-            Pump(() => resolved != null, TimeSpan.FromSeconds(10));
+            Session.Pump(() => resolved != null);
 
-            string Shown(string id) => resolved.Single(ev => ev.UniqueIdentifier == Parameter(s, id).Values.First().UniqueIdentifier).ResolvedValue;
+            string Shown(string id) => resolved.Single(ev => ev.UniqueIdentifier == s.Parameter(id).Values.First().UniqueIdentifier).ResolvedValue;
             Assert.Equal("IBM US Equity", Shown("Security"));
             Assert.Equal("PX_LAST", Shown("Fields"));
         }
@@ -129,10 +115,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void F4CyclesTheAnchorsOfAReferenceOrRange(string reference, string cycle)
         {
             var s = new Session(Bdh);
-            Click(s, Parameter(s, "StartDate").Values.First().ValueParts.First());
+            s.On(s.Parameter("StartDate").Values.First().ValueParts.First(), UserActionEnum.Click);
             s.Act(UserActionEnum.TextChanged, reference);
 
-            var texts = Enumerable.Range(0, 4).Select(i => { s.Act(UserActionEnum.ExcelF4Function); return EditText(s); });
+            var texts = Enumerable.Range(0, 4).Select(i => { s.Act(UserActionEnum.ExcelF4Function); return s.EditText; });
             Assert.Equal(cycle, string.Join(" ", texts));
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", " + reference + ", \"12/31/2020\")", s.Formula);
         }
@@ -141,32 +127,16 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         public void ACellPickedInTheSpreadsheetReplacesTheEditedValueOrMovesTheBuilder()
         {
             var s = new Session(Bdh);
-            Click(s, Parameter(s, "StartDate").Values.First().ValueParts.First());
+            s.On(s.Parameter("StartDate").Values.First().ValueParts.First(), UserActionEnum.Click);
             var context = Route(s, UserActionEnum.SelectionChangeInExcel, "$D$4");
             Assert.Empty(context.ViewModelActions);
             Assert.Equal(AutocompleteViewModelActionEnum.ToggleLiteralValueEditor, context.AutocompleteActions.Single().Action);
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", $D$4, \"12/31/2020\")", s.Formula);
 
-            Click(s, s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken);
+            s.On(s.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken, UserActionEnum.Click);
             var action = s.Act(UserActionEnum.SelectionChangeInExcel, "Sheet1!E5").ViewModelActions.Single();
             Assert.Equal(ViewModelActionEnum.SwitchExcelTargetCell, action.Action);
             Assert.Equal("Sheet1!E5", action.Text);
-        }
-
-        private static void Pump(Func<bool> condition, TimeSpan timeout)
-        {
-            var frame = new DispatcherFrame();
-            var deadline = DateTime.UtcNow + timeout;
-            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(20), DispatcherPriority.Background, (o, e) =>
-            {
-                if (condition() || DateTime.UtcNow > deadline)
-                {
-                    frame.Continue = false;
-                }
-            }, Dispatcher.CurrentDispatcher);
-            poll.Start();
-            Dispatcher.PushFrame(frame);
-            poll.Stop();
         }
     }
 }
