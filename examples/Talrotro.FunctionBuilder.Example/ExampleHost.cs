@@ -12,9 +12,11 @@ using Talrotro.FunctionBuilder.DataServer;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.SmartClientFunctionBuilderHost.Win32;
 using Talrotro.FunctionBuilder.UI.DependencyInjection;
+using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
 using Talrotro.FunctionBuilder.UI.Interfaces;
+using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.ViewModel;
 using Talrotro.FunctionBuilder.UI.WIndowManagement;
 using Unity;
@@ -134,6 +136,14 @@ namespace Talrotro.FunctionBuilder.Example
             _cells.RowDefinitions.Add(new RowDefinition());
             var label = new Label { Content = name };
             var cell = new TextBox { Name = name, Text = text, Margin = new Thickness(2) };
+            // A cell picked while the builder is open goes to it, as a spreadsheet's selection does.
+            cell.GotKeyboardFocus += (s, e) =>
+            {
+                if (_builderWindow.IsVisible && cell != _target)
+                {
+                    UserActionSender.SendUserAction(_eventAggregator, new UserActionData { UserAction = UserActionEnum.SelectionChangeInExcel, Text = name });
+                }
+            };
             Grid.SetRow(label, row);
             Grid.SetRow(cell, row);
             Grid.SetColumn(cell, 1);
