@@ -3,29 +3,13 @@ using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Threading;
 using Talrotro.FunctionBuilder.Common.Threading;
+using Talrotro.FunctionBuilder.Tests.Jobs;
 using Xunit;
 
 namespace Talrotro.FunctionBuilder.Tests.Common
 {
     public class TimedActionTests
     {
-        /// <summary>Pumps the current dispatcher until the condition holds or the time is up.</summary>
-        private static void PumpUntil(Func<bool> condition, TimeSpan timeout)
-        {
-            var frame = new DispatcherFrame();
-            var deadline = DateTime.UtcNow + timeout;
-            var poll = new DispatcherTimer(TimeSpan.FromMilliseconds(10), DispatcherPriority.Background, (s, e) =>
-            {
-                if (condition() || DateTime.UtcNow > deadline)
-                {
-                    frame.Continue = false;
-                }
-            }, Dispatcher.CurrentDispatcher);
-            poll.Start();
-            Dispatcher.PushFrame(frame);
-            poll.Stop();
-        }
-
         [Fact]
         public void BurstOfCallsRunsOnceOnTheDispatcherWithCoalescedData()
         {
@@ -45,8 +29,8 @@ namespace Talrotro.FunctionBuilder.Tests.Common
             Assert.True(timedAction.IsRunning);
             Assert.Empty(runs);
 
-            PumpUntil(() => runs.Count > 0, TimeSpan.FromSeconds(5));
-            PumpUntil(() => false, TimeSpan.FromMilliseconds(150));
+            Session.Pump(() => runs.Count > 0, 5000);
+            Session.Pump(() => false, 150);
 
             Assert.Equal(new[] { "a,b,c" }, runs);
             Assert.Equal(Thread.CurrentThread.ManagedThreadId, runThread);
@@ -61,7 +45,7 @@ namespace Talrotro.FunctionBuilder.Tests.Common
 
             timedAction.DoTimedAction(null);
             timedAction.Stop();
-            PumpUntil(() => false, TimeSpan.FromMilliseconds(150));
+            Session.Pump(() => false, 150);
 
             Assert.Equal(0, runs);
             Assert.False(timedAction.IsRunning);
