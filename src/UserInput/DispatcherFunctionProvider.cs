@@ -21,6 +21,9 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
         private static readonly M[] TerminateEditModes = { M.EditTextBlock, M.EditSingleValueParameter, M.EditOptionalParameterId, M.EditOptionalParameterValue, M.EditMultiValueParameterValue };
         // Modes whose text is accepted from the suggestion list as a value (the optional parameter id has its own step).
         private static readonly M[] AcceptValueModes = { M.EditTextBlock, M.EditSingleValueParameter, M.EditOptionalParameterValue, M.EditMultiValueParameterValue };
+        // Enter takes a value's suggestion; on an optional parameter id or a text block it saves, as Ok does.
+        private static readonly M[] ValueModes = { M.EditSingleValueParameter, M.EditOptionalParameterValue, M.EditMultiValueParameterValue };
+        private static readonly M[] SaveOnEnterModes = { M.EditTextBlock, M.EditOptionalParameterId };
         // ReplaceWithExcelReference acts on an edited parameter id or value only.
         private static readonly M[] ReferenceModes = { M.EditSingleValueParameter, M.EditOptionalParameterId, M.EditOptionalParameterValue, M.EditMultiValueParameterValue };
 
@@ -49,8 +52,9 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
             { A.ShiftTab, AcceptValueModes, F.AutocompleteSelect, F.FixupTypeDateInFieldInBDH, F.CustomTokenProcessor, F.TerminateEdit, F.EditOrCreatePrecedingSibling },
             { A.ShiftTab, M.Any, F.EditOrCreatePrecedingSibling },
 
-            // Enter in an edit replays as Tab while suggestions show, else it saves like Ok.
-            { A.Enter, TerminateEditModes, F.EnterInEdit, F.ConditionalSwitchFromActionOk, F.TerminateEdit, F.SaveFunctionToTarget, F.ExitFunctionBuilder },
+            // Enter on a value replays as Tab while suggestions show, else it saves like Ok.
+            { A.Enter, ValueModes, F.EnterInEdit, F.ConditionalSwitchFromActionOk, F.TerminateEdit, F.SaveFunctionToTarget, F.ExitFunctionBuilder },
+            { A.Enter, SaveOnEnterModes, F.ConditionalSwitchFromActionOk, F.TerminateEdit, F.SaveFunctionToTarget, F.ExitFunctionBuilder },
             { A.Enter, M.EditFunctionId, F.EnterInEdit, F.ConditionalSwitchFromSaveFunctionId, F.SaveFunctionToTarget, F.ExitFunctionBuilder },
             { A.Enter, M.Any, F.ConditionalSwitchFromActionOk, F.SaveFunctionToTarget, F.ExitFunctionBuilder },
             { A.Ok, TerminateEditModes, F.ConditionalSwitchFromActionOk, F.TerminateEdit, F.SaveFunctionToTarget, F.ExitFunctionBuilder },

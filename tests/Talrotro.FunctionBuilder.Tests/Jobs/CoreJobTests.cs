@@ -71,21 +71,28 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Empty(session.Act(UserActionEnum.Enter).ViewModelActions);
         }
 
+        /// <summary>
+        /// The OK button sends Enter to the token in edit: the first press takes the value's
+        /// suggestion and moves on, the next one saves.
+        /// </summary>
         [Fact]
         public void OkSavesTheFormulaAndClosesOnceTheFunctionIsComplete()
         {
-            var session = new Session();
-            session.Act(UserActionEnum.TextChanged, "BDP");
-            session.Act(UserActionEnum.Tab);
-            Assert.Empty(session.Act(UserActionEnum.Ok).ViewModelActions);
+            var session = new Session("=BDH(\"\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")");
+            session.On(session.Parameter("EndDate").Values.First().ValueParts.First(), UserActionEnum.Click);
+            session.Act(UserActionEnum.Enter, session.EditText);
+            Assert.Empty(session.Act(UserActionEnum.Enter, session.EditText).ViewModelActions);
 
-            session.Act(UserActionEnum.TextChanged, "IBM US Equity");
-            session.Act(UserActionEnum.Tab);
-            session.Act(UserActionEnum.TextChanged, "PX_LAST");
-            var context = session.Act(UserActionEnum.Ok);
+            session = new Session("=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\")");
+            session.On(session.Parameter("EndDate").Values.First().ValueParts.First(), UserActionEnum.Click);
+            session.Act(UserActionEnum.TextChanged, "12/31/2021");
+            var first = session.Act(UserActionEnum.Enter, session.EditText);
+            Assert.Equal(UserActionEnum.Tab, first.UserActionData.UserAction);
+            Assert.Empty(first.ViewModelActions);
+            var context = session.Act(UserActionEnum.Enter, session.EditText);
 
             Assert.Equal(new[] { ViewModelActionEnum.SaveFunctionToTarget, ViewModelActionEnum.Exit }, context.ViewModelActions.Select(a => a.Action).ToArray());
-            Assert.Equal("=BDP(\"IBM US Equity\", \"PX_LAST\")", session.Resolve<IExpressionFormatter>().FormatAsExcelExpression(context.TokenHierarchy));
+            Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", \"12/31/2021\")", session.Resolve<IExpressionFormatter>().FormatAsExcelExpression(context.TokenHierarchy));
         }
 
         [Fact]

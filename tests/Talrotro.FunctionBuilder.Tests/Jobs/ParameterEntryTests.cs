@@ -1,4 +1,5 @@
 using System.Linq;
+using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Xunit;
@@ -36,6 +37,24 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST, PX_OPEN\", A1, \"12/31/2020\")", s.Formula);
             Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, s.Parameter("Fields").Values.Select(v => v.GetStringValue()));
             Assert.Same(TextOf(s, "EndDate"), s.Hierarchy.GetIsEditFbToken());
+        }
+
+        /// <summary>
+        /// The text box sends "(" and "," as commands only where the last step enabled them.
+        /// </summary>
+        [Fact]
+        public void OpenParenthesisAfterTheFunctionIdAndCommaAfterAValueMoveOnAsTabDoes()
+        {
+            var s = new Session();
+            s.Act(UserActionEnum.TextChanged, "BDH");
+            Assert.True(s.Hierarchy.GetIsEditFbToken().SpecialKeysEnabled.HasFlag(SpecialKeysEnabledFlags.OpenParenthesis));
+            s.Act(UserActionEnum.OpenParenthesis, "BDH");
+            s.Act(UserActionEnum.TextChanged, "IBM US Equity");
+            Assert.True(s.Hierarchy.GetIsEditFbToken().SpecialKeysEnabled.HasFlag(SpecialKeysEnabledFlags.Comma));
+            s.Act(UserActionEnum.Comma, "IBM US Equity");
+
+            Assert.Equal("=BDH(\"IBM US Equity\", \"\", \"\", \"\")", s.Formula);
+            Assert.Equal("Fields", s.Hierarchy.GetIsEditFbToken().SeekUp<IFbParameterToken>().ParameterId);
         }
 
         [Theory]

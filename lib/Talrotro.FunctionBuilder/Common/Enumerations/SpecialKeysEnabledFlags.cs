@@ -10,8 +10,9 @@ namespace Talrotro.FunctionBuilder.Common.Enumerations
         TabFromFunctionId = 2,
         TabLeft = 4,
         TabRight = 8,
-        Comma = 16,
-        OpenParenthesis = 32,
+        // The comma moves on as TabRight does, the open parenthesis as TabFromFunctionId does.
+        Comma = TabRight,
+        OpenParenthesis = TabFromFunctionId,
         CloseParenthesis = 64,
         EqualSign = 128
     }
