@@ -176,7 +176,8 @@ namespace Talrotro.FunctionBuilder.UI.DependencyInjection
             factory.Register<IAutocompleteViewModel, DeltaDateViewModel>("AcDeltaDate");
             factory.Register<IAutocompleteViewModel, AutocompleteDerivativeIdentifierViewModel>("AcDerivativeIdentifier");
             factory.Register<IAutocompleteViewModel, BqrWindowEditorViewModel>("AcBqrWindowEditor");
-            factory.Register<IAutocompleteViewModel, BChainPredicateAutocompleteViewModel>("AcBqlPredicateEditor");
+            // One editor: each instance subscribes the predicate events and keeps them.
+            factory.Register<IAutocompleteViewModel, BChainPredicateAutocompleteViewModel>("AcBqlPredicateEditor", new ContainerControlledLifetimeManager());
             factory.Register<IAutocompleteFilterUiViewModel, AutocompleteParameterIdFilterUiViewModel>("AcFilterUiParameterId");
             factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBDH>("BDH");
             factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBQR>("BQR");

@@ -69,6 +69,23 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.True(s.Context.IsSaveEnabled);
         }
 
+        [Fact]
+        public void FilterEditorOpenedAgainAcceptsASuggestionOnce()
+        {
+            var s = EditingFilter();
+            Type(s, "PX_LAST > 100 and ");
+            s.On(s.Parameter("Security").Values.First(), UserActionEnum.DoubleClick);
+            s.On(s.Parameter("Filter").Values.First(), UserActionEnum.DoubleClick);
+            Type(s, "PX_LAST > 100 and ");
+
+            int accepted = 0;
+            var events = s.Resolve<IEventAggregator>();
+            events.GetEvent<PredicateElementAutocompleteEvent>().Subscribe(d => accepted++);
+            events.GetEvent<PredicateElementTokenContextEvent>().Publish(new PredicateElementTokenEventData { UserAction = PredicateElementUserActionEnum.Down });
+            events.GetEvent<PredicateElementTokenContextEvent>().Publish(new PredicateElementTokenEventData { UserAction = PredicateElementUserActionEnum.AcceptAutocomplete });
+            Assert.Equal(1, accepted);
+        }
+
         [Theory]
         [InlineData("PX_LAST ", "== != < <= > >=")]
         [InlineData("PX_LAST >", "> >=")]
