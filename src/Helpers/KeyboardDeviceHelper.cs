@@ -8,18 +8,13 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
     /// </summary>
     public static class KeyboardDeviceHelper
     {
-        public static KeyChordPartEnum GetKeyChordParts(KeyboardDevice keyboardDevice)
-        {
-            return GetKeyChordPartsFromModifiers(keyboardDevice.Modifiers);
-        }
-
         /// <summary>
         /// None only when none of Shift, Ctrl and Alt is held (other modifiers are ignored);
-        /// otherwise the held ones, e.g. Ctrl+Shift gives Shift | Ctrl without None. Named apart
-        /// from GetKeyChordParts so that calling it never loads KeyboardDevice (PresentationCore).
+        /// otherwise the held ones, e.g. Ctrl+Shift gives Shift | Ctrl without None.
         /// </summary>
-        public static KeyChordPartEnum GetKeyChordPartsFromModifiers(ModifierKeys modifiers)
+        public static KeyChordPartEnum GetKeyChordParts(KeyboardDevice keyboardDevice)
         {
+            var modifiers = keyboardDevice.Modifiers;
             var parts = KeyChordPartEnum.Undefined;
             if (modifiers.HasFlag(ModifierKeys.Shift))
             {

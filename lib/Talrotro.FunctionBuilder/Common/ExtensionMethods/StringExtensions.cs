@@ -3,7 +3,6 @@ using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
-using Talrotro.Util;
 
 namespace Talrotro.FunctionBuilder.Common.ExtensionMethods
 {
@@ -71,21 +70,6 @@ namespace Talrotro.FunctionBuilder.Common.ExtensionMethods
         public static bool IndexPositionIsInQuotes(this string text, int index)
         {
             return text != null && text.Take(Math.Max(0, Math.Min(index, text.Length))).Count(c => c == '"') % 2 == 1;
-        }
-
-        /// <summary>
-        /// True when the (trimmed) text is an address spanning more than one row or column ("A1:B3", not
-        /// "A1" or "A1:A1"). <paramref name="address"/> is the parsed address whenever parsing succeeds.
-        /// </summary>
-        public static bool IsExcelRange(this string text, out ExcelAddress address)
-        {
-            if (text == null || !ExcelAddress.TryParse(text.Trim(), out address, false))
-            {
-                address = null;
-                return false;
-            }
-            return address.Row2 != null && address.Row2 != address.Row
-                || address.Column2 != null && address.Column2 != address.Column;
         }
     }
 }

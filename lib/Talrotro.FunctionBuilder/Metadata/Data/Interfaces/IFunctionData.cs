@@ -10,9 +10,6 @@ namespace Talrotro.FunctionBuilder.Metadata.Data.Interfaces
 
         IDictionary<IParameterMetadata, IParameterData> Parameters { get; }
 
-        /// <summary>The parameter whose value is being edited, if any.</summary>
-        IParameterMetadata CurrentParameter { get; }
-
         /// <summary>The text being typed.</summary>
         string CurrentParameterValue { get; }
     }
