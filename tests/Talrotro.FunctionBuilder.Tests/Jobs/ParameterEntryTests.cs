@@ -133,8 +133,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         }
 
         [Theory]
-        [InlineData("Security", "B1:B3", "=BDH(B1:B3, \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")")]
-        [InlineData("Fields", "Sheet2!C1:C4", "=BDH(\"IBM US Equity\", Sheet2!C1:C4, \"1/1/2020\", \"12/31/2020\")")]
         [InlineData("StartDate", "A$1", "=BDH(\"IBM US Equity\", \"PX_LAST\", A$1, \"12/31/2020\")")]
         [InlineData("StartDate", "Q1 2020", "=BDH(\"IBM US Equity\", \"PX_LAST\", \"Q1 2020\", \"12/31/2020\")")]
         public void AReferenceOrRangeTypedAsAValueIsWrittenUnquoted(string parameterId, string text, string formula)

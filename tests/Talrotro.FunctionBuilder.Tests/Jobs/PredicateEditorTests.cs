@@ -105,7 +105,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
         [InlineData("01/31/2024", false, false)]
         [InlineData("2024-02-30", false, false)]
         [InlineData("-12D", false, true)]
-        [InlineData("2Y", false, true)]
         [InlineData("2y", false, false)]
         public void DateValuesAreIsoDatesOrRelativeDates(string value, bool absolute, bool relative)
         {

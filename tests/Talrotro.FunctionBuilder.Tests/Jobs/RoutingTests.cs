@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Talrotro.FunctionBuilder.Model.DataModel;
 using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
@@ -17,9 +16,6 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
     /// </summary>
     public class RoutingTests
     {
-        private static readonly MethodInfo UpdateUserActionContext =
-            typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance);
-
         [Theory]
         [InlineData(AutocompleteDisplayEnum.AcList, UserActionEnum.Tab, "Fields")]
         [InlineData(AutocompleteDisplayEnum.AcInactive, UserActionEnum.Enter, null)]
@@ -33,7 +29,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             context.IsSaveEnabled = true; // an enabled OK button, so a plain Enter saves
             Assert.Equal(UserInputModeEnum.EditSingleValueParameter, context.UserInputMode);
 
-            UpdateUserActionContext.Invoke(session.Resolve<UserActionManager>(), new object[] { context });
+            Session.UpdateUserActionContext.Invoke(session.Resolve<UserActionManager>(), new object[] { context });
 
             Assert.Equal(becomes, context.UserActionData.UserAction);
             Assert.Equal(editedParameter, context.TokenHierarchy.GetIsEditFbToken()?.SeekUp<IFbParameterToken>().ParameterId);

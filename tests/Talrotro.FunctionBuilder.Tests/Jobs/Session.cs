@@ -29,7 +29,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
     /// </summary>
     public class Session
     {
-        private static readonly MethodInfo UpdateUserActionContext =
+        internal static readonly MethodInfo UpdateUserActionContext =
             typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance);
 
         public Session(string formula = null)

@@ -36,7 +36,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             s.Resolve<IAutocomplete>().SetPropertiesInAutocompleteContext(autocompleteContext);
             var context = s.Resolve<IUserActionAnalyzer>().CreateUserActionContext(s.Hierarchy, new UserActionData { UserAction = action, Text = text }, null, autocompleteContext, false);
             context.EditToken.Text = text;
-            typeof(UserActionManager).GetMethod("UpdateUserActionContext", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(s.Resolve<UserActionManager>(), new object[] { context });
+            Session.UpdateUserActionContext.Invoke(s.Resolve<UserActionManager>(), new object[] { context });
             return context;
         }
 

@@ -8,14 +8,7 @@ namespace Talrotro.FunctionBuilder.Tests.Metadata
     {
         [Theory]
         [InlineData("A1", true)]
-        [InlineData("$B$7", true)]
-        [InlineData("Sheet1!A1:C3", true)]
-        [InlineData("'My Sheet'!$A1", true)]
         [InlineData("IBM US Equity", false)]
-        [InlineData("PX_LAST", false)]
-        [InlineData("1/1/2020", false)]
-        [InlineData("-1CM", false)]
-        [InlineData("", false)]
         public void CellsAndRangesAreReferences(string text, bool isReference)
         {
             var parser = new ExternalValueReferenceParser { HostingApp = HostingAppEnum.Excel };

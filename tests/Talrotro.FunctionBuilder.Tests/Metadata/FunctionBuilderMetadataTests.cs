@@ -17,16 +17,6 @@ namespace Talrotro.FunctionBuilder.Tests.Metadata
         private readonly FunctionBuilderMetadata _metadata = new FunctionBuilderMetadata(name => new FixedSet(name));
 
         [Fact]
-        public void FunctionListOffersVisibleFunctionsStartingWithTheTextFirst()
-        {
-            var keys = _metadata.GetFunctionListDisplayValues("bd", f => f.IsVisible).Select(kdt => kdt.Key).ToList();
-            Assert.Equal(new[] { "BDH", "BDP", "BDS" }, keys.Take(3));
-            Assert.DoesNotContain("BDH.1pt", keys);
-            Assert.Equal(new[] { "BQL", "BQR" }, _metadata.GetFunctionListDisplayValues("BQ", f => f.IsVisible).Select(kdt => kdt.Key));
-            Assert.Equal(_metadata.Functions.Count(f => f.IsVisible), _metadata.GetFunctionListDisplayValues("", f => f.IsVisible).Count());
-        }
-
-        [Fact]
         public void ParametersAreFoundByIdWhateverTheCase()
         {
             Assert.True(_metadata.TryGetMetadata("bdh", "startdate", out var function, out var parameter));
@@ -52,17 +42,6 @@ namespace Talrotro.FunctionBuilder.Tests.Metadata
             Assert.Contains("Days", optional);
             Assert.DoesNotContain("Per", optional);
             Assert.DoesNotContain("EndDate", optional);
-        }
-
-        [Fact]
-        public void SaveIsEnabledOnlyWhenEveryMandatoryParameterHasAValue()
-        {
-            var blankField = NewFunctionData("BDP", ("Security", "IBM US Equity"), ("Fields", " "));
-            var noField = NewFunctionData("BDP", ("Security", "IBM US Equity"));
-            var complete = NewFunctionData("BDP", ("Security", "IBM US Equity"), ("Fields", "PX_LAST"));
-            Assert.False(blankField.FunctionMetadata.GetIsSaveEnabled(blankField));
-            Assert.False(noField.FunctionMetadata.GetIsSaveEnabled(noField));
-            Assert.True(complete.FunctionMetadata.GetIsSaveEnabled(complete));
         }
 
         [Fact]

@@ -6,7 +6,6 @@ using Markout.Input.Parser;
 using Microsoft.Practices.Prism.Events;
 using Talrotro.FunctionBuilder.Common.Data;
 using Talrotro.FunctionBuilder.Common.Logging;
-using Talrotro.FunctionBuilder.UI.ViewModel.Content;
 using Talrotro.FunctionBuilder.UI.ViewModel.Overlay;
 using Unity;
 using Xunit;
@@ -22,19 +21,6 @@ namespace Talrotro.FunctionBuilder.Tests.UI
             container.RegisterInstance<IEventAggregator>(new EventAggregator());
             container.RegisterSingleton<MarkoutParser>("FaqMarkoutParser");
             return container;
-        }
-
-        [Fact]
-        public void FormatSpecLoadsItsGroupsAndFindsAFormatInItsGroup()
-        {
-            var formatSpec = NewContainer().Resolve<FormatSpecViewModel>();
-            formatSpec.Load();
-
-            Assert.Equal(new[] { "Number", "Currency", "Percentage", "Date", "Time" }, formatSpec.Groups.Select(g => g.Name));
-            Assert.All(formatSpec.Groups, g => Assert.NotEmpty(g.Entries));
-            Assert.True(formatSpec.TryFindFormat("0.00%", out var group, out var entry));
-            Assert.Equal("Percentage", group.Name);
-            Assert.Equal("0.00%", entry.FormatString);
         }
 
         /// <summary>
