@@ -1,4 +1,4 @@
-// Stands in for the spreadsheet: the values of its cells and its named ranges, from tables the host (or a test) fills.
+// Stands in for the spreadsheet: the values of its cells, from a table the host (or a test) fills, and its named ranges (none).
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,10 +1,10 @@
-// Stands in for the terminal's command interop; the terminal is a host program, so this sends nothing.
+// Stands in for the terminal's command interop; the terminal is a host program, so this sends nothing and reports the terminal online.
 namespace Talrotro.FunctionBuilder.Common
 {
     public static class BofaddinImports
     {
         /// <summary>
-        /// Whether the terminal is offline: no terminal runs here, so a test or the example host sets it.
+        /// Whether the terminal is offline: nothing sets it, so the stand-in reports the terminal online.
         /// </summary>
         public static bool IsTerminalOffline { get; set; }
 
