@@ -20,7 +20,10 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors
         /// The element of the selected token, where a context menu opened with no element of its
         /// own is placed; null when no selected token has an element.
         /// </summary>
-        public static UIElement SelectedElement => TokenEventBehavior.GetSelectedElement();
+        public static UIElement SelectedElement
+        {
+            get { return TokenEventBehavior.GetSelectedElement(); }
+        }
 
         public UIElement Element { get; private set; }
 

@@ -23,9 +23,15 @@ namespace Talrotro.FunctionBuilder.DataServer
         /// <summary>Range names and the address each refers to ("Ticker" = "$B$2").</summary>
         public ConcurrentDictionary<string, string> Names { get; } = new ConcurrentDictionary<string, string>(ServerData.IgnoreCase);
 
-        public ICollection<string> Keys => Names.Keys;
+        public ICollection<string> Keys
+        {
+            get { return Names.Keys; }
+        }
 
-        public string this[string key] => key != null && Names.TryGetValue(key, out var address) ? address : null;
+        public string this[string key]
+        {
+            get { return key != null && Names.TryGetValue(key, out var address) ? address : null; }
+        }
 
         public bool ContainsKey(string key)
         {

@@ -27,10 +27,25 @@ namespace Talrotro.Util
         public bool FixCol { get; private set; }
         public bool FixRow { get; private set; }
 
-        public int ColumnNum => ToColumnNumber(Column);
-        public int RowNum => int.Parse(Row);
-        public int Column2Num => Column2 == null ? ColumnNum : ToColumnNumber(Column2);
-        public int Row2Num => Row2 == null ? RowNum : int.Parse(Row2);
+        public int ColumnNum
+        {
+            get { return ToColumnNumber(Column); }
+        }
+
+        public int RowNum
+        {
+            get { return int.Parse(Row); }
+        }
+
+        public int Column2Num
+        {
+            get { return Column2 == null ? ColumnNum : ToColumnNumber(Column2); }
+        }
+
+        public int Row2Num
+        {
+            get { return Row2 == null ? RowNum : int.Parse(Row2); }
+        }
 
         /// <summary>
         /// Reads a cell or, unless <paramref name="singleCell"/> is set, a range. Columns run to XFD and

@@ -14,8 +14,15 @@ namespace Talrotro.Util
             public int Right;
             public int Bottom;
 
-            public int Width => Right - Left;
-            public int Height => Bottom - Top;
+            public int Width
+            {
+                get { return Right - Left; }
+            }
+
+            public int Height
+            {
+                get { return Bottom - Top; }
+            }
         }
     }
 }

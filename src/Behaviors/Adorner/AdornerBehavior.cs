@@ -35,20 +35,55 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors.Adorner
             DependencyProperty.RegisterAttached("ContentAdorner", typeof(ContentAdorner), typeof(AdornerBehavior),
                 new PropertyMetadata(null));
 
-        public static FrameworkElement GetAdornerContent(UIElement element) => (FrameworkElement)element.GetValue(AdornerContentProperty);
-        public static void SetAdornerContent(UIElement element, FrameworkElement value) => element.SetValue(AdornerContentProperty, value);
+        public static FrameworkElement GetAdornerContent(UIElement element)
+        {
+            return (FrameworkElement)element.GetValue(AdornerContentProperty);
+        }
 
-        public static bool GetIsAdornerVisible(UIElement element) => (bool)element.GetValue(IsAdornerVisibleProperty);
-        public static void SetIsAdornerVisible(UIElement element, bool value) => element.SetValue(IsAdornerVisibleProperty, value);
+        public static void SetAdornerContent(UIElement element, FrameworkElement value)
+        {
+            element.SetValue(AdornerContentProperty, value);
+        }
 
-        public static AdornerPlacementEnum GetAdornerPlacement(UIElement element) => (AdornerPlacementEnum)element.GetValue(AdornerPlacementProperty);
-        public static void SetAdornerPlacement(UIElement element, AdornerPlacementEnum value) => element.SetValue(AdornerPlacementProperty, value);
+        public static bool GetIsAdornerVisible(UIElement element)
+        {
+            return (bool)element.GetValue(IsAdornerVisibleProperty);
+        }
 
-        public static double GetAdornerOffsetX(UIElement element) => (double)element.GetValue(AdornerOffsetXProperty);
-        public static void SetAdornerOffsetX(UIElement element, double value) => element.SetValue(AdornerOffsetXProperty, value);
+        public static void SetIsAdornerVisible(UIElement element, bool value)
+        {
+            element.SetValue(IsAdornerVisibleProperty, value);
+        }
 
-        public static double GetAdornerOffsetY(UIElement element) => (double)element.GetValue(AdornerOffsetYProperty);
-        public static void SetAdornerOffsetY(UIElement element, double value) => element.SetValue(AdornerOffsetYProperty, value);
+        public static AdornerPlacementEnum GetAdornerPlacement(UIElement element)
+        {
+            return (AdornerPlacementEnum)element.GetValue(AdornerPlacementProperty);
+        }
+
+        public static void SetAdornerPlacement(UIElement element, AdornerPlacementEnum value)
+        {
+            element.SetValue(AdornerPlacementProperty, value);
+        }
+
+        public static double GetAdornerOffsetX(UIElement element)
+        {
+            return (double)element.GetValue(AdornerOffsetXProperty);
+        }
+
+        public static void SetAdornerOffsetX(UIElement element, double value)
+        {
+            element.SetValue(AdornerOffsetXProperty, value);
+        }
+
+        public static double GetAdornerOffsetY(UIElement element)
+        {
+            return (double)element.GetValue(AdornerOffsetYProperty);
+        }
+
+        public static void SetAdornerOffsetY(UIElement element, double value)
+        {
+            element.SetValue(AdornerOffsetYProperty, value);
+        }
 
         /// <summary>
         /// Before the element is loaded it has no adorner layer, so the update waits for Loaded.
@@ -152,9 +187,15 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors.Adorner
                 RemoveVisualChild(Content);
             }
 
-            protected override int VisualChildrenCount => 1;
+            protected override int VisualChildrenCount
+            {
+                get { return 1; }
+            }
 
-            protected override Visual GetVisualChild(int index) => Content;
+            protected override Visual GetVisualChild(int index)
+            {
+                return Content;
+            }
 
             protected override Size MeasureOverride(Size constraint)
             {

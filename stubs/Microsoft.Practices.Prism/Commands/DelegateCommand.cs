@@ -21,8 +21,14 @@ namespace Microsoft.Practices.Prism.Commands
             _executeMethod();
         }
 
-        bool ICommand.CanExecute(object parameter) => true;
+        bool ICommand.CanExecute(object parameter)
+        {
+            return true;
+        }
 
-        void ICommand.Execute(object parameter) => Execute();
+        void ICommand.Execute(object parameter)
+        {
+            Execute();
+        }
     }
 }

@@ -21,8 +21,14 @@ namespace Microsoft.Practices.Prism.Commands
             _executeMethod(parameter);
         }
 
-        bool ICommand.CanExecute(object parameter) => true;
+        bool ICommand.CanExecute(object parameter)
+        {
+            return true;
+        }
 
-        void ICommand.Execute(object parameter) => Execute((T)parameter);
+        void ICommand.Execute(object parameter)
+        {
+            Execute((T)parameter);
+        }
     }
 }

@@ -13,7 +13,10 @@ namespace Microsoft.Practices.Prism.Events
             _unsubscribe = unsubscribe;
         }
 
-        public bool Equals(SubscriptionToken other) => ReferenceEquals(this, other);
+        public bool Equals(SubscriptionToken other)
+        {
+            return ReferenceEquals(this, other);
+        }
 
         public void Dispose()
         {

@@ -12,17 +12,32 @@ namespace Talrotro.FunctionBuilder.Common.ApiSettings
         private const string SettingsKey = @"HKEY_CURRENT_USER\Software\Talrotro\FunctionBuilder";
 
         /// <summary>Look up, for the fields in the autocomplete list, which of them take overrides.</summary>
-        public static bool FbFieldsCanHaveOverridesDisplay() => IsOn("FbFieldsCanHaveOverridesDisplay");
+        public static bool FbFieldsCanHaveOverridesDisplay()
+        {
+            return IsOn("FbFieldsCanHaveOverridesDisplay");
+        }
 
-        public static bool IsAdornerMenuDisabled() => IsOn("AdornerMenuDisabled");
+        public static bool IsAdornerMenuDisabled()
+        {
+            return IsOn("AdornerMenuDisabled");
+        }
 
-        public static bool IsEnabledForSoftwareRendering() => IsOn("SoftwareRendering");
+        public static bool IsEnabledForSoftwareRendering()
+        {
+            return IsOn("SoftwareRendering");
+        }
 
         /// <summary>Give the tokens automation ids for UI test tools.</summary>
-        public static bool IsEnabledForUiAutomation() => IsOn("UiAutomation");
+        public static bool IsEnabledForUiAutomation()
+        {
+            return IsOn("UiAutomation");
+        }
 
         /// <summary>Use the Windows 10 window frame.</summary>
-        public static bool IsEnabledForW10Chrome() => IsOn("W10Chrome");
+        public static bool IsEnabledForW10Chrome()
+        {
+            return IsOn("W10Chrome");
+        }
 
         private static bool IsOn(string name)
         {

@@ -42,7 +42,10 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             }
         }
 
-        public IEnumerable<IFunctionMetadata> Functions => _functions;
+        public IEnumerable<IFunctionMetadata> Functions
+        {
+            get { return _functions; }
+        }
 
         public bool TryGetFunctionMetadata(string functionId, out IFunctionMetadata functionMetadata, bool useCache = false)
         {

@@ -6,7 +6,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     {
         public bool IsVisible { get; set; }
 
-        public override Type PrimaryInterfaceType => typeof(IFbBlobToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbBlobToken); }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {

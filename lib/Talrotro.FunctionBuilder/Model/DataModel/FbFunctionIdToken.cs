@@ -7,11 +7,20 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     /// </summary>
     public class FbFunctionIdToken : FbTextToken, IFbFunctionIdToken
     {
-        public override Type PrimaryInterfaceType => typeof(IFbFunctionIdToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbFunctionIdToken); }
+        }
 
-        public override bool IsSelectable => true;
+        public override bool IsSelectable
+        {
+            get { return true; }
+        }
 
-        public IFbFunctionToken Function => Parent as IFbFunctionToken;
+        public IFbFunctionToken Function
+        {
+            get { return Parent as IFbFunctionToken; }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {

@@ -18,11 +18,20 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             Add(new FbFunctionIdToken());
         }
 
-        public override Type PrimaryInterfaceType => typeof(IFbFunctionToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbFunctionToken); }
+        }
 
-        public override bool IsSelectable => true;
+        public override bool IsSelectable
+        {
+            get { return true; }
+        }
 
-        public IFbFunctionIdToken FunctionIdToken => PartsOf<IFbFunctionIdToken>().FirstOrDefault();
+        public IFbFunctionIdToken FunctionIdToken
+        {
+            get { return PartsOf<IFbFunctionIdToken>().FirstOrDefault(); }
+        }
 
         public string FunctionId
         {
@@ -39,7 +48,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public string OverloadedFunctionId { get; set; }
 
-        public string OverloadedFunctionIdOrFunctionId => string.IsNullOrWhiteSpace(OverloadedFunctionId) ? FunctionId : OverloadedFunctionId;
+        public string OverloadedFunctionIdOrFunctionId
+        {
+            get { return string.IsNullOrWhiteSpace(OverloadedFunctionId) ? FunctionId : OverloadedFunctionId; }
+        }
 
         public BbFunctionFlagsEnum BbFunctionFlags { get; set; }
 

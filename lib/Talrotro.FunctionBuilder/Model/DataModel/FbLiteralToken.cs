@@ -7,6 +7,9 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     {
         public FbLiteralTokenValueEnum LiteralTokenValue { get; set; }
 
-        public override Type PrimaryInterfaceType => typeof(IFbLiteralToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbLiteralToken); }
+        }
     }
 }

@@ -7,10 +7,19 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     /// </summary>
     public class FbParameterIdToken : FbTextToken, IFbParameterIdToken
     {
-        public override Type PrimaryInterfaceType => typeof(IFbParameterIdToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbParameterIdToken); }
+        }
 
-        public IFbParameterToken Parameter => Parent as IFbParameterToken;
+        public IFbParameterToken Parameter
+        {
+            get { return Parent as IFbParameterToken; }
+        }
 
-        public IFbFunctionToken Function => Parameter?.Function;
+        public IFbFunctionToken Function
+        {
+            get { return Parameter?.Function; }
+        }
     }
 }

@@ -16,11 +16,20 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             Add(new FbParameterIdToken());
         }
 
-        public override Type PrimaryInterfaceType => typeof(IFbParameterToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbParameterToken); }
+        }
 
-        public override bool IsSelectable => true;
+        public override bool IsSelectable
+        {
+            get { return true; }
+        }
 
-        public IFbParameterIdToken ParameterIdToken => PartsOf<IFbParameterIdToken>().FirstOrDefault();
+        public IFbParameterIdToken ParameterIdToken
+        {
+            get { return PartsOf<IFbParameterIdToken>().FirstOrDefault(); }
+        }
 
         public string ParameterId
         {
@@ -46,7 +55,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             }
         }
 
-        public IFbFunctionToken Function => Parent as IFbFunctionToken;
+        public IFbFunctionToken Function
+        {
+            get { return Parent as IFbFunctionToken; }
+        }
 
         public FbParameterTypeEnum ParameterType { get; set; }
 
@@ -86,11 +98,20 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public bool DoShowParameterName { get; set; }
 
-        public bool IsMultiValueParameter => IsSupportsMultiValue && Values.Count() > 1;
+        public bool IsMultiValueParameter
+        {
+            get { return IsSupportsMultiValue && Values.Count() > 1; }
+        }
 
-        public bool IsUnassigned => string.IsNullOrWhiteSpace(ParameterId);
+        public bool IsUnassigned
+        {
+            get { return string.IsNullOrWhiteSpace(ParameterId); }
+        }
 
-        public bool HasContent => Values.Any(v => v.HasContent) || (!IsMandatory && !IsUnassigned);
+        public bool HasContent
+        {
+            get { return Values.Any(v => v.HasContent) || (!IsMandatory && !IsUnassigned); }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {

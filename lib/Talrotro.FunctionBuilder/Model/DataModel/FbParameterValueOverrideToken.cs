@@ -12,6 +12,9 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public bool IsOverrideValueLiteral { get; set; }
 
-        public override Type PrimaryInterfaceType => typeof(IFbParameterValueOverrideToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbParameterValueOverrideToken); }
+        }
     }
 }

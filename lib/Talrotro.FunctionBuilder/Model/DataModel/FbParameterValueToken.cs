@@ -13,9 +13,15 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     /// </summary>
     public class FbParameterValueToken : FbPartsToken, IFbParameterValueToken
     {
-        public override Type PrimaryInterfaceType => typeof(IFbParameterValueToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbParameterValueToken); }
+        }
 
-        public override bool IsSelectable => Parameter?.IsSupportsMultiValue ?? true;
+        public override bool IsSelectable
+        {
+            get { return Parameter?.IsSupportsMultiValue ?? true; }
+        }
 
         public IEnumerable<IFbToken> ValueParts
         {
@@ -42,9 +48,15 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             }
         }
 
-        public IFbParameterToken Parameter => Parent as IFbParameterToken;
+        public IFbParameterToken Parameter
+        {
+            get { return Parent as IFbParameterToken; }
+        }
 
-        public IFbFunctionToken Function => Parameter?.Function;
+        public IFbFunctionToken Function
+        {
+            get { return Parameter?.Function; }
+        }
 
         public bool IsPlaceholderValue { get; set; }
 
@@ -56,7 +68,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public bool DoShowPrompt { get; set; }
 
-        public bool HasContent => ValueParts.Any(t => t is IFbFunctionToken || !string.IsNullOrWhiteSpace(t.GetStringValue()));
+        public bool HasContent
+        {
+            get { return ValueParts.Any(t => t is IFbFunctionToken || !string.IsNullOrWhiteSpace(t.GetStringValue())); }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {
@@ -75,7 +90,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             SetParents();
         }
 
-        public IFbTextToken GetFirstFbTextToken() => ValueParts.OfType<IFbTextToken>().FirstOrDefault();
+        public IFbTextToken GetFirstFbTextToken()
+        {
+            return ValueParts.OfType<IFbTextToken>().FirstOrDefault();
+        }
 
         public void SetStringValue(string text)
         {

@@ -20,9 +20,15 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             set { _parts[index] = Adopt(value); }
         }
 
-        public int Count => _parts.Count;
+        public int Count
+        {
+            get { return _parts.Count; }
+        }
 
-        public bool IsReadOnly => false;
+        public bool IsReadOnly
+        {
+            get { return false; }
+        }
 
         public void Add(IFbToken token)
         {
@@ -57,15 +63,30 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             _parts.ToList().ForEach(t => Remove(t));
         }
 
-        public int IndexOf(IFbToken token) => _parts.IndexOf(token);
+        public int IndexOf(IFbToken token)
+        {
+            return _parts.IndexOf(token);
+        }
 
-        public bool Contains(IFbToken token) => _parts.Contains(token);
+        public bool Contains(IFbToken token)
+        {
+            return _parts.Contains(token);
+        }
 
-        public void CopyTo(IFbToken[] array, int arrayIndex) => _parts.CopyTo(array, arrayIndex);
+        public void CopyTo(IFbToken[] array, int arrayIndex)
+        {
+            _parts.CopyTo(array, arrayIndex);
+        }
 
-        public IEnumerator<IFbToken> GetEnumerator() => _parts.ToList().GetEnumerator();
+        public IEnumerator<IFbToken> GetEnumerator()
+        {
+            return _parts.ToList().GetEnumerator();
+        }
 
-        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator()
+        {
+            return GetEnumerator();
+        }
 
         public IEnumerable<IFbToken> GetAllSubTokens()
         {
@@ -135,7 +156,10 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             return token;
         }
 
-        protected List<T> PartsOf<T>() => _parts.OfType<T>().ToList();
+        protected List<T> PartsOf<T>()
+        {
+            return _parts.OfType<T>().ToList();
+        }
 
         /// <summary>
         /// Rebuilds the parts as head, open, the items with a separator between each two, close.

@@ -7,8 +7,14 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
     /// </summary>
     public class FbTextBlockToken : FbTextToken, IFbTextBlockToken
     {
-        public override Type PrimaryInterfaceType => typeof(IFbTextBlockToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbTextBlockToken); }
+        }
 
-        public override bool IsSelectable => true;
+        public override bool IsSelectable
+        {
+            get { return true; }
+        }
     }
 }

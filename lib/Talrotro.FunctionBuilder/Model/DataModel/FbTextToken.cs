@@ -11,9 +11,15 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public string WatermarkText { get; set; }
 
-        public override Type PrimaryInterfaceType => typeof(IFbTextToken);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbTextToken); }
+        }
 
-        public override bool IsEditable => true;
+        public override bool IsEditable
+        {
+            get { return true; }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {

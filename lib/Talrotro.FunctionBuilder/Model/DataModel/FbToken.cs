@@ -40,11 +40,20 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
         public FbTokenExpansionStateEnum TokenExpansionState { get; set; }
 
         /// <summary>Errors are worked out on the view models; the data tokens carry none.</summary>
-        public IEnumerable<ErrorInfo> Errors => Array.Empty<ErrorInfo>();
+        public IEnumerable<ErrorInfo> Errors
+        {
+            get { return Array.Empty<ErrorInfo>(); }
+        }
 
-        public virtual bool IsSelectable => false;
+        public virtual bool IsSelectable
+        {
+            get { return false; }
+        }
 
-        public virtual bool IsEditable => false;
+        public virtual bool IsEditable
+        {
+            get { return false; }
+        }
 
         public abstract Type PrimaryInterfaceType { get; }
 

@@ -18,24 +18,45 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
 
         public IFbTokenHierarchy ChildHierarchy { get; set; }
 
-        public override Type PrimaryInterfaceType => typeof(IFbTokenHierarchy);
+        public override Type PrimaryInterfaceType
+        {
+            get { return typeof(IFbTokenHierarchy); }
+        }
 
         public override void Dispatch<TArg>(IFbTokenDispatchee<TArg> dispatchee, TArg arg)
         {
             dispatchee.Receive((IFbTokenHierarchy)this, arg);
         }
 
-        public IFbFunctionToken GetFirstFbFunctionToken() => GetTokensOfType<IFbFunctionToken>().FirstOrDefault();
+        public IFbFunctionToken GetFirstFbFunctionToken()
+        {
+            return GetTokensOfType<IFbFunctionToken>().FirstOrDefault();
+        }
 
-        public IFbTextToken GetIsEditFbToken() => GetTokensOfType<IFbTextToken>().FirstOrDefault(t => t.IsEdit);
+        public IFbTextToken GetIsEditFbToken()
+        {
+            return GetTokensOfType<IFbTextToken>().FirstOrDefault(t => t.IsEdit);
+        }
 
-        public IFbToken GetSelectedFbToken() => GetFirstMatchingToken(t => t.IsSelected);
+        public IFbToken GetSelectedFbToken()
+        {
+            return GetFirstMatchingToken(t => t.IsSelected);
+        }
 
-        public IFbToken GetMarkedFbToken() => GetFirstMatchingToken(t => t.IsMarked);
+        public IFbToken GetMarkedFbToken()
+        {
+            return GetFirstMatchingToken(t => t.IsMarked);
+        }
 
-        public IEnumerable<IFbToken> GetMatchingTokens(Func<IFbToken, bool> predicate) => GetAllSubTokens().Where(predicate).ToList();
+        public IEnumerable<IFbToken> GetMatchingTokens(Func<IFbToken, bool> predicate)
+        {
+            return GetAllSubTokens().Where(predicate).ToList();
+        }
 
-        public IEnumerable<T> GetTokensOfType<T>() => GetAllSubTokens().OfType<T>().ToList();
+        public IEnumerable<T> GetTokensOfType<T>()
+        {
+            return GetAllSubTokens().OfType<T>().ToList();
+        }
 
         public void InitializeUniqueIdentifiers()
         {
@@ -48,15 +69,30 @@ namespace Talrotro.FunctionBuilder.Model.DataModel
             token.IsSelected = true;
         }
 
-        public void UnEditAll() => SetAll(t => t.IsEdit, t => t.IsEdit = false);
+        public void UnEditAll()
+        {
+            SetAll(t => t.IsEdit, t => t.IsEdit = false);
+        }
 
-        public void UnFocusAll() => SetAll(t => t.IsFocus, t => t.IsFocus = false);
+        public void UnFocusAll()
+        {
+            SetAll(t => t.IsFocus, t => t.IsFocus = false);
+        }
 
-        public void UnmarkAll() => SetAll(t => t.IsMarked, t => t.IsMarked = false);
+        public void UnmarkAll()
+        {
+            SetAll(t => t.IsMarked, t => t.IsMarked = false);
+        }
 
-        public void UnselectAll() => SetAll(t => t.IsSelected, t => t.IsSelected = false);
+        public void UnselectAll()
+        {
+            SetAll(t => t.IsSelected, t => t.IsSelected = false);
+        }
 
-        public void UnShowMenuAll() => SetAll(t => t.IsShowMenu, t => t.IsShowMenu = false);
+        public void UnShowMenuAll()
+        {
+            SetAll(t => t.IsShowMenu, t => t.IsShowMenu = false);
+        }
 
         public void UpdatePunctuation()
         {

@@ -38,7 +38,10 @@ namespace Talrotro.FunctionBuilder.Services.BChain
         public List<RelevantNode> RelevantTerminals { get; private set; } = new List<RelevantNode>();
 
         /// <summary><see cref="SyntaxErrorNode"/>s, and plain error nodes for the tokens skipped while recovering.</summary>
-        public IEnumerable<ErrorNodeImpl> Errors => _errors;
+        public IEnumerable<ErrorNodeImpl> Errors
+        {
+            get { return _errors; }
+        }
 
         public void Parse(string text)
         {

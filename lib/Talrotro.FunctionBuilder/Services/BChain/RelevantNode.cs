@@ -20,7 +20,10 @@ namespace Talrotro.FunctionBuilder.Services.BChain
 
         public string Error { get; set; }
 
-        public bool HasError => !string.IsNullOrEmpty(Error);
+        public bool HasError
+        {
+            get { return !string.IsNullOrEmpty(Error); }
+        }
 
         internal PredicateElementTokenTypeEnum TokenType { get; }
 

@@ -28,7 +28,10 @@ namespace Talrotro.FunctionBuilder.Services.Preferences
             }
         }
 
-        private static string FilePath => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Talrotro", "FunctionBuilder", "Preferences.xml");
+        private static string FilePath
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Talrotro", "FunctionBuilder", "Preferences.xml"); }
+        }
 
         public void ReadPreferences()
         {

@@ -13,7 +13,10 @@ namespace Talrotro.Util.ExcelFormulaParser4.ExpressionTree.Implementations
     {
         internal readonly List<IBaseExpressionTreeMember> Members = new List<IBaseExpressionTreeMember>();
 
-        public IEnumerable<IBaseExpressionTreeMember> OpMembers => Members;
+        public IEnumerable<IBaseExpressionTreeMember> OpMembers
+        {
+            get { return Members; }
+        }
     }
 
     public class ExcelExpression : Container, IExcelExpression

@@ -18,16 +18,22 @@ namespace Talrotro.Util.ExcelFormulaParser4.Factory
     /// </summary>
     public class ExcelExpressionTreeFactory : IExpressionTreeFactory
     {
-        public static Dictionary<Type, Type> DefaultTypeMap => new Dictionary<Type, Type>
+        public static Dictionary<Type, Type> DefaultTypeMap
         {
-            { typeof(IExcelExpression), typeof(ExcelExpression) },
-            { typeof(IFunction), typeof(Function) },
-            { typeof(IContainer), typeof(Container) },
-            { typeof(ICloseContainer), typeof(CloseContainer) },
-            { typeof(IDelimiter), typeof(Delimiter) },
-            { typeof(IOperator), typeof(Operator) },
-            { typeof(ISimpleOperand), typeof(SimpleOperand) },
-        };
+            get
+            {
+                return new Dictionary<Type, Type>
+                {
+                    { typeof(IExcelExpression), typeof(ExcelExpression) },
+                    { typeof(IFunction), typeof(Function) },
+                    { typeof(IContainer), typeof(Container) },
+                    { typeof(ICloseContainer), typeof(CloseContainer) },
+                    { typeof(IDelimiter), typeof(Delimiter) },
+                    { typeof(IOperator), typeof(Operator) },
+                    { typeof(ISimpleOperand), typeof(SimpleOperand) },
+                };
+            }
+        }
 
         public Dictionary<Type, Type> TypeMap { get; }
 
