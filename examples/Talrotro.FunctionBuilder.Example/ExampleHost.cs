@@ -126,7 +126,14 @@ namespace Talrotro.FunctionBuilder.Example
             // After the builder's views have loaded and subscribed their events.
             Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
             {
-                if (formula != null) viewModel.Initialize(formula); else viewModel.Initialize();
+                if (formula != null)
+                {
+                    viewModel.Initialize(formula);
+                }
+                else
+                {
+                    viewModel.Initialize();
+                }
             }));
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using Talrotro.FunctionBuilder.Common.Logging;
+using Unity;
 
 namespace Talrotro.FunctionBuilder.Services.Preferences
 {
@@ -13,6 +15,9 @@ namespace Talrotro.FunctionBuilder.Services.Preferences
         private static readonly XmlSerializer Serializer = new XmlSerializer(typeof(Preferences));
 
         private Preferences _preferences;
+
+        [Dependency]
+        public IFbLogger Logger { get; set; }
 
         public event EventHandler PreferencesUpdated;
 
@@ -49,6 +54,7 @@ namespace Talrotro.FunctionBuilder.Services.Preferences
             }
             catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException || ex is InvalidOperationException)
             {
+                Logger.GetLogger(this).ErrorException("Can't read the preferences from " + path, ex);
             }
             _preferences = new Preferences();
         }
