@@ -1,4 +1,4 @@
-// Stands in for the spreadsheet: the values of its cells and its named ranges, from tables the host (or a test) fills.
+// Stands in for the spreadsheet: the values of its cells, from a table the host (or a test) fills, and its named ranges (none).
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,9 +23,15 @@ namespace Talrotro.FunctionBuilder.DataServer
         /// <summary>Range names and the address each refers to ("Ticker" = "$B$2").</summary>
         public ConcurrentDictionary<string, string> Names { get; } = new ConcurrentDictionary<string, string>(ServerData.IgnoreCase);
 
-        public ICollection<string> Keys => Names.Keys;
+        public ICollection<string> Keys
+        {
+            get { return Names.Keys; }
+        }
 
-        public string this[string key] => key != null && Names.TryGetValue(key, out var address) ? address : null;
+        public string this[string key]
+        {
+            get { return key != null && Names.TryGetValue(key, out var address) ? address : null; }
+        }
 
         public bool ContainsKey(string key)
         {
