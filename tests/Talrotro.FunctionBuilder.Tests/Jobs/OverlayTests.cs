@@ -53,6 +53,17 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Equal(HelpProcessor.SHOW_FUNCTION_BUILDER_HELP_BBHELPID, HelpAsked(session.Act(UserActionEnum.ShowHelp)));
         }
 
+        /// <summary>The hint's help button sends the function's help ids by flavour.</summary>
+        [Fact]
+        public void HelpOnAFlavourOfAFunctionAsksForThatFlavoursPage()
+        {
+            var session = new Session("=BDH(\"IBM US Equity\",\"PX_LAST\",\"1/1/2020\",\"12/31/2020\",\"IntrRw=True\")");
+            session.On(session.Hierarchy.GetFirstFbFunctionToken().FunctionIdToken, UserActionEnum.Click);
+            session.Resolve<IModelMetadataHelper>().Metadata.TryGetFunctionMetadata("BDH", out var bdh, false);
+
+            Assert.Equal("BDH_INTRADAY_TICKS", HelpAsked(session.Act(new UserActionData { UserAction = UserActionEnum.ShowHelp, Freight = bdh.BbHelpIds })));
+        }
+
         [Fact]
         public void ItemHelpOpensALinkOrAsksTheTerminalForTheItemsId()
         {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+using Talrotro.FunctionBuilder.Common.Enumerations;
 using Talrotro.FunctionBuilder.Common.Tuples;
 using Talrotro.FunctionBuilder.Metadata.Data;
 using Talrotro.FunctionBuilder.Metadata.Elements.Interfaces;
@@ -116,6 +117,13 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
         {
             var text = (string)element.Attribute(attribute);
             return text == null ? defaultValue : (T)Enum.Parse(typeof(T), text);
+        }
+
+        /// <summary>The help id of each flavour from the &lt;BbHelpIds&gt; children, or null when there are none.</summary>
+        internal static Dictionary<FunctionFlavorEnum, string> ReadBbHelpIds(XElement element)
+        {
+            var helpIds = element.Elements("BbHelpIds").ToDictionary(e => Read(e, "Flavor", FunctionFlavorEnum.DefaultNoSpecialization), e => (string)e.Attribute("BbHelpId"));
+            return helpIds.Any() ? helpIds : null;
         }
     }
 }

@@ -25,6 +25,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             DisplayName = (string)element.Attribute("DisplayName") ?? Id;
             ShortDescription = (string)element.Attribute("ShortDescription");
             BbHelpId = (string)element.Attribute("BbHelpId");
+            BbHelpIds = FunctionBuilderMetadata.ReadBbHelpIds(element);
             IsVisible = (bool?)element.Attribute("IsVisible") ?? true;
             // One list for every hosting app.
             var list = (string)element.Attribute("List");
@@ -50,7 +51,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
 
         public string BbHelpId { get; }
 
-        public Dictionary<FunctionFlavorEnum, string> BbHelpIds => null;
+        public Dictionary<FunctionFlavorEnum, string> BbHelpIds { get; }
 
         public bool IsVisible { get; }
 

@@ -26,6 +26,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
             ValueDisplayName = (string)element.Attribute("ValueDisplayName") ?? DisplayName;
             LongDescription = (string)element.Attribute("LongDescription");
             BbHelpId = (string)element.Attribute("BbHelpId");
+            BbHelpIds = FunctionBuilderMetadata.ReadBbHelpIds(element);
             IsMandatory = (bool?)element.Attribute("IsMandatory") ?? false;
             MaxValueCount = (int?)element.Attribute("MaxValueCount") ?? 1;
             FbParameterType = FunctionBuilderMetadata.Read(element, "FbParameterType", IsMandatory ? FbParameterTypeEnum.Mandatory : FbParameterTypeEnum.Override);
@@ -72,7 +73,7 @@ namespace Talrotro.FunctionBuilder.Metadata.Elements
 
         public string BbHelpId { get; }
 
-        public Dictionary<FunctionFlavorEnum, string> BbHelpIds => null;
+        public Dictionary<FunctionFlavorEnum, string> BbHelpIds { get; }
 
         public bool IsMandatory { get; }
 
