@@ -262,6 +262,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 			if (HasVm)
 			{
 				GetVm().RequestFocusEvent -= RequestFocusEvent;
+				_haveAttachedRequestFocusEvent = false;
 			}
 		}
 
