@@ -112,6 +112,11 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 
         private void ReportParserState()
         {
+            if (_petc == null)
+            {
+                return;
+            }
+
             var terminals = Parser.RelevantTerminals.ToList();
 
             var sb = new StringBuilder();
