@@ -204,11 +204,11 @@ namespace Talrotro.FunctionBuilder.UI.Controls
 
                                     // The inserts are ordered so idx still points to the old
                                     // string; [..., old, ...] becomes [..., pre, element, old,
-                                    // post, ...] and then the old string is removed by value.
+                                    // post, ...] and then the old string is removed by index.
                                     DocumentContent.Insert(idx + 1, postContent);
                                     DocumentContent.Insert(idx, preContent);
                                     DocumentContent.Insert(idx + 1, contentElement);
-                                    DocumentContent.Remove(run.Text);
+                                    DocumentContent.RemoveAt(idx + 2);
 
                                     if (this.UiElementSelectedCommand != null)
                                     {
