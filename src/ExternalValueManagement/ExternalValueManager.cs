@@ -20,8 +20,8 @@ namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement {
         private readonly Dictionary<Guid, ExternalValue> _currentRequests = new Dictionary<Guid, ExternalValue>();
         private readonly TimedAction<IEnumerable<ExternalValue>> _externalValueTimedAction;
         /// <summary>
-        /// False until the first batch of a round is queued; SetExternalValues resets it once a
-        /// service response arrives.
+        /// False until the first batch of a round is queued; GetExternalValues resets it once the
+        /// pending batch is sent.
         /// </summary>
         private bool _doCoalesceRequests = false;
 
@@ -29,8 +29,8 @@ namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement {
             _externalValueTimedAction = new TimedAction<IEnumerable<ExternalValue>> {
                 Action = GetExternalValues,
                 CoalesceDataFunc = (oldData, newData) => {
-                    // The first request after a response passes through unmerged; later requests
-                    // before the next response are merged with the pending ones.
+                    // The first request after a batch is sent passes through unmerged; later requests
+                    // before the next send are merged with the pending ones.
                     if (_doCoalesceRequests) {
                         // Get a collection of all requested ExternalValue objects from the new and the old queue, keyed by their ids,
                         // starting from the TAIL of the new queue (ie reversed) since these were the most recent requests
@@ -106,13 +106,25 @@ namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement {
         }
 
         /// <summary>
-        /// The continuation reads t1.Result, so a faulted service task rethrows there and
-        /// SetExternalValues is not reached.
+        /// A faulted service task is logged and its values are dropped from _currentRequests on
+        /// the dispatcher, so the next request sends them again.
         /// </summary>
         private void GetExternalValues(IEnumerable<ExternalValue> evs) {
+            _doCoalesceRequests = false;
+            var dispatcher = Dispatcher.CurrentDispatcher;
             ExternalValueService
                 .GetExternalValueAsync(evs)
-                .ContinueWith(t1 => SetExternalValues(t1.Result));
+                .ContinueWith(t1 => {
+                    if (t1.IsFaulted || t1.IsCanceled) {
+                        Logger.GetLogger(this).Debug("External value request failed: {0}", t1.Exception);
+                        dispatcher.BeginInvoke(new Action(() => evs
+                            .Where(ev => _currentRequests.ContainsKey(ev.UniqueIdentifier) && _currentRequests[ev.UniqueIdentifier] == ev)
+                            .ToList()
+                            .ForEach(ev => _currentRequests.Remove(ev.UniqueIdentifier))));
+                        return;
+                    }
+                    SetExternalValues(t1.Result);
+                });
         }
 
         /// <summary>
@@ -120,7 +132,6 @@ namespace Talrotro.FunctionBuilder.UI.ExternalValueManagement {
         /// ResultHandler must cope with that.
         /// </summary>
         private void SetExternalValues(IEnumerable<ExternalValue> evs) {
-            _doCoalesceRequests = false;
             ResultHandler?.Invoke(evs);
         }
     }
