@@ -378,7 +378,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 
 			}
 
-			var noLiteralTokens = allParameters.Where(p => !p.IsMandatory && !p.IsUnassigned && (p.ParameterIdToken.IsValueLiteral || p.Values.FirstOrDefault() == null || p.Values.First().IsValueLiteral)).ToList();
+			var noLiteralTokens = allParameters.Where(p => !p.IsMandatory && !p.IsUnassigned && (p.ParameterIdToken.IsValueLiteral || (p.Values.FirstOrDefault() != null && p.Values.First().IsValueLiteral))).ToList();
 
 			if (noLiteralTokens.Count > 0)
 			{
@@ -395,7 +395,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 						  GetListSeparatorAndSpace(),
 						  (sb, t) =>
 						  {
-							  sb.AppendFormat("{0}{1} {2}", BalanceQuotes(AddQuotes(t.ParameterId, !t.ParameterIdToken.IsValueLiteral)), GetListSeparator(), BalanceQuotes(AddQuotes((t.Values.First().GetStringValue()), !t.Values.First().IsValueLiteral)));
+							  sb.AppendFormat("{0}{1} {2}", BalanceQuotes(AddQuotes(t.ParameterId, !t.ParameterIdToken.IsValueLiteral)), GetListSeparator(), BalanceQuotes(AddQuotes((t.Values.FirstOrDefault()?.GetStringValue()), t.Values.FirstOrDefault()?.IsValueLiteral != true)));
 						  });
 				#endregion
 
@@ -417,7 +417,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 					  GetListSeparatorAndSpace(),
 					  (sb, t) =>
 					  {
-						  sb.AppendFormat("{0}={1}", t.ParameterId, t.Values.First().GetStringValue());
+						  sb.AppendFormat("{0}={1}", t.ParameterId, t.Values.FirstOrDefault()?.GetStringValue());
 					  });
 			b.Append("]");
 			b.Append('"');
