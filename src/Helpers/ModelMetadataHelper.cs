@@ -338,7 +338,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
             {
                 IParameterMetadata parameterMetadata;
                 // If the function has no metadata, functionMetadata stays null. The override
-                // branch below then relies on it when it calls
+                // branch below then requires it before it calls
                 // GetAsyncOverridesServiceProviderName.
                 if (Metadata.TryGetMetadata(parameterValueToken.Function.OverloadedFunctionIdOrFunctionId, parameterValueToken.Parameter.ParameterId, out functionMetadata, out parameterMetadata, useCache: false))
                 {
@@ -364,7 +364,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 
                 // This branch is reached only when the parameter metadata lookup above failed. A
                 // positional parameter id is then tried as an override name.
-                if (parameterValueToken.Parameter.ParameterType == FbParameterTypeEnum.Positional && !string.IsNullOrWhiteSpace(parameterValueToken.Parameter.ParameterId))
+                if (functionMetadata != null && parameterValueToken.Parameter.ParameterType == FbParameterTypeEnum.Positional && !string.IsNullOrWhiteSpace(parameterValueToken.Parameter.ParameterId))
                 {
                     // Possible override
                     var canProcessParameterMetadataDisplayValues = Container.Resolve<IStandardSetProviderAsyncService>(functionMetadata.GetAsyncOverridesServiceProviderName()) as IOverrideCacheService;
