@@ -25,15 +25,14 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
         public static double GetDouble(string s)
         {
             var caretIndex = 0;
-            // The caret is not used here. Parse follows the current culture, while the cleaning
-            // step follows the UI culture.
-            return double.Parse(GetDecimalString(s, ref caretIndex));
+            // The caret is not used here. Parse follows the UI culture, like the cleaning step.
+            return double.Parse(GetDecimalString(s, ref caretIndex), System.Globalization.CultureInfo.CurrentUICulture);
         }
 
         public static decimal GetDecimal(string s)
         {
             var caretIndex = 0;
-            return decimal.Parse(GetDecimalString(s, ref caretIndex));
+            return decimal.Parse(GetDecimalString(s, ref caretIndex), System.Globalization.CultureInfo.CurrentUICulture);
         }
 
         public static bool HasNumericCharacter(string s)
@@ -103,7 +102,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
                         Eat(i, ref caretIndex);
                     }
                 }
-                else if (!encounteredNonZeroInteger && IsSubstringMatch(s, i, NegativeSign))
+                else if (!encounteredNonZeroInteger && !encounteredNegativeSign && IsSubstringMatch(s, i, NegativeSign))
                 {
                     encounteredNegativeSign = true;
                     sb.Append(NegativeSign);
@@ -120,6 +119,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
                         {
                             caretIndex += 1;
                         }
+                        encounteredNonZeroInteger = true;
                     }
                     sb.Append(NumberDecimalSeparator);
                 }
@@ -153,7 +153,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
             {
                 d = Math.Round(d);
             }
-            string result = d.ToString();
+            string result = d.ToString(System.Globalization.CultureInfo.CurrentUICulture);
             // A non-short-circuit '&' gives the same result here, since both sides are plain
             // bools.
             if (d >= 0 & alwaysShowSign)
