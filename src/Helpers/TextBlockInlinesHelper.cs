@@ -44,9 +44,8 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 
 
 		public static void SetTextFromChunks(TextBlock textBlock, IEnumerable<TextRun> runs) {
-            // Hyperlink clicks are ignored by this overload's handler argument; links still open
-            // through the Click handler below.
-            SetTextFromChunks(textBlock, runs, (href) => { });
+            // Hyperlink clicks in this overload open the link with the default handler.
+            SetTextFromChunks(textBlock, runs, (href) => { System.Diagnostics.Process.Start(href); });
 		}
 
 
@@ -77,7 +76,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
                     // to the TextRun.
                     string uri = textRun.NavigateUri.ToString();
 					((Hyperlink)inline).Click += (sender, args) => {
-                        System.Diagnostics.Process.Start(uri);
+                        hyperlinkAction(uri);
                     };
 				}
 
