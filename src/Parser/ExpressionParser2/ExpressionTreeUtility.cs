@@ -197,8 +197,9 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
                 }
             }
 
-            // Unlike the other Remove helpers, matched arguments are collected but not taken out
-            // of the list, so the caller still sees them.
+            // Remove the matches
+            matched.ForEach(a => arguments.Remove(a));
+
             return idParameters.AsEnumerable();
         }
 
