@@ -250,7 +250,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser
 		public OperandValueQualifier GetOperandValueQualifier()
 		{
 			_buffer.EatWhitespace();
-			var qualifierText = _buffer.ReadTillDelim( "=" + CLOSE_DELIMITERS );
+			var qualifierText = _buffer.ReadTillDelim( "=," + CLOSE_DELIMITERS );
 			if ( _buffer.IsCharEat( '=' ) )
 			{
 				var qualifierValues = GetQualifierValues();
@@ -279,6 +279,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser
 				{
 					if ( _buffer.IsCharEat( ',' ) ) continue;
 					else if ( _buffer.IsCharEat( CLOSE_BRACKET_CHAR ) ) { break; }
+					else break;
 				}
 				else
 					break;
@@ -289,7 +290,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser
 		public string GetQualifierValue()
 		{
 			_buffer.EatWhitespace();
-			return _buffer.ReadTillDelim( CLOSE_DELIMITERS );
+			return _buffer.ReadTillDelim( "," + CLOSE_DELIMITERS );
 		}
 
 	}
