@@ -23,6 +23,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
         [Dependency]
         public IExternalValueReferenceParser ExternalValueReferenceParser { get; set; }
 
+        private bool isPipelineStopped;
+
         /// <summary>
         /// Executes corresponding to UserActionEnum operation
         /// </summary>
@@ -55,9 +57,16 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     },
                     context);
 
-            // Order matters: the selection may stop the pipeline or add ShowInactive, and
-            // overrides then add ShowInactive only when it is not already queued.
+            // Order matters: the selection may stop the pipeline, which skips overrides and
+            // format, or add ShowInactive, and overrides then add ShowInactive only when it is
+            // not already queued.
+            isPipelineStopped = false;
             ProcessSelection(context);
+            if (isPipelineStopped)
+            {
+                return;
+            }
+
             ProcessOverrides(context);
             ProcessFormat(context);
         }
@@ -195,7 +204,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             if (context.AutocompleteActionOnSelect.Selection.Action == KeyDescriptionActionEnum.UseKeyAndOverrideAction
                 && !string.Equals(originalText, context.EditToken.Text))
             {
-                context.StopPipeline();
+                StopPipeline(context);
                 return;
             }
 
@@ -247,7 +256,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowDateSelection
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.CalendarPattern:
@@ -256,7 +265,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowCalendar
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.GetToday:
@@ -276,7 +285,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     var previousMonthStart = DateTime.Now.AddMonths(-1);
                     previousMonthStart = new DateTime(previousMonthStart.Year, previousMonthStart.Month, 1);
                     context.EditToken.Text = previousMonthStart.ToShortDateString();
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.GetPreviousYearStart:
@@ -285,7 +294,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     var previousYearStart = DateTime.Now.AddYears(-1);
                     previousYearStart = new DateTime(previousYearStart.Year, 1, 1);
                     context.EditToken.Text = previousYearStart.ToShortDateString();
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.PickDateFromCalendar:
@@ -294,7 +303,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowPickFromCalendar
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.OpenTypeAHelp:
@@ -303,7 +312,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowTypeADate
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.OpenCalendaOrPeriodHelp:
@@ -312,7 +321,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowCalendarOrFiscalPeriod
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.OpenRelativeToTodayHelp:
@@ -321,7 +330,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowDateRelativeToToday
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.OpenRelativeToStartDateHelp:
@@ -330,7 +339,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowDateRelativeToStartDate
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.OpenRelativeToEndDateHelp:
@@ -339,7 +348,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowDateRelativeToEndDate
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.DeltaHelp:
@@ -350,7 +359,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                             Action = AutocompleteViewModelActionEnum.ShowDeltaDate,
                             Text = text
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
 
                 case KeyDescriptionActionEnum.ShowBqrWindow:
@@ -359,7 +368,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         {
                             Action = AutocompleteViewModelActionEnum.ShowBqrWindowEditor
                         });
-                    context.StopPipeline();
+                    StopPipeline(context);
                     break;
             }
         }
@@ -403,6 +412,15 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                 pvToken.FormatString = context.AutocompleteActionOnSelect.FormatString;
                 pvToken.FieldDataType = context.AutocompleteActionOnSelect.FieldDataType;
             }
+        }
+
+        /// <summary>
+        /// Stops the pipeline and remembers it so the remaining steps of this action are skipped.
+        /// </summary>
+        private void StopPipeline(IUserActionContext context)
+        {
+            isPipelineStopped = true;
+            context.StopPipeline();
         }
     }
 }
