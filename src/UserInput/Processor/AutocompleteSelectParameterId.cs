@@ -41,9 +41,10 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             {
                 if (context.AutocompleteContext.IsLiteralValueEditorSelected)
                 {
-                    // With the literal value editor selected, editing moves on first, and then the
-                    // selection is looked up for the newly edited token.
+                    // With the literal value editor selected, editing moves on and the selection
+                    // is not applied to the id.
                     Proceed(parameterIdToken, context);
+                    return;
                 }
 
                 context.AutocompleteActionOnSelect =
