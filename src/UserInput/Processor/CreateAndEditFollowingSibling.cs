@@ -31,9 +31,6 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                                                     Action = AutocompleteViewModelActionEnum.EditContextChanged,
                                                     Token = context.EditToken
                                                 });
-                // Returning here skips the optional-parameter bookkeeping at the end of the
-                // method.
-                return;
             }
             else if( context.SelectedToken != null )
             {
