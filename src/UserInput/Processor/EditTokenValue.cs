@@ -69,9 +69,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 						// Edit the parameter id from ParameterValueLeg.
                         if (context.DoClearTokenValue)
                         {
-                            // On clear, the typed text becomes the parameter id, so the optional
-                            // parameter is renamed from user input.
-                            fbParameterToken.ParameterId = context.UserActionData.Text;
+                            // On clear, the parameter id is emptied before the id token is edited.
+                            fbParameterToken.ParameterId = string.Empty;
                         }
 
                         // The parameter is selected first and its id token edited, so an optional
