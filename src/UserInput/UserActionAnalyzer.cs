@@ -106,9 +106,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
                             context.UserInputMode = UserInputModeEnum.EditOptionalParameterValue;
                         }
                         context.OptionalParameterId = parameterToken.ParameterId;
-                        // Assumes the optional parameter has at least one value; First throws on
-                        // an empty list.
-                        context.OptionalParameterValue = parameterToken.Values.First().GetStringValue();
+                        // Null when the optional parameter has no values yet.
+                        context.OptionalParameterValue = parameterToken.Values.FirstOrDefault()?.GetStringValue();
                     }
                     else
                     {
