@@ -15,6 +15,7 @@ namespace Talrotro.FunctionBuilder.UI.View.Adorners {
         private FrameworkElement _adorningElement;
         private Boolean _isShowing;
         private Boolean _isDisposed;
+        private DispatcherTimer _hideTimer;
         /// <summary>
         /// Show and Hide test and change _isShowing only under this lock.
         /// </summary>
@@ -54,10 +55,11 @@ namespace Talrotro.FunctionBuilder.UI.View.Adorners {
                         // The delay counts from this Show. The timer fires once and then hides the
                         // adorner.
                         if (HideAfterDelay.HasValue) {
-                            new DispatcherTimer(HideAfterDelay.Value, DispatcherPriority.Normal, (s, e) => {
+                            _hideTimer = new DispatcherTimer(HideAfterDelay.Value, DispatcherPriority.Normal, (s, e) => {
                                 ((DispatcherTimer)s).Stop();
                                 Hide();
-                            }, Dispatcher.CurrentDispatcher).Start();
+                            }, Dispatcher.CurrentDispatcher);
+                            _hideTimer.Start();
                         }
 
                         // Set only once the adorner is in a layer, so a repeated Show without a
@@ -71,7 +73,13 @@ namespace Talrotro.FunctionBuilder.UI.View.Adorners {
         public void Hide() {
             lock (_syncObject) {
                 if (_isShowing) {
-                    GetAdornerLayer().Remove(this);
+                    if (_hideTimer != null) {
+                        _hideTimer.Stop();
+                    }
+                    var adornerLayer = AdornerLayer.GetAdornerLayer(_adornedElement);
+                    if (adornerLayer != null) {
+                        adornerLayer.Remove(this);
+                    }
                     _isShowing = false;
                 }
             }
