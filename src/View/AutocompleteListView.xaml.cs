@@ -92,11 +92,13 @@ namespace Talrotro.FunctionBuilder.UI.View
         /// </summary>
         private void SubscribeToEvents()
         {
-            // Only the view model identifier is captured here. Events carrying any other
-            // identifier cause the view to unsubscribe.
+            // The view model identifier is captured and the view registers for list updates.
+            // Events carrying any other identifier cause the view to unsubscribe.
             if (HasVm())
             {
-                _vmUniqueIdentifier = GetVm().UniqueIdentifier;
+                var vm = GetVm();
+                _vmUniqueIdentifier = vm.UniqueIdentifier;
+                vm.SubscribeToListUpdatedEvents(this);
             }
         }
 
