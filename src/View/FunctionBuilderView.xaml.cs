@@ -72,6 +72,9 @@ namespace Talrotro.FunctionBuilder.UI.View
         // the token that came into focus when parameters menu was requested
         private FbParameterTokenViewModel _contextMenuOriginatingToken;
 
+        // Undoes the event subscriptions made on load
+        private readonly List<Action> _subscriptionReleases = new List<Action>();
+
         #endregion
 
         #region Constructors
@@ -109,16 +112,20 @@ namespace Talrotro.FunctionBuilder.UI.View
 
                 // Removes any splash adorner left over before the event subscriptions are made.
                 DestroySplash();
+                ReleaseSubscriptions();
 
                 if (GetVm() != null)
                 {
-                    GetVm().EventAggregator.GetEvent<FunctionBuilderClosingEvent>().Subscribe(o =>
+                    var closingEvent = GetVm().EventAggregator.GetEvent<FunctionBuilderClosingEvent>();
+                    var closingToken = closingEvent.Subscribe(o =>
                     {
                         DestroySplash();
                     });
+                    _subscriptionReleases.Add(() => closingEvent.Unsubscribe(closingToken));
 
                     // Only Startup splash events act here. DoShow false removes the adorner.
-                    GetVm().EventAggregator.GetEvent<EnumeratedSplashEvent>().Subscribe(esed =>
+                    var splashEvent = GetVm().EventAggregator.GetEvent<EnumeratedSplashEvent>();
+                    var splashToken = splashEvent.Subscribe(esed =>
                     {
                         if (esed.Splash == SplashEnum.Startup)
                         {
@@ -132,9 +139,11 @@ namespace Talrotro.FunctionBuilder.UI.View
                             }
                         }
                     });
+                    _subscriptionReleases.Add(() => splashEvent.Unsubscribe(splashToken));
 
                     // Receives request to show the Parameter context menu from any adorned parameter view
-                    GetVm().EventAggregator.GetEvent<ShowParameterContextMenuEvent>().Subscribe(ptv =>
+                    var paramMenuEvent = GetVm().EventAggregator.GetEvent<ShowParameterContextMenuEvent>();
+                    var paramMenuToken = paramMenuEvent.Subscribe(ptv =>
                     {
                         // remember which parameter token called for the menu
                         _contextMenuOriginatingToken = ptv.DataContext as FbParameterTokenViewModel;
@@ -161,9 +170,11 @@ namespace Talrotro.FunctionBuilder.UI.View
                         }
 
                     });
+                    _subscriptionReleases.Add(() => paramMenuEvent.Unsubscribe(paramMenuToken));
 
                     // Receives request to show the Token context menu from any adorned parameter view
-                    GetVm().EventAggregator.GetEvent<ShowTokenContextMenuEvent>().Subscribe(freight =>
+                    var tokenMenuEvent = GetVm().EventAggregator.GetEvent<ShowTokenContextMenuEvent>();
+                    var tokenMenuToken = tokenMenuEvent.Subscribe(freight =>
                     {
                         //The freight element could be null as it's possible to call the menu by pressing the SPACE key, in which case
                         //the element value can be taken from the selected element in TokenHierarchyView.
@@ -184,6 +195,7 @@ namespace Talrotro.FunctionBuilder.UI.View
                             GetVm().ShowAdorner(true);
                         }
                     });
+                    _subscriptionReleases.Add(() => tokenMenuEvent.Unsubscribe(tokenMenuToken));
 
                     // Sync view layer property with viewmodel property
                     BindingOperations.SetBinding(this, IsAdornerVisibleProperty, new Binding("IsAdornerVisible"));
@@ -196,6 +208,7 @@ namespace Talrotro.FunctionBuilder.UI.View
 
             Unloaded += (sender, args) =>
             {
+                ReleaseSubscriptions();
                 if (_frameworkElementAdorner != null)
                 {
                     _frameworkElementAdorner.Dispose();
@@ -442,6 +455,15 @@ namespace Talrotro.FunctionBuilder.UI.View
         private FunctionBuilderViewModel GetVm()
         {
             return DataContext as FunctionBuilderViewModel;
+        }
+
+        private void ReleaseSubscriptions()
+        {
+            foreach (var release in _subscriptionReleases)
+            {
+                release();
+            }
+            _subscriptionReleases.Clear();
         }
         #endregion
     }
