@@ -129,9 +129,9 @@ namespace Talrotro.FunctionBuilder.UI.View.Overlay
 
         private void FaqGroupsListView_OnPreviewMouseWheel(object sender, MouseWheelEventArgs e)
         {
-            // Scrolls a fixed 10 pixels whatever the wheel's size. A delta above 50 (such as 120)
-            // scrolls up. Any other delta, including small positive ones, scrolls down.
-            int adjustedDelta = 10 * (e.Delta > 50 ? -1 : 1);
+            // Scrolls a fixed 10 pixels whatever the wheel's size. A positive delta (such as 120)
+            // scrolls up. Any other delta scrolls down.
+            int adjustedDelta = 10 * (e.Delta > 0 ? -1 : 1);
 
             // Expects the template's first child to be a Border wrapping the ScrollViewer.
             // Otherwise the event is left for default handling.
