@@ -30,6 +30,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
         /// </summary>
         private Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
         private bool _isCurrentValueColumnVisble;
+        private int _searchVersion;
 
         public AutocompleteListViewModel()
         {
@@ -180,6 +181,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
             {
                 // Asks for every match; a "MaxCount" setting limits the list afterwards on the UI
                 // thread.
+                var searchVersion = ++_searchVersion;
                 var t = SearchService.GetMatchingEntriesAsync(searchString, int.MaxValue, settings);
                 t.ContinueWith(t1 =>
                 {
@@ -189,6 +191,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
 
                     Action<IEnumerable<KeyDescriptionTuple>> add = tuples =>
                     {
+                        if (searchVersion != _searchVersion) { return; }
                         Matches.Clear();
 
                         int maxCount = int.MaxValue;
@@ -237,7 +240,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
 
                         // This can also keep a selection from an earlier search when that object
                         // is still present, because Select does not clear SelectedMatch first.
-                        if (SelectedMatch == null)
+                        if (SelectedMatch == null || !Matches.Contains(SelectedMatch))
                         {
                             Select(Matches.OfType<KeyDescriptionTupleViewModel>().FirstOrDefault(kdt => kdt.Action != KeyDescriptionActionEnum.StateMoveNext));
                         }
