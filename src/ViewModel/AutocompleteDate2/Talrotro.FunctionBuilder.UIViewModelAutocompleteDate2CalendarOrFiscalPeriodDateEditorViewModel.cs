@@ -190,6 +190,11 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
                 // The number-in-year field only applies to quarters and semi-annual periods.
                 IsNumberInYearVisible = !(Selection2SelectedItem.DateSelectionItem == DateSelectionItemEnum.Year);
                 NumberInYearMaximumValue = Selection2SelectedItem.MaxValue;
+                if (IsNumberInYearVisible && (_numberInYear < 1d || _numberInYear > NumberInYearMaximumValue))
+                {
+                    _numberInYear = Math.Min(Math.Max(_numberInYear, 1d), NumberInYearMaximumValue);
+                    OnPropertyChanged(nameof(NumberInYear));
+                }
                 // E.g. fiscal quarter 2 of 2024 gives "FQ2 2024", and fiscal year 2024 gives "FY
                 // 2024" with the number left out.
                 var value = string.Format("{0}{1}{2} {3:G0}", Selection1SelectedItem.Char, Selection2SelectedItem.Char,
