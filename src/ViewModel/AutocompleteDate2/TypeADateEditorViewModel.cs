@@ -222,30 +222,36 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
             }
 
             timeString = (timeString ?? string.Empty).Trim();
-            // Any part that is missing or fails to parse stays 0, so this always returns true. For
-            // example "9:x" gives 09:00:00, and the empty string gives midnight.
+            // Any part that is missing stays 0; a part that fails to parse makes this return false.
+            // For example "9" gives 09:00:00, and the empty string gives midnight.
             int h = 0;
             int m = 0;
             int s = 0;
+            bool ok = true;
+            if (timeString.Length == 0) { timeSpan = TimeSpan.Zero; return true; }
 
             string[] toks = timeString.Split(new char[] { ':' });
             if (toks.Length > 0)
             {
-                int.TryParse(toks[0].Trim(), out h);
+                ok = int.TryParse(toks[0].Trim(), out h);
 
                 if (toks.Length > 1)
                 {
-                    int.TryParse(toks[1].Trim(), out m);
+                    ok = ok && int.TryParse(toks[1].Trim(), out m);
 
                     if (toks.Length > 2)
                     {
-                        int.TryParse(toks[2].Trim(), out s);
+                        ok = ok && int.TryParse(toks[2].Trim(), out s);
                     }
                 }
             }
 
-            // Values out of range roll over rather than fail: "25:00" gives one day and one hour,
-            // which is then added to the date.
+            // Values out of range fail rather than roll over: "25:00" is rejected.
+            if (!ok || h < 0 || h > 23 || m < 0 || m > 59 || s < 0 || s > 59)
+            {
+                timeSpan = TimeSpan.Zero;
+                return false;
+            }
             timeSpan = new TimeSpan(0, h, m, s);
             return true;
         }
