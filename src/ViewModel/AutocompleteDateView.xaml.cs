@@ -184,7 +184,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 	        {
                 // display text
 	            Action = AutocompleteViewModelActionEnum.Update, 
-                Text = "BAddPeriods(BToday(),\"d\", 1)"
+                Text = "BAddPeriods(BToday(),\"d\", -1)"
 	        }, null);
             EventAggregator.GetEvent<UserActionEvent>().Publish(new UserActionData()
             {
