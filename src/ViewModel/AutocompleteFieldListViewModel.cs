@@ -327,9 +327,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         /// <summary>
         /// The toggle steps through the panels: field list, then overrides if available, then
-        /// format if available, then back to the field list. The field list flag is not cleared
-        /// when moving on, and it is checked first wherever the visible panel is chosen, so once it
-        /// is set it stays the active panel in those checks.
+        /// format if available, then back to the field list. Each step clears the flag of the
+        /// panel it leaves, so only the newly shown panel is active in the visible-panel checks.
         /// </summary>
         public void ToggleInsideAutocomplete(AutocompleteViewModelAction action, IUserActionContext context)
         {
@@ -341,14 +340,17 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 {
                     IsOverridesListVisible = true;
                     ResetTheOverridesVm(context);
+                    IsAutocompleteListVisible = false;
                 }
             }
             else if (IsAutocompleteListVisible && IsFieldFormatAvailable)
             {
                 IsFieldFormatVisible = true;
+                IsAutocompleteListVisible = false;
             }
             else if (IsOverridesListVisible)
             {
+                IsOverridesListVisible = false;
                 if (IsFieldFormatAvailable)
                 {
                     IsFieldFormatVisible = true;
@@ -360,6 +362,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             }
             else
             {
+                IsFieldFormatVisible = false;
                 IsAutocompleteListVisible = true;
             }
         }
