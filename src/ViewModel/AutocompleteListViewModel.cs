@@ -782,12 +782,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             // a thread-pool thread through the delegate's BeginInvoke.
             var readAsync = beginFunc();
             var beginGetDisplayValues = new Action<IAsyncResult>(AwaitAsyncUpdate);
-            // AwaitAsyncUpdate runs twice: once as the invoked method with the lookup's
-            // IAsyncResult, and again as the completion callback with the delegate's own
-            // IAsyncResult. The second call passes an object that does not come from the lookup to
-            // EndGetDisplayValues and decrements _concurrency a second time. Any exception from
-            // the second call is not caught here.
-            beginGetDisplayValues.BeginInvoke(readAsync, AwaitAsyncUpdate, null);
+            // AwaitAsyncUpdate runs once, as the invoked method with the lookup's IAsyncResult.
+            // There is no completion callback.
+            beginGetDisplayValues.BeginInvoke(readAsync, null, null);
         }
 
         public void AwaitAsyncUpdate(IAsyncResult iar)
