@@ -694,9 +694,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                                                           : string.Empty;
                                 parameters.Add("IsCellReference", pete.Context.IsCellReference);
                                 parameters.Add("BqlFieldDataTypeEnum", this.GetBqlFieldDataType(pete.Context));
-                                // ErrorMessages is dereferenced without a null check here, unlike
-                                // the check near the top of this handler.
-                                parameters.Add("SelectAcMoveNext", !pete.Context.ErrorMessages.Any());
+                                // A null ErrorMessages list counts as no errors, as in the check
+                                // near the top of this handler.
+                                parameters.Add("SelectAcMoveNext", pete.Context.ErrorMessages == null || !pete.Context.ErrorMessages.Any());
                                 if (pete.Context.AssociatedFieldTerminalNode != null
                                     && pete.Context.AssociatedFieldTerminalNode.Symbol != null
                                     && !string.IsNullOrWhiteSpace(pete.Context.AssociatedFieldTerminalNode.Symbol.Text))
@@ -929,9 +929,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             {
                 if (this.SelectedDate != null)
                 {
-                    // This uses the default ToString of the nullable date, so the text depends on
-                    // the current culture and is not in YYYY-MM-DD form.
-                    string text = this.SelectedDate.ToString();
+                    // The date is written in YYYY-MM-DD form, independent of the current
+                    // culture.
+                    string text = this.SelectedDate.Value.ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
                     EventAggregator.GetEvent<PredicateElementAutocompleteEvent>().Publish(
                      new PredicateElementAutocompleteEventData()
                     {
