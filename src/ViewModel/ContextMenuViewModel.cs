@@ -139,10 +139,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         public void Select(ContextMenuItemViewModel item)
         {
-            // Clears the flag only on shown items; hidden items in AllMenuItems keep any stale
-            // IsSelected flag. A null item therefore clears every shown flag but leaves
-            // SelectedMenuItem as it was.
-            MenuItems.ToList().ForEach(mi => mi.IsSelected = false);
+            // Clears the flag on shown items and on hidden items in AllMenuItems. A null item
+            // therefore clears every flag but leaves SelectedMenuItem as it was.
+            MenuItems.Concat(AllMenuItems).ToList().ForEach(mi => mi.IsSelected = false);
 
             if (item == null)
                 return;
