@@ -478,8 +478,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         /// <summary>
         /// This clears every dependent choice back to its "Select..." entry. NumberOf and Year are
-        /// reset five seconds later by a one-shot timer on the current dispatcher. Until then,
-        /// SetIsEnabled still sees the previous year and count.
+        /// then reset to 1 and the current year before SetIsEnabled runs.
         /// </summary>
         private void Reset()
         {
@@ -494,22 +493,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             SelectedSelection3Item = _dataSelection3Points[0];
             SelectedSelection4Item = _dataSelection4Points[0];
 
+            Reset2();
+
             SetIsEnabled();
-
-            // Delay timer for Reset2()
-            var t = new DispatcherTimer(
-                new TimeSpan(0, 0, 0, 5),
-                DispatcherPriority.Normal,
-                (s, a) =>
-                {
-                    // The timer stops itself after its first tick, so Reset2 runs once for each
-                    // Reset.
-                    Reset2();
-                    ((DispatcherTimer)s).Stop();
-                },
-                Dispatcher.CurrentDispatcher);
-
-            t.Start();
         }
 
         private void Reset2()
@@ -581,7 +567,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 }
                 else if (Year > 1900)
                 {
-                    if (NumberOf > 0)
+                    if (NumberOf > 0 && SelectedSelection2Item.DateSelectionItem != DateSelectionItemEnum.None)
                     {
                         enabled = true;
                     }
