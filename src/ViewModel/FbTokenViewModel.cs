@@ -514,9 +514,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         public IFbTokenViewModel GetUltimateParent()
         {
-            // Parent must be non-null: the loop reads Parent.Parent, so calling this on a root
-            // throws NullReferenceException.
-            IFbTokenViewModel pTokenView = Parent;
+            // Starts at this token, so calling this on a root returns the root itself.
+            IFbTokenViewModel pTokenView = this;
 
             while (pTokenView.Parent != null)
             {
@@ -532,9 +531,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
             while (pTokenView != null)
             {
-                // The test is reversed from "is a": it matches when the ancestor's own type is t
-                // or a base of t.
-                if (pTokenView.GetType().IsAssignableFrom(t))
+                // Matches when the ancestor's own type is t or derives from t.
+                if (t.IsAssignableFrom(pTokenView.GetType()))
                 {
                     return true;
                 }
