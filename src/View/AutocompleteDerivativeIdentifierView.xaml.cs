@@ -29,6 +29,7 @@ namespace Talrotro.FunctionBuilder.UI.View
         private void OnLoaded(object sender, System.Windows.RoutedEventArgs routedEventArgs)
         {
             // Escape is handled on key up for the whole control, not only for the list.
+            KeyUp -= OnKeyUp;
             KeyUp += OnKeyUp;
         }
         

@@ -30,7 +30,9 @@ namespace Talrotro.FunctionBuilder.UI.View
         /// <param name="routedEventArgs"></param>
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            PreviewKeyDown -= OnPreviewKeyDown;
             PreviewKeyDown += OnPreviewKeyDown;
+            KeyUp -= OnKeyUp;
             KeyUp += OnKeyUp;
             // One-shot timer: it stops itself on its first tick, so the focus subscription is
             // attempted once, 100 ms after Loaded. If there is no view model by then, no
@@ -42,6 +44,8 @@ namespace Talrotro.FunctionBuilder.UI.View
                     ((DispatcherTimer) s).Stop();
                     if (GetVm() != null)
                     {
+                        GetVm().SiezeFocusEvent -=
+                            this.OnSiezeFocusEvent;
                         GetVm().SiezeFocusEvent +=
                             this.OnSiezeFocusEvent;
                     }

@@ -25,6 +25,7 @@ namespace Talrotro.FunctionBuilder.UI.View
 
         private void OnLoaded(object sender, RoutedEventArgs routedEventArgs)
         {
+            this.KeyUp -= this.OnKeyUp;
             this.KeyUp += this.OnKeyUp;
         }
 

@@ -23,6 +23,7 @@ namespace Talrotro.FunctionBuilder.UI.View.AutocompleteDate2 {
             // loading is not acted on.
             new System.Windows.Threading.DispatcherTimer(new TimeSpan(0, 0, 0, 0, 100),
                                                           System.Windows.Threading.DispatcherPriority.Normal, (s, dte) => {
+                KeyUp -= this.OnKeyUp;
                 KeyUp += this.OnKeyUp;
                 ((System.Windows.Threading.DispatcherTimer)s).Stop();
             }, System.Windows.Threading.Dispatcher.CurrentDispatcher).Start();
