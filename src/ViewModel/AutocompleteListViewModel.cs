@@ -77,6 +77,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         private bool _isNoneChecked;
 
         int _concurrency;
+        private IAsyncResult _latestSearch;
         private IAutocompleteFilterUiViewModel _autocompleteFilterUiViewModel;
 
         #endregion Fields
@@ -677,9 +678,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 {
                     // _concurrency counts searches that have started but not yet finished.
                     // AwaitAsyncUpdate decrements it. It is used only for logging overlap and does
-                    // not stop a second search from starting. Results are applied in the order
-                    // they complete, so a slower earlier search can overwrite the results of a
-                    // later one.
+                    // not stop a second search from starting. Only the latest search's results
+                    // are applied, so a slower earlier search can't overwrite those of a later one.
                     Interlocked.Increment(ref _concurrency);
                     if (_concurrency > 1)
                     {
@@ -781,6 +781,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             // beginFunc is called on the caller's thread. Only waiting for its result is moved to
             // a thread-pool thread through the delegate's BeginInvoke.
             var readAsync = beginFunc();
+            _latestSearch = readAsync;
             var beginGetDisplayValues = new Action<IAsyncResult>(AwaitAsyncUpdate);
             // AwaitAsyncUpdate runs once, as the invoked method with the lookup's IAsyncResult.
             // There is no completion callback.
@@ -792,11 +793,11 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             // This runs on a thread-pool thread. The result is sent back to the UI dispatcher
             // because Matches and the bound properties belong to that thread.
             var displayValueResult = MetadataHelper.EndGetDisplayValues(iar);
-            if (displayValueResult != null)
+            if (displayValueResult != null && iar == _latestSearch)
             {
                 // Invoke blocks until ProcessUpdate has finished on the UI thread, so the counter
-                // below is decremented only after the list is rebuilt. A null result skips the
-                // update but is still counted down.
+                // below is decremented only after the list is rebuilt. A null result, or that of
+                // a search a later one replaced, skips the update but is still counted down.
                 _dispatcher.Invoke((Action<DisplayValuesResult>)ProcessUpdate, DispatcherPriority.Normal, displayValueResult);
             }
             // This decrement runs even when the result is null. If EndGetDisplayValues throws, it
