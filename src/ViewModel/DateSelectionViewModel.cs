@@ -550,8 +550,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         /// <summary>
         /// OK is enabled as follows. Back needs both suffix selections. Otherwise, a year above
-        /// 1900 together with a positive count is enough. Failing that, choosing Years alone is
-        /// enough.
+        /// 1900 together with a chosen period and a positive count within its maximum is enough.
+        /// Failing that, choosing Years alone is enough.
         /// </summary>
         private void SetIsEnabled()
         {
@@ -567,7 +567,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 }
                 else if (Year > 1900)
                 {
-                    if (NumberOf > 0 && SelectedSelection2Item.DateSelectionItem != DateSelectionItemEnum.None)
+                    if (NumberOf > 0 && NumberOf <= NumberOfMaximumValue && SelectedSelection2Item.DateSelectionItem != DateSelectionItemEnum.None)
                     {
                         enabled = true;
                     }
