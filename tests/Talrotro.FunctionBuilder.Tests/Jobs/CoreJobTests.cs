@@ -32,6 +32,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             var fieldsAndOverride = new Session("=BDH(\"IBM US Equity\",\"PX_LAST,PX_OPEN\",\"1/1/2020\",\"12/31/2020\",\"Per=W\",\"EQY_FUND_CRNCY=EUR\")");
             Assert.Equal(new[] { "PX_LAST", "PX_OPEN" }, fieldsAndOverride.Hierarchy.GetFirstFbFunctionToken().Parameters.ElementAt(1).Values.Select(v => v.GetStringValue()));
             Assert.Equal("=BDH(\"IBM US Equity\", \"PX_LAST, PX_OPEN\", \"1/1/2020\", \"12/31/2020\", \"Per=W\", \"EQY_FUND_CRNCY=EUR\")", fieldsAndOverride.Formula);
+
+            // A saved search's variables, each its own override.
+            var bsrch = new Session("=BSRCH(\"FI:MySearch\",\"variables=[a=1,b=2]\")");
+            Assert.Equal(new[] { "1", "2" }, new[] { "a", "b" }.Select(id => bsrch.Parameter(id).Values.Single().GetStringValue()));
         }
 
         [Fact]

@@ -120,6 +120,9 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             editor.UserDateText = "20240315";
             Assert.Equal(Short(new DateTime(2024, 3, 15)), panel.TextResult);
             Assert.True(panel.IsOkEnabled);
+            // An hour past the day's last names no time of that day.
+            editor.UserTimeText = "25:00";
+            Assert.False(panel.IsOkEnabled);
 
             editor.UserDateText = "2024-02-30";
             Assert.False(editor.IsUserDateTextValid);
@@ -172,6 +175,12 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             editor.Year = 2024;
             editor.Selection1SelectedItem = editor.Selection1Items.First(i => i.DateSelectionItem == DateSelectionItemEnum.Calendar);
             Assert.Equal("CQ2 2024", panel.TextResult);
+
+            // A half-year has no fourth: the number keeps within the kind's.
+            editor.NumberInYear = 4;
+            editor.Selection2SelectedItem = editor.Selection2Items.First(i => i.DateSelectionItem == DateSelectionItemEnum.SemiAnnualPeriod);
+            editor.Year = 2024;
+            Assert.Equal("CS2 2024", panel.TextResult);
         }
 
         [Fact]

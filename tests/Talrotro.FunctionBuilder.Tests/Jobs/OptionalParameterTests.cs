@@ -83,6 +83,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             DeliverOverrides(session, fieldList.OverridesListVm);
 
             Assert.True(fieldList.IsOverridesListVisible);
+            Assert.False(fieldList.IsAutocompleteListVisible);
             Assert.Equal(field, fieldList.OverridesListVm.FieldIdSelectedInList);
             Assert.Equal(overrides, string.Join(" ", fieldList.OverridesListVm.Overrides.Select(o => o.Key)));
         }

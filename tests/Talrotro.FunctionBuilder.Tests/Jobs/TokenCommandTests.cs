@@ -14,6 +14,8 @@ using Talrotro.FunctionBuilder.UI.ExternalValueManagement;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
+using Talrotro.FunctionBuilder.UI.ViewModel;
+using Talrotro.FunctionBuilder.UI.ViewModel.Menu;
 using Xunit;
 
 namespace Talrotro.FunctionBuilder.Tests.Jobs
@@ -57,6 +59,23 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             s.Act(UserActionEnum.Tab);
 
             Assert.Equal("=Total: BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\") and BDP(\"\", \"\")", s.Formula);
+        }
+
+        /// <summary>
+        /// Each right-click filters the one token menu to the token's enabled actions; Enter runs the
+        /// selected item.
+        /// </summary>
+        [Fact]
+        public void TheTokenMenuSelectsAnItemItShows()
+        {
+            var menu = new ContextMenuViewModel();
+            menu.AllMenuItems.AddRange(new[] { UserActionEnum.InsertToken, UserActionEnum.AppendToken, UserActionEnum.Delete }.Select(a => new ContextMenuItemViewModel { UserAction = a }));
+
+            foreach (var enabled in new[] { UserActionEnum.Delete, UserActionEnum.InsertToken, UserActionEnum.Delete })
+            {
+                menu.FilterMenuItems(new[] { enabled });
+                Assert.Equal(enabled, menu.SelectedMenuItem.UserAction);
+            }
         }
 
         [Fact]
