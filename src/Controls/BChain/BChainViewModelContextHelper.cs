@@ -17,9 +17,9 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
         /// The view model is captured once here, so a later change to the editor's view model is
         /// not seen by GetChainType.
         /// </summary>
-        public BChainViewModelContextHelper(BChainPredicateTextExitor bChainPredicateTextExitor)
+        public BChainViewModelContextHelper(BChainPredicateTextEditor bChainPredicateTextEditor)
         {
-            _bchainPredicateTextEditorVm = bChainPredicateTextExitor.GetVm();
+            _bchainPredicateTextEditorVm = bChainPredicateTextEditor.GetVm();
         }
 
         /// <summary>

@@ -17,14 +17,14 @@ using Unity;
 
 namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 {
-	public class BChainPredicateTextExitor : RichTextBox
+	public class BChainPredicateTextEditor : RichTextBox
 	{
 		#region Fields and Properties
 
-		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(BChainPredicateTextExitor), new PropertyMetadata(null, TextPropertyChanged));
-		public static readonly DependencyProperty EventAggregatorProperty = DependencyProperty.Register("EventAggregator", typeof(IEventAggregator), typeof(BChainPredicateTextExitor), new PropertyMetadata(null));
+		public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(BChainPredicateTextEditor), new PropertyMetadata(null, TextPropertyChanged));
+		public static readonly DependencyProperty EventAggregatorProperty = DependencyProperty.Register("EventAggregator", typeof(IEventAggregator), typeof(BChainPredicateTextEditor), new PropertyMetadata(null));
 
-		private BChainPredicateTextExitorController _controller;
+		private BChainPredicateTextEditorController _controller;
 		private bool _isLoaded;
 		private SubscriptionToken _subscriptionTokenPredicateElementAutocompleteEvent;
 		private SubscriptionToken _subscriptionTokenCurrentElementRegainFocusEvent;
@@ -48,7 +48,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 
 		#region Constructor
 
-		public BChainPredicateTextExitor()
+		public BChainPredicateTextEditor()
 		{
 			AcceptsReturn = false;
 
@@ -109,7 +109,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 
 		private static void TextPropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs args)
 		{
-			var thisControl = d as BChainPredicateTextExitor;
+			var thisControl = d as BChainPredicateTextEditor;
 			var text = args.NewValue as string;
 			if (thisControl != null && text != null)
 			{
@@ -286,7 +286,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 			}
 			catch (Exception ex)
 			{
-				DebugAndLogException("error in BChainPredicateTextExitor: ", ex);
+				DebugAndLogException("error in BChainPredicateTextEditor: ", ex);
 			}
 		}
 
@@ -309,7 +309,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 			GetController().CaretIndexChanged(text, caretIndex);
 		}
 
-		private BChainPredicateTextExitorController GetController()
+		private BChainPredicateTextEditorController GetController()
 		{
 
 			// The controller comes from the view model's Unity container. It stays null while no
@@ -321,7 +321,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 				{
 					if (_controller == null && HasVm)
 					{
-						_controller = GetVm().Container.Resolve<BChainPredicateTextExitorController>();
+						_controller = GetVm().Container.Resolve<BChainPredicateTextEditorController>();
 					}
 				}
 			}

@@ -17,12 +17,12 @@ using System.Windows.Media;
 
 namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 {
-    public class BChainPredicateTextExitorController : IDisposable
+    public class BChainPredicateTextEditorController : IDisposable
     {
         private bool _isDisposed;
         private bool _blockCaretIndexChanged;
         private string _text = string.Empty;
-        private BChainPredicateTextExitor _view;
+        private BChainPredicateTextEditor _view;
         private int _caretIndex;
         private PredicateElementTokenContext _petc;
 
@@ -51,7 +51,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
         [Dependency("BqlLogicalOperators")]
         public ISearchService BqlLogicalOperatorsService { get; set; }
 
-        public void SetView(BChainPredicateTextExitor view)
+        public void SetView(BChainPredicateTextEditor view)
         {
             _view = view;
 
