@@ -5,7 +5,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
     using System.Windows.Shapes;
     public static class ScrollBarHelper
     {
-        public static bool IsDoubleClickOutsideOfScrolledCcontent(
+        public static bool IsDoubleClickOutsideOfScrolledContent(
             object sender,
             MouseButtonEventArgs e)
         {

@@ -69,7 +69,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
                     Action<IUserActionContext> processAction = _functionGetter(function);
                     if (processAction != null)
                     {
-                        // Runs outside the lock so the step can call Equeue or ClearPipeline on
+                        // Runs outside the lock so the step can call Enqueue or ClearPipeline on
                         // this pipeline without blocking.
                         processAction(_context);
                     }
@@ -84,7 +84,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
             }
         }
 
-        public void Equeue(UserInputFunctionEnum userInputFunction)
+        public void Enqueue(UserInputFunctionEnum userInputFunction)
         {
             lock (_syncObject)
             {

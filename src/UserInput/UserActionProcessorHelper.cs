@@ -129,7 +129,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
             );
         }
 
-        public void GetMetadatataStateToContext(IUserActionContext context)
+        public void GetMetadataStateToContext(IUserActionContext context)
         {
             IFunctionMetadata functionMetadata;
             if (context.FunctionToken != null &&

@@ -44,10 +44,10 @@ namespace Talrotro.FunctionBuilder.UI.View
                     ((DispatcherTimer) s).Stop();
                     if (GetVm() != null)
                     {
-                        GetVm().SiezeFocusEvent -=
-                            this.OnSiezeFocusEvent;
-                        GetVm().SiezeFocusEvent +=
-                            this.OnSiezeFocusEvent;
+                        GetVm().SeizeFocusEvent -=
+                            this.OnSeizeFocusEvent;
+                        GetVm().SeizeFocusEvent +=
+                            this.OnSeizeFocusEvent;
                     }
                 }, Dispatcher.CurrentDispatcher);
             dispatcherTimer.Start();
@@ -123,7 +123,7 @@ namespace Talrotro.FunctionBuilder.UI.View
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="eventArgs"></param>
-        private void OnSiezeFocusEvent(object sender, EventArgs eventArgs)
+        private void OnSeizeFocusEvent(object sender, EventArgs eventArgs)
         {
             if (GetVm() != null)
             {

@@ -40,7 +40,7 @@ namespace Talrotro.FunctionBuilder.UI.View
             {
                 // Double clicks on the scroll bar, outside the scrolled content, must not select
                 // anything.
-                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledCcontent(sender, e))
+                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledContent(sender, e))
                 {
                     return;
                 }

@@ -308,7 +308,7 @@ namespace Talrotro.FunctionBuilder.UI.View
             try
             {
                 // A double-click on the scroll bar must not count as choosing an item.
-                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledCcontent(sender, e))
+                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledContent(sender, e))
                 {
                     return;
                 }

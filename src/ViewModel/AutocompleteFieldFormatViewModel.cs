@@ -111,7 +111,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			}
 		}
 		private DelegateCommand _cancelCommand;
-		public event EventHandler SiezeFocusEvent;
+		public event EventHandler SeizeFocusEvent;
 
 		public FieldDataTypeEnum FieldDataType
 		{
@@ -250,7 +250,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 		public void MoveSelection(AutocompleteViewModelActionEnum action, IUserActionContext context)
 		{
 			context.GiveAutocompleteFocus = true;
-			OnSiezeFocus();
+			OnSeizeFocus();
 		}
 
 		/// <summary>
@@ -452,11 +452,11 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			}
 		}
 
-		private void OnSiezeFocus()
+		private void OnSeizeFocus()
 		{
 			// The handler is copied to a local so an unsubscribe between the check and the call
 			// cannot make the call on null.
-			var handler = SiezeFocusEvent;
+			var handler = SeizeFocusEvent;
 			if (handler != null)
 				handler(this, EventArgs.Empty);
 		}

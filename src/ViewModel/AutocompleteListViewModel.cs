@@ -107,7 +107,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
         private AutocompleteValueTypeEnum _autocompleteValueType;
         private bool _shouldShowUniverseFunctions;
-        private bool _isCurrentValueColumnVisble;
+        private bool _isCurrentValueColumnVisible;
         private string _displayText;
         private ObservableCollection<object> _matches;
         private string _valueFormatString;
@@ -319,17 +319,17 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         /// for manual reset of the control.
         /// This value is the evaluated state based on matches data.
         /// </summary>
-        public bool IsCurrentValueColumnVisble
+        public bool IsCurrentValueColumnVisible
         {
-            get { return _isCurrentValueColumnVisble; }
+            get { return _isCurrentValueColumnVisible; }
             set
             {
-                if (_isCurrentValueColumnVisble == value)
+                if (_isCurrentValueColumnVisible == value)
                 {
                     return;
                 }
-                _isCurrentValueColumnVisble = value;
-                OnPropertyChanged("IsCurrentValueColumnVisble");
+                _isCurrentValueColumnVisible = value;
+                OnPropertyChanged("IsCurrentValueColumnVisible");
             }
         }
 
@@ -896,13 +896,13 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 }
                 else
                 {
-                    EvaluateIsCurrentValueColumnVisble();
+                    EvaluateIsCurrentValueColumnVisible();
                 }
             }
             else
             {
                 IsAutocompleteVisible = false;
-                EvaluateIsCurrentValueColumnVisble();
+                EvaluateIsCurrentValueColumnVisible();
                 Logger.GetLogger(this).Info("========= AutocompleteListViewModel ProcessUpdate, NO MATCHES ");
             }
             EventAggregator.GetEvent<UpdateHintDisplayEvent>().Publish(null);
@@ -1053,16 +1053,16 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
             // This is called from the worker thread, so the visibility property and the list
             // updated notification are raised off the UI thread.
-            EvaluateIsCurrentValueColumnVisble();
+            EvaluateIsCurrentValueColumnVisible();
         }
 
-        private void EvaluateIsCurrentValueColumnVisble()
+        private void EvaluateIsCurrentValueColumnVisible()
         {
             lock (_syncObject)
             {
                 // The column is shown only while the list is visible and at least one item has a
                 // current value that is not blank.
-                IsCurrentValueColumnVisble = IsAutocompleteVisible
+                IsCurrentValueColumnVisible = IsAutocompleteVisible
                                              && Matches.OfType<KeyDescriptionTupleViewModel>().Any(m => !(String.IsNullOrWhiteSpace(m.CurrentValue)));
             }
             OnListUpdated();

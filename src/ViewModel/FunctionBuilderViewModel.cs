@@ -386,7 +386,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 		}
 
 		private BaseViewModel _subsitituteUiViewModel;
-		public	BaseViewModel					SubsitituteUiViewModel
+		public	BaseViewModel					SubstituteUiViewModel
 		{
 			get { return _subsitituteUiViewModel; }
 			set
@@ -396,7 +396,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 					return;
 				}
 				_subsitituteUiViewModel = value;
-				OnPropertyChanged("SubsitituteUiViewModel");
+				OnPropertyChanged("SubstituteUiViewModel");
 			}
 		}
 
@@ -1248,13 +1248,13 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			{
 				StringBuilder builder = new StringBuilder();
 				builder.AppendFormat("Type: {0} ", viewModel.GetType().Name);
-				ApppendTypeSpecificSummary(viewModel, builder);
+				AppendTypeSpecificSummary(viewModel, builder);
 				return builder.ToString();
 			}
 			return "None";
 		}
 
-		private void						ApppendTypeSpecificSummary(IFbTokenViewModel viewModel, StringBuilder b)
+		private void						AppendTypeSpecificSummary(IFbTokenViewModel viewModel, StringBuilder b)
 		{
 			if (viewModel is IFbFunctionTokenViewModel fbFunctionTokenViewModel)
 			{
@@ -1281,7 +1281,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 					b.AppendFormat("ParameterValue IsValueLiteral: {0} -> ", fbParameterValueTokenViewModel.IsValueLiteral);
 					// A parameter value token is summarised with its parent parameter's details
 					// added, through a recursive call.
-					ApppendTypeSpecificSummary(parentParameterTokenViewModel, b);
+					AppendTypeSpecificSummary(parentParameterTokenViewModel, b);
 				}
 				else
 				{
@@ -1292,7 +1292,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			{
 				if (fbTextTokenViewModel.Parent != null)
 				{
-					ApppendTypeSpecificSummary(fbTextTokenViewModel.Parent, b);
+					AppendTypeSpecificSummary(fbTextTokenViewModel.Parent, b);
 				}
 				else
 				{
@@ -1350,7 +1350,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 			EventAggregator.GetEvent<UiIsLoadedEvent>().Subscribe(mainView => Host.StartWindowManagement(mainView));
 			EventAggregator.GetEvent<WindowSizeStableEvent>().Subscribe(HandleWindowSizeStableEvent);
 			EventAggregator.GetEvent<EnumeratedSplashEvent>().Subscribe(HandleEnumeratedSplashEvent);
-			EventAggregator.GetEvent<RemoveSubsitituteUiEvent>().Subscribe(HandleRemoveSubstituteUiEvent);
+			EventAggregator.GetEvent<RemoveSubstituteUiEvent>().Subscribe(HandleRemoveSubstituteUiEvent);
 			EventAggregator.GetEvent<UpdateHintDisplayEvent>().Subscribe(GenerateHintAfterDelay);
 			EventAggregator.GetEvent<AutocompleteListUpdatedEvent>().Subscribe(HandleAutocompleteListUpdatedEvent);
 			EventAggregator.GetEvent<ShowHelpDirectEvent>().Subscribe(ShowHelp);
@@ -1465,7 +1465,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 		private void						CloseFunctionBuilder()
 		{
 			IsAdornerVisible = false;
-			SubsitituteUiViewModel = null;
+			SubstituteUiViewModel = null;
 			OverlayContent = null;
 			// The closing event is published before the close event, so listeners can act while
 			// the editor state still exists. Handler caches are cleared later on the dispatcher,
@@ -1560,7 +1560,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 				Logger.GetLogger(this).Info("ShowOverlay None.");
 				IsFbContentGridVisible = true;
 			}
-			SubsitituteUiViewModel = viewModel;
+			SubstituteUiViewModel = viewModel;
 			// An overlay can supply its own title. Otherwise the host title is used, and it is
 			// applied only when the main content is visible.
 			if (viewModel is IAlternativeTitleProvider)

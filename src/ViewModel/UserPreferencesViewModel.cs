@@ -247,7 +247,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         {
             // Abandon changes. Ui is still in default state because
             // we didn't modify the PreferencesService; dialog state is volatile.
-            EventAggregator.GetEvent<RemoveSubsitituteUiEvent>().Publish(null);
+            EventAggregator.GetEvent<RemoveSubstituteUiEvent>().Publish(null);
         }
 
         /// <summary>
@@ -258,7 +258,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         {
             GetPreferencesFromUi();
             PreferencesService.WritePreferences();
-            EventAggregator.GetEvent<RemoveSubsitituteUiEvent>().Publish(null);
+            EventAggregator.GetEvent<RemoveSubstituteUiEvent>().Publish(null);
         }
 
         private void PutPreferencesToUi()

@@ -19,7 +19,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
         /// <summary>
         /// Adds a step to the end of the queue.
         /// </summary>
-        void Equeue(UserInputFunctionEnum userInputFunction);
+        void Enqueue(UserInputFunctionEnum userInputFunction);
         /// <summary>
         /// Drops every queued step without running it.
         /// </summary>

@@ -153,7 +153,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
         void AdjustTokenStates(IUserActionContext context);
 
         // update caches (and to be centralization point for all matadata service calls) 
-        void GetMetadatataStateToContext(IUserActionContext context);
+        void GetMetadataStateToContext(IUserActionContext context);
 
         // manage empty tokens and resultant selection and data states
         void RemoveEmptyTokensAndAdjustSelection(IUserActionContext context);

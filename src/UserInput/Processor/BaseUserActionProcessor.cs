@@ -91,7 +91,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             if (FunctionProvider.TryGetFunctions(action, context.UserInputMode, out UserInputFunctionEnum[] functions))
             {
                 context.UserActionData.UserAction = action;
-                functions.ToList().ForEach(f => context.ActionPipeline.Equeue(f));
+                functions.ToList().ForEach(f => context.ActionPipeline.Enqueue(f));
             }
             else
             {

@@ -40,8 +40,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     // Remaining queued actions are dropped first so the abandon and exit run next,
                     // in that order; the return skips the restore and tidy-up below.
                     context.StopPipeline();
-                    context.ActionPipeline.Equeue(UserInputFunctionEnum.AbandonEditToTarget);
-                    context.ActionPipeline.Equeue(UserInputFunctionEnum.ExitFunctionBuilder);
+                    context.ActionPipeline.Enqueue(UserInputFunctionEnum.AbandonEditToTarget);
+                    context.ActionPipeline.Enqueue(UserInputFunctionEnum.ExitFunctionBuilder);
                     return;
                 }
                 else

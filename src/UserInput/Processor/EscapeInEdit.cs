@@ -27,8 +27,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                 {
                     // Queued actions are dropped so the abandon and exit run next, in that order.
                     context.StopPipeline();
-                    context.ActionPipeline.Equeue(UserInputFunctionEnum.AbandonEditToTarget);
-                    context.ActionPipeline.Equeue(UserInputFunctionEnum.ExitFunctionBuilder);
+                    context.ActionPipeline.Enqueue(UserInputFunctionEnum.AbandonEditToTarget);
+                    context.ActionPipeline.Enqueue(UserInputFunctionEnum.ExitFunctionBuilder);
                     return;
                 }
 
@@ -58,7 +58,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             {
                 // Queued rather than called directly, so it runs after this action in pipeline
                 // order.
-                context.ActionPipeline.Equeue(UserInputFunctionEnum.CancelEdit);
+                context.ActionPipeline.Enqueue(UserInputFunctionEnum.CancelEdit);
             }
         }
     }

@@ -113,7 +113,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 			}
 
 			// Get metadata state into command context.
-			Helper.GetMetadatataStateToContext(context);
+			Helper.GetMetadataStateToContext(context);
 
 			// Create automation ids.
 			if (ApiRegistrySettings.IsEnabledForUiAutomation())

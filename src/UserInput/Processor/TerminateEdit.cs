@@ -59,7 +59,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                         if (!new UserActionEnum[] { UserActionEnum.Enter, UserActionEnum.Ok, UserActionEnum.Click }.Contains(context.UserActionData.UserAction))
                         {
                             context.ActionPipeline.ClearPipeline();
-                            context.ActionPipeline.Equeue(UserInputFunctionEnum.EditOrCreateFollowingSibling);
+                            context.ActionPipeline.Enqueue(UserInputFunctionEnum.EditOrCreateFollowingSibling);
                         }
                     }
                 }

@@ -150,7 +150,7 @@ namespace Talrotro.FunctionBuilder.UI.View.AC {
         private void ItemsListView_OnMouseDoubleClick(object sender, MouseButtonEventArgs e) {
             try {
                 // Clicks the helper reports as outside the scrolled content select nothing.
-                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledCcontent(sender, e)) {
+                if (ScrollBarHelper.IsDoubleClickOutsideOfScrolledContent(sender, e)) {
                     return;
                 }
 

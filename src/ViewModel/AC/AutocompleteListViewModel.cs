@@ -29,7 +29,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
         /// to it, because Matches is bound to the UI.
         /// </summary>
         private Dispatcher _dispatcher = Dispatcher.CurrentDispatcher;
-        private bool _isCurrentValueColumnVisble;
+        private bool _isCurrentValueColumnVisible;
         private int _searchVersion;
 
         public AutocompleteListViewModel()
@@ -137,17 +137,17 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AC
             }
         }
 
-        public bool IsCurrentValueColumnVisble
+        public bool IsCurrentValueColumnVisible
         {
-            get { return _isCurrentValueColumnVisble; }
+            get { return _isCurrentValueColumnVisible; }
             set
             {
-                if (_isCurrentValueColumnVisble == value)
+                if (_isCurrentValueColumnVisible == value)
                 {
                     return;
                 }
-                _isCurrentValueColumnVisble = value;
-                OnPropertyChanged("IsCurrentValueColumnVisble");
+                _isCurrentValueColumnVisible = value;
+                OnPropertyChanged("IsCurrentValueColumnVisible");
             }
         }
 

@@ -190,7 +190,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
                 // DateTime.TryParse() is too smart about time: for instance, it will accept "12" as noon, 
                 // "noon" is an acceptable setting, etc.
                 TimeSpan ts2;
-                IsUserTimeTextValid = TryParseMiliaryTime(timeString, out ts2);
+                IsUserTimeTextValid = TryParseMilitaryTime(timeString, out ts2);
 
                 if (IsUserTimeTextValid)
                 {
@@ -214,7 +214,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.AutocompleteDate2
         /// </summary>
         /// <param name="timeString">string formulated like hh:mm</param>
         /// <param name="timeSpan">timespan result</param>
-        private bool TryParseMiliaryTime(string timeString, out TimeSpan timeSpan)
+        private bool TryParseMilitaryTime(string timeString, out TimeSpan timeSpan)
         {
             if (timeString == null)
             {

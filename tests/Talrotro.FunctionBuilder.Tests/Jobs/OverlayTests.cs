@@ -110,7 +110,7 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             {
                 var session = new Session();
                 var closed = 0;
-                session.Resolve<IEventAggregator>().GetEvent<RemoveSubsitituteUiEvent>().Subscribe(o => closed++);
+                session.Resolve<IEventAggregator>().GetEvent<RemoveSubstituteUiEvent>().Subscribe(o => closed++);
                 var preferences = session.Resolve<UserPreferencesViewModel>();
                 Assert.True(preferences.ShowSplash && preferences.IsSelected1);
 

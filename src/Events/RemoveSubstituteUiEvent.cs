@@ -2,7 +2,7 @@ using Microsoft.Practices.Prism.Events;
 
 namespace Talrotro.FunctionBuilder.UI.Events
 {
-    public class RemoveSubsitituteUiEvent : CompositePresentationEvent<object>
+    public class RemoveSubstituteUiEvent : CompositePresentationEvent<object>
     {
     }
 }
