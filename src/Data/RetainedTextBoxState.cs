@@ -9,11 +9,11 @@ namespace Talrotro.FunctionBuilder.UI.Data
         /// <summary>
         /// Sets text and selection together so a stored state is never half updated.
         /// </summary>
-        public void SetState(string text, int selectionStart, int slectionLength)
+        public void SetState(string text, int selectionStart, int selectionLength)
         {
             Text = text;
             SelectionStart = selectionStart;
-            SelectionLength = slectionLength;
+            SelectionLength = selectionLength;
         }
     }
 }

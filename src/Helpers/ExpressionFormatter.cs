@@ -289,13 +289,13 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 				// BMATRIX requires any supplied optional parameter values to be unquoted
 				// and the variable name (VN or UDV) must be quoted.
 				// so handle the optional params first..
-				var overrridenParameters = token.Parameters
+				var overriddenParameters = token.Parameters
 						  .Where(p => !p.IsMandatory && p.ParameterType == FbParameterTypeEnum.UserDefinedVariable)
 						  .ToList();
 
-				if (overrridenParameters.Count > 0)
+				if (overriddenParameters.Count > 0)
 				{
-					ProcessBMatrixOverrides(overrridenParameters, b);
+					ProcessBMatrixOverrides(overriddenParameters, b);
 				}
 
 				var vnOnly = token.Parameters

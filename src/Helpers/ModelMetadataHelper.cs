@@ -411,7 +411,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
                         var displayValues = new List<KeyDescriptionTuple>();
                         if (parameterMetadata != null)
                         {
-                            var parameterValueToAutcompleteResult = parameterMetadata.BeginGetDisplayValues(functionData);
+                            var parameterValueToAutocompleteResult = parameterMetadata.BeginGetDisplayValues(functionData);
 
                             // useDefaultResultsMode tells the AC popup to suggest the default value or to display the suggestions it has.
                             // If the value is not the first value in the list and it is empty, indicates it just switch from a text box to AC value editor
@@ -419,12 +419,12 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 
                             return () => new GenericAsyncResult<DisplayValuesResult>
                             {
-                                IsCompleted = parameterValueToAutcompleteResult.IsCompleted,
-                                AsyncWaitHandle = parameterValueToAutcompleteResult.AsyncWaitHandle,
-                                AsyncState = new Tuple<IParameterMetadata, IAsyncResult, string>(parameterMetadata, parameterValueToAutcompleteResult, searchText),
-                                CompletedSynchronously = parameterValueToAutcompleteResult.CompletedSynchronously,
-                                IsDefaultResults = parameterValueToAutcompleteResult is GenericAsyncResult<IEnumerable<KeyDescriptionTuple>> &&
-                                                   ((GenericAsyncResult<IEnumerable<KeyDescriptionTuple>>)parameterValueToAutcompleteResult).IsDefaultResults &&
+                                IsCompleted = parameterValueToAutocompleteResult.IsCompleted,
+                                AsyncWaitHandle = parameterValueToAutocompleteResult.AsyncWaitHandle,
+                                AsyncState = new Tuple<IParameterMetadata, IAsyncResult, string>(parameterMetadata, parameterValueToAutocompleteResult, searchText),
+                                CompletedSynchronously = parameterValueToAutocompleteResult.CompletedSynchronously,
+                                IsDefaultResults = parameterValueToAutocompleteResult is GenericAsyncResult<IEnumerable<KeyDescriptionTuple>> &&
+                                                   ((GenericAsyncResult<IEnumerable<KeyDescriptionTuple>>)parameterValueToAutocompleteResult).IsDefaultResults &&
                                                    useDefaultResultsMode
                             };
                         }
@@ -773,9 +773,9 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
         /// first value as a string. It returns null when there is no such parameter, it was not
         /// filled into functionData, or it has no values.
         /// </summary>
-        private string GetSecurityTicker(IFunctionMetadata functionMetedata, FunctionData functionData)
+        private string GetSecurityTicker(IFunctionMetadata functionMetadata, FunctionData functionData)
         {
-            var securityParameter = functionMetedata.Parameters.FirstOrDefault(pmd => SetProviderServices.SecurityEntitySetProvider.ToString() == pmd.AsyncValuesServiceProviderName);
+            var securityParameter = functionMetadata.Parameters.FirstOrDefault(pmd => SetProviderServices.SecurityEntitySetProvider.ToString() == pmd.AsyncValuesServiceProviderName);
             if (securityParameter != null)
             {
                 Talrotro.FunctionBuilder.Metadata.Data.Interfaces.IParameterData parameterData;

@@ -328,7 +328,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
                 // FUNCITON #13b - overloads second
                 // SET = 12,13a, 13b
                 // union'd parameter ids = 0, 1, 2. In this case 1 blocks once, and 2 blocks twice in the list.
-                List<IFbParameterToken> notInharitedParameters = this.Metadata.GetOverloadSet(functionMetadata).SelectMany(fmd => fmd.GetOverloadedParameters()).Select(pmd => pmd.Id).Distinct().SelectMany(pid =>
+                List<IFbParameterToken> notInheritedParameters = this.Metadata.GetOverloadSet(functionMetadata).SelectMany(fmd => fmd.GetOverloadedParameters()).Select(pmd => pmd.Id).Distinct().SelectMany(pid =>
                    context.FunctionToken.Parameters.Where(p => p.ParameterId == pid && !p.IsMandatory)
                 ).ToList();
 
@@ -343,7 +343,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
                 {
                     // near if the 2nd phase removes the proper ones.
                     // these blocked the inheritance to this point. - eg. these almost all the time gets removed.
-                    notInharitedParameters.ForEach(fp => context.FunctionToken.Remove(fp));
+                    notInheritedParameters.ForEach(fp => context.FunctionToken.Remove(fp));
                 }
 
                 // ---------------------------------------

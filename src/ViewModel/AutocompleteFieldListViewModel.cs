@@ -297,7 +297,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         {
             var acListAction = AutocompleteListVm.GetActionOnSelect(action, context);
             var overridesListAction = OverridesListVm.GetActionOnSelect(action, context);
-            var autcompleteFieldFormatAction = AutocompleteFieldFormatVm.GetActionOnSelect(action, context);
+            var autocompleteFieldFormatAction = AutocompleteFieldFormatVm.GetActionOnSelect(action, context);
             var ret = new AutocompleteActionOnSelect
             {
                 Selection = acListAction?.Selection,
@@ -308,8 +308,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
             // other hosts they keep their default values.
             if (IsFieldFormatAvailable)
             {
-                ret.FormatString = autcompleteFieldFormatAction.FormatString;
-                ret.FieldDataType = autcompleteFieldFormatAction.FieldDataType;
+                ret.FormatString = autocompleteFieldFormatAction.FormatString;
+                ret.FieldDataType = autocompleteFieldFormatAction.FieldDataType;
             }
 
             return ret;

@@ -25,8 +25,8 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
   {
     private readonly ObservableCollection<TextRun> _promptTextRuns = new ObservableCollection<TextRun>();
 
-    private string _shortDesciption;
-    private string _longDesciption;
+    private string _shortDescription;
+    private string _longDescription;
 
     private IPreferencesService _preferencesService;
     private bool _isVisible;
@@ -482,18 +482,18 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
     private void SetSubPrompt()
     {
       // A blank description leaves SubPrompt unchanged rather than clearing it.
-      if (IsLongSubPrompt && !string.IsNullOrWhiteSpace(_longDesciption))
+      if (IsLongSubPrompt && !string.IsNullOrWhiteSpace(_longDescription))
       {
-        SubPrompt = _longDesciption;
+        SubPrompt = _longDescription;
       }
 
-      if (!IsLongSubPrompt && !string.IsNullOrWhiteSpace(_shortDesciption))
+      if (!IsLongSubPrompt && !string.IsNullOrWhiteSpace(_shortDescription))
       {
-        SubPrompt = _shortDesciption;
+        SubPrompt = _shortDescription;
       }
 
       // More is offered only when a long description exists and differs from the short one.
-      HasDescription = !string.IsNullOrWhiteSpace(_longDesciption) && !string.Equals(_longDesciption, _shortDesciption);
+      HasDescription = !string.IsNullOrWhiteSpace(_longDescription) && !string.Equals(_longDescription, _shortDescription);
     }
 
     private bool _isDisposed = false;

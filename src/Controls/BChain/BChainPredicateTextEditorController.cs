@@ -124,21 +124,21 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                             _petc.ErrorCount, _petc.ExceptionCount, _caretIndex, _petc.IsCellReference, _petc.PredicateElementTokenType);
             terminals.ForEach((tn, i) =>
             {
-                string detil = string.Empty;
+                string detail = string.Empty;
 
                 bool isLeft = _petc.TerminalNodeLeftOfCaret != null && _petc.TerminalNodeLeftOfCaret.Symbol == tn.Symbol;
                 bool associatedFieldMatched = _petc.AssociatedFieldTerminalNode != null && _petc.AssociatedFieldTerminalNode.Symbol == tn.Symbol;
                 bool currentNodeMatched = _petc.TerminalNode != null && _petc.TerminalNode.Symbol == tn.Symbol;
-                if (isLeft) detil = "<LeftOfCaret>";
+                if (isLeft) detail = "<LeftOfCaret>";
 
                 if (associatedFieldMatched && currentNodeMatched)
-                    detil = "<CurrentNode and AssociatedField>";
+                    detail = "<CurrentNode and AssociatedField>";
                 else if (associatedFieldMatched)
-                    detil = "<AssociatedField>";
+                    detail = "<AssociatedField>";
                 else if (currentNodeMatched)
-                    detil = "<CurrentNode>";
+                    detail = "<CurrentNode>";
 
-                sb.AppendFormat("{0}: '{1}' [{2}-{3}] {4}\n", i, tn.Symbol.Text, tn.Symbol.StartIndex, tn.Symbol.StopIndex, detil);
+                sb.AppendFormat("{0}: '{1}' [{2}-{3}] {4}\n", i, tn.Symbol.Text, tn.Symbol.StartIndex, tn.Symbol.StopIndex, detail);
             });
         }
 

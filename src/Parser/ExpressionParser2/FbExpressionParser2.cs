@@ -530,9 +530,9 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
 			return result;
 		}
 
-		private IFbParameterToken CreateOverrideToken(string overideId, IEnumerable<string> overrideValues, bool isOverrideValueLiteral)
+		private IFbParameterToken CreateOverrideToken(string overrideId, IEnumerable<string> overrideValues, bool isOverrideValueLiteral)
 		{
-			var result = CreateParameterToken(overideId, false, false, false, FbParameterTypeEnum.Builtin);
+			var result = CreateParameterToken(overrideId, false, false, false, FbParameterTypeEnum.Builtin);
 			var ovs = overrideValues.ToArray();
 			result.Values = new IFbParameterValueToken[]
 			{

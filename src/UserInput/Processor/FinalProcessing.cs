@@ -152,12 +152,12 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 				return;
 			}
 
-			IFbParameterToken fbParamterToken = context.SelectedToken as IFbParameterToken;
+			IFbParameterToken fbParameterToken = context.SelectedToken as IFbParameterToken;
 			// Multi-value parameters are skipped because a single value cannot speak for all of
 			// them.
-			if (fbParamterToken != null && !fbParamterToken.IsSupportsMultiValue)
+			if (fbParameterToken != null && !fbParameterToken.IsSupportsMultiValue)
 			{
-				fbParameterValueToken = fbParamterToken.Values.FirstOrDefault();
+				fbParameterValueToken = fbParameterToken.Values.FirstOrDefault();
 				if (fbParameterValueToken != null)
 				{
 					context.IsTextMode = !fbParameterValueToken.IsValueLiteral;
