@@ -135,8 +135,7 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors
                 }
 
                 // gather up some info
-                var jObj = GetOriginatingToken(element);
-                var originatingToken = jObj as FbTextTokenViewModel;
+                var originatingToken = GetOriginatingToken(element) as FbTextTokenViewModel;
                 
                 // Tokens that are not text tokens, including null, are ignored and no handler is
                 // attached.

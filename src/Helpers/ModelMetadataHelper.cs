@@ -704,8 +704,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
                 try
                 {
                     // A failed Resolve is logged and reported as false instead of throwing.
-                    var processor = Container.Resolve<BaseUserActionProcessor>(parameterMetadata.CustomTokenProcessorName);
-                    userActionProcessor = processor;
+                    userActionProcessor = Container.Resolve<BaseUserActionProcessor>(parameterMetadata.CustomTokenProcessorName);
                     return true;
                 }
                 catch (Exception exception)

@@ -13,7 +13,7 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
         /// </summary>
         public void CreateAutomationIds(IUserActionContext context)
         {
-            ((IFbToken)context.TokenHierarchy).AutomationId = "H";
+            context.TokenHierarchy.AutomationId = "H";
             // ToList is taken before ForEach because List<T> provides ForEach and IEnumerable does
             // not.
             context.TokenHierarchy.GetTokensOfType<IFbFunctionToken>()
@@ -24,29 +24,29 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 
         private void CreateAutomationIds(IFbFunctionToken function, int index)
         {
-            ((IFbToken)function).AutomationId = string.Format("F.{0}", index);
-            ((IFbToken)function.FunctionIdToken).AutomationId = string.Format("{0},FID", ((IFbToken)function).AutomationId);
+            function.AutomationId = string.Format("F.{0}", index);
+            function.FunctionIdToken.AutomationId = string.Format("{0},FID", function.AutomationId);
             // Parameter ids are built from the function id, so the function id must be set first.
             function.Parameters.Select((p, i) => new { p, i })
                 .ToList()
-                .ForEach(anon => CreateAutomationIds(anon.p, anon.i, ((IFbToken)function).AutomationId));
+                .ForEach(anon => CreateAutomationIds(anon.p, anon.i, function.AutomationId));
         }
 
         private void CreateAutomationIds(IFbParameterToken parameter, int index, string parentAutomationId)
         {
-            ((IFbToken)parameter).AutomationId = string.Format("{0},P.{1}", parentAutomationId, index);
-            ((IFbToken)parameter.ParameterIdToken).AutomationId = string.Format("{0}.PID", ((IFbToken)parameter).AutomationId);
+            parameter.AutomationId = string.Format("{0},P.{1}", parentAutomationId, index);
+            parameter.ParameterIdToken.AutomationId = string.Format("{0}.PID", parameter.AutomationId);
             parameter.Values.Select((pv, i) => new { pv, i })
                 .ToList()
-                .ForEach(anon => CreateAutomationIds(anon.pv, anon.i, ((IFbToken)parameter).AutomationId));
+                .ForEach(anon => CreateAutomationIds(anon.pv, anon.i, parameter.AutomationId));
         }
 
         private void CreateAutomationIds(IFbParameterValueToken parameterValue, int index, string parentAutomationId)
         {
-            ((IFbToken)parameterValue).AutomationId = string.Format("{0},PV.{1}", parentAutomationId, index);
+            parameterValue.AutomationId = string.Format("{0},PV.{1}", parentAutomationId, index);
             parameterValue.ValueParts.Select((pvp, i) => new { pvp, i })
                 .ToList()
-                .ForEach(anon => CreateAutomationIds(anon.pvp, anon.i, ((IFbToken)parameterValue).AutomationId));
+                .ForEach(anon => CreateAutomationIds(anon.pvp, anon.i, parameterValue.AutomationId));
         }
 
         private void CreateAutomationIds(IFbToken parameterValuePart, int index, string parentAutomationId)

@@ -125,7 +125,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput
 
             // recursively remember whether a function token contains selection tokens
             context.TokenHierarchy.GetAllSubTokens().OfType<IFbFunctionToken>().ToList().ForEach(f =>
-                f.IsOrContainsSelection = ((IFbPartsToken<IFbToken>)f).GetAllSubTokens().Any(t => t.IsSelected)
+                f.IsOrContainsSelection = f.GetAllSubTokens().Any(t => t.IsSelected)
             );
         }
 

@@ -589,8 +589,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                     }
                     // defaultItem may still be null here, which gives a result with no selection
                     // rather than a null result.
-                    var result = new AutocompleteActionOnSelect { Selection = defaultItem };
-                    return result;
+                    return new AutocompleteActionOnSelect { Selection = defaultItem };
                 }
                 catch (Exception)
                 {

@@ -234,7 +234,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         public override bool Accept(Func<IFbTokenViewModel, bool> visitor)
         {
             // Call the visitor for our token ...
-            if (!visitor((IFbTokenViewModel)this))
+            if (!visitor(this))
                 return false;
 
             // All stops at the first child whose visit returns false, so an early stop from the

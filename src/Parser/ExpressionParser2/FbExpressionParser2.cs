@@ -90,8 +90,8 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
 
 			// Logs an indented dump of the tree, two spaces per depth, with each node's type and,
 			// for operands, its value count.
-			var loggerType = $"TOKENS: {sb.ToString()}";
-			Logger.GetLogger(loggerType);
+			var tokenDump = $"TOKENS: {sb.ToString()}";
+			Logger.GetLogger(tokenDump);
 
 			var tokenHierarchy = Container.Resolve<IFbTokenHierarchy>();
 			var interveningStringBuilder = new StringBuilder();
@@ -718,8 +718,7 @@ namespace Talrotro.FunctionBuilder.UI.Parser.ExpressionParser2
 				return CreateTextToken(s);
 			}
 
-			var result = CreateTextBlockToken(s);
-			return result;
+			return CreateTextBlockToken(s);
 		}
 
 		private IFbTextToken CreateTextToken(string s)

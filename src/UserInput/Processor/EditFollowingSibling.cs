@@ -39,7 +39,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     {
                         // An empty value already waits in a multi-value parameter that has a next
                         // sibling, so no further value is created.
-                        if (vt.Parameter.Values.Any(v => !v.HasContent) && vt.Parameter.GetSelectable(FbTokenDirectionEnum.NextSibling) is { } epvt) return;
+                        if (vt.Parameter.Values.Any(v => !v.HasContent) && vt.Parameter.GetSelectable(FbTokenDirectionEnum.NextSibling) != null) return;
                         // When a literal value exists, try leaving the parameter itself first;
                         // only if that also stays put is a new sibling created.
                         if (vt.Parameter.Values.Any(v => v.IsValueLiteral))

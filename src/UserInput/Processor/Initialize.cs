@@ -92,7 +92,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
 					throw new ApplicationException("Initialize ActionProcessor error: functionToken was not found.");
 				}
 
-				context.FunctionToken = (IFbFunctionToken)fbFunctionToken;
+				context.FunctionToken = fbFunctionToken;
 
 				// Perform processing on the provided token hierarchy before we pass it to the function builder.
 				Helper.SpecialTokenHierarchyProcessingOnInitialization(context);

@@ -61,8 +61,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.Overlay
             });
             _markoutRenderer = new Lazy<MarkoutRenderer>(() =>
             {
-                var markoutRenderer = Container.Resolve<MarkoutRenderer>();
-                return markoutRenderer;
+                return Container.Resolve<MarkoutRenderer>();
             });
         }
 
