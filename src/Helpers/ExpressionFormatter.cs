@@ -223,7 +223,6 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 		{
 			var t = BalanceQuotes(token.GetStringValue());
 
-			// QT144337213 V1 upload error
 			// MVP values are not quoted individually.
 			if (!token.Parameter.IsMultiValueParameter && !token.IsValueLiteral)
 			{
@@ -483,16 +482,13 @@ namespace Talrotro.FunctionBuilder.UI.Helpers
 			return ", ";
 		}
 
-		//QT144628647
 		private string GetMvpListSeparator()
 		{
 			return @",";
 		}
 
-		//QT144628647
 		private IFunctionMetadata _currentFunctionMetadata = null;
 
-		//QT144628647
 		private string GetMvpListSeparatorAndSpace()
 		{
 			// We don't have ParamenterToken metadata.

@@ -387,7 +387,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 
                 if (errorMessages.Count == 0)
                 {
-                    // P-273890 - If the count of Relevant nodes (Terminals) is 0 or not a factor of 4 (4 = Min size of 1 terminal group)
+                    // If the count of Relevant nodes (Terminals) is 0 or not a factor of 4 (4 = Min size of 1 terminal group)
                     if (terminals.Count == 0 || (terminals.Count + 1) % 4 != 0)
                         errorMessages.Add("The Filter is incomplete.");
                 }
@@ -439,7 +439,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                         // doubling it.
                         if (rhs.Length == 0 || !rhs.StartsWith(" "))
                         {
-                            sb.Append(" ");   // P-276795 always add a trailing space
+                            sb.Append(" ");   // always add a trailing space
                         }
 
                         // When text follows, the caret is placed one past the appended token,
@@ -461,7 +461,7 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
                     // With no current node the pick is appended at the end, separated by a single
                     // space. A trailing space follows it, and the caret goes to the very end.
                     var sb = new StringBuilder(sourceText);
-                    if (sourceText.Length > 0 && !sourceText.EndsWith(" "))    // P-278109 (may be redundant)
+                    if (sourceText.Length > 0 && !sourceText.EndsWith(" "))    // (may be redundant)
                         sb.Append(" ");
 
                     sb.Append(text);

@@ -141,7 +141,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Interfaces
     public interface IUserActionProcessorHelper
     {
         // initialization (default)
-        void SpecialTokenHierarchyProcessingOnInitialization(IUserActionContext context);       // Task 33169: Ensures first initialization can process any special rules, like where first nested function should be hidden.
+        void SpecialTokenHierarchyProcessingOnInitialization(IUserActionContext context);       // Ensures first initialization can process any special rules, like where first nested function should be hidden.
 
         // guard any fixes from cases outside of normal interface, plus generate error when inputs are bad
         void FixExtraQuotesInTextParameterValues(IUserActionContext context);

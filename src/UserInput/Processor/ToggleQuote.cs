@@ -24,7 +24,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
             LogAndDebugWrite("ToggleQuote");
 
             //
-            //MDNTUI-5384 Toggle quote not supported when functions are used as arguments. Added an additional check on this.
+            // Toggle quote not supported when functions are used as arguments. Added an additional check on this.
             //
             if (Host.HostingApp != HostingAppEnum.Excel)
             {

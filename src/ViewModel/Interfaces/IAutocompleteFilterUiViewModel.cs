@@ -37,7 +37,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel.Interfaces
 
         /// <summary>
         /// Gets or sets a value indicating whether [Show Column Headers]
-        /// Task 30826: Display the column names in the column positionings of the autocomplete and if the user selects that option, then return the key back to the calling program.
+        /// Display the column names in the column positionings of the autocomplete and if the user selects that option, then return the key back to the calling program.
         /// </summary>
         /// <value>
         ///   <c>true</c> if [Show Column Headers]; otherwise, <c>false</c>.
