@@ -59,7 +59,7 @@ namespace Talrotro.FunctionBuilder.Example
             Content = panel;
 
             // One builder window for the host's life: the builder's views subscribe their events once.
-            _builderWindow = new Window { Title = "Function builder", SizeToContent = SizeToContent.Height, Width = 910 };
+            _builderWindow = new Window { Title = "Function builder", SizeToContent = SizeToContent.Height, Width = WidthManager.DefaultWidowWidth };
             _builderWindow.Content = FunctionBuilderStart.Start(_container, this);
             _eventAggregator = _container.Resolve<IEventAggregator>();
             _eventAggregator.GetEvent<CloseFunctionBuilderEvent>().Subscribe(o => _builderWindow.Hide());

@@ -179,9 +179,9 @@ namespace Talrotro.FunctionBuilder.UI.DependencyInjection
             // One editor: each instance subscribes the predicate events and keeps them.
             factory.Register<IAutocompleteViewModel, BChainPredicateAutocompleteViewModel>("AcBqlPredicateEditor", new ContainerControlledLifetimeManager());
             factory.Register<IAutocompleteFilterUiViewModel, AutocompleteParameterIdFilterUiViewModel>("AcFilterUiParameterId");
-            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBDH>("BDH");
-            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBQR>("BQR");
-            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBTH>("BTH");
+            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBDH>(FunctionAnalyzerBDH.FunctionId);
+            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBQR>(FunctionAnalyzerBQR.FunctionId);
+            factory.Register<IFbFunctionAnalyzer, FunctionAnalyzerBTH>(FunctionAnalyzerBTH.FunctionId);
         }
     }
 }
