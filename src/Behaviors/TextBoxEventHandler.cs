@@ -209,7 +209,9 @@ namespace Talrotro.FunctionBuilder.UI.Behaviors
             var keyChordParts = KeyboardDeviceHelper.GetKeyChordParts(args.KeyboardDevice);
             switch (args.Key)
             {
+                // With Alt held WPF reports Key.System, so Alt+Enter is caught by its SystemKey.
                 case Key.Enter:
+                case Key.System when args.SystemKey == Key.Enter:
                     {
                         args.Handled = true;
                         SendUserAction(KeyboardDeviceHelper.IsAlt(args.KeyboardDevice)

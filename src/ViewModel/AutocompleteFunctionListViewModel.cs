@@ -97,10 +97,12 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 // A selection coming from the bound list (not from Select) is normalised through
                 // Select so _selectedKey stays in step, then the editor is told the new display
                 // name. Select re-enters this setter with the flag set, so the assignment happens
-                // exactly once.
+                // exactly once. A pick in the list arms GetActionOnSelect, as a move by keys does;
+                // a selection made in code does not.
                 if (!_isSelectViaAction)
                 {
                     Select(value);
+                    _lastActionWasMoveSelection = true;
 
                     // Tells the editor which function is now highlighted; DoNothing leaves the
                     // formula text unchanged. Text is null when the selection was cleared.
@@ -114,10 +116,6 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                 {
                     _selectedFunction = value;
                     OnPropertyChanged("SelectedFunction");
-
-                    // Any selection, by keys or by binding, arms GetActionOnSelect to return the
-                    // selected function.
-                    _lastActionWasMoveSelection = true;
                 }
             }
         }

@@ -687,9 +687,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
 
                     // The search function is stored so that a filter change can run the same
-                    // search again without a new token.
+                    // search again without a new token. The search starts once typing pauses.
                     _lastSearchFunc = MetadataHelper.BeginGetDisplayValuesFunc(action.Token);
-                    BeginGetDisplayValues(_lastSearchFunc);
+                    _timedAction.DoTimedAction(_lastSearchFunc);
                 }
                 catch (Exception ex)
                 {
@@ -767,9 +767,7 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
 
             context.IsAcListItemSelected = SelectedMatch != null ? true : false;
             context.AcSelectedKey = SelectedMatch != null ? SelectedMatch.Key : null;
-            // The list counts as pending only while the timed action is running. Update calls
-            // BeginGetDisplayValues directly and not through _timedAction, so those searches do
-            // not show as pending here.
+            // The list counts as pending while an Update's search waits on the timed action.
             context.AcIsPending = _timedAction.IsRunning;
             context.IsAutocompleteMode = !_isLiteralValueEditorSelected;
         }

@@ -549,9 +549,9 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
         }
 
         /// <summary>
-        /// OK is enabled as follows. Back needs both suffix selections. Otherwise, a year above
-        /// 1900 together with a chosen period and a positive count within its maximum is enough.
-        /// Failing that, choosing Years alone is enough.
+        /// OK is enabled as follows. Back needs both suffix selections. Otherwise a year above 1900
+        /// is needed: with Years that is enough, with another period a positive count within its
+        /// maximum is needed too.
         /// </summary>
         private void SetIsEnabled()
         {
@@ -565,14 +565,14 @@ namespace Talrotro.FunctionBuilder.UI.ViewModel
                         enabled = true;
                     }
                 }
-                else if (Year > 1900)
+                else if (Year > 1900 && SelectedSelection2Item.DateSelectionItem != DateSelectionItemEnum.Year)
                 {
                     if (NumberOf > 0 && NumberOf <= NumberOfMaximumValue && SelectedSelection2Item.DateSelectionItem != DateSelectionItemEnum.None)
                     {
                         enabled = true;
                     }
                 }
-                else if (SelectedSelection2Item.DateSelectionItem == DateSelectionItemEnum.Year)
+                else if (Year > 1900 && SelectedSelection2Item.DateSelectionItem == DateSelectionItemEnum.Year)
                 {
                     enabled = true;
                 }

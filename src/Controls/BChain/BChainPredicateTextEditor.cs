@@ -200,7 +200,9 @@ namespace Talrotro.FunctionBuilder.UI.Controls.BChain
 					}
 					break;
 
+				// With Alt held WPF reports Key.System, so Alt+Enter is caught by its SystemKey.
 				case Key.Return:
+				case Key.System when keyEventArgs.SystemKey == Key.Return:
 					keyEventArgs.Handled = true;
 					// Alt+Enter adds a chain element, and plain Enter sends Enter.
 					SendUserAction(KeyboardDeviceHelper.IsAlt(keyEventArgs.KeyboardDevice) ? UserActionEnum.AddChainElement : UserActionEnum.Enter);

@@ -80,8 +80,8 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings
                 // Update error and warnings
                 // Let's gather all function tokens
                 var functionTokens = context.TokenHierarchy.GetTokensOfType<IFbFunctionToken>().ToList();
-                // Each function is checked on its own; functions with no errors keep whatever
-                // errors their view model already shows.
+                // Each function is checked on its own; one with no errors has the errors its view
+                // model shows cleared.
                 foreach (IFbFunctionToken functionToken in functionTokens)
                 {
                     // Skip if no function id is present
@@ -99,10 +99,7 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings
                     // Fills the errors on functionData in place; the result read on the next line
                     // comes from functionData, not from a return value.
                     this.Metadata.GetFunctionErrors(functionToken.FunctionId, functionData);
-                    if (functionData.GetAllErrors().Distinct().ToList().Count > 0)
-                    {
-                        this.ApplyErrors(functionData, handleCallCounter, getMasterHandleCallCounter, synchronizationObject);
-                    }
+                    this.ApplyErrors(functionData, handleCallCounter, getMasterHandleCallCounter, synchronizationObject);
                 }
             }
 
@@ -130,23 +127,21 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.ErrorsAndWarnings
             IFbFunctionTokenViewModel functionTokenViewModel = ViewModel.TokenHierarchyViewModel.GetFirstMatchingToken(tvm => tvm.UniqueIdentifier == functionData.UniqueIdentifier) as IFbFunctionTokenViewModel;
             if (functionTokenViewModel != null)
             {
-                // Set the function errors on the view model
-                if (functionData.Errors.Count > 0)
+                // Set the function errors on the view model, even when there are none, which
+                // clears errors shown earlier.
+                IEnumerable<ErrorInfo> functionErrorInfos = functionData.Errors.Select(mde => mde.GetErrorInfo());
+                // The counter is checked again under the lock just before each set, so a newer
+                // call that started during the work stops older results from overwriting its
+                // own.
+                lock (synchronizationObject)
                 {
-                    IEnumerable<ErrorInfo> errorInfos = functionData.Errors.Select(mde => mde.GetErrorInfo());
-                    // The counter is checked again under the lock just before each set, so a newer
-                    // call that started during the work stops older results from overwriting its
-                    // own.
-                    lock (synchronizationObject)
+                    if (getMasterHandleCallCounter() != handleCallCounter)
                     {
-                        if (getMasterHandleCallCounter() != handleCallCounter)
-                        {
-                            // Another handle call has been queued. Therefore, there is no need our portion of the task.
-                            return;
-                        }
-
-                        functionTokenViewModel.SetErrors(errorInfos);
+                        // Another handle call has been queued. Therefore, there is no need our portion of the task.
+                        return;
                     }
+
+                    functionTokenViewModel.SetErrors(functionErrorInfos);
                 }
 
                 // Set the errors on parameters

@@ -72,9 +72,9 @@ namespace Talrotro.FunctionBuilder.UI.UserInput.Processor
                     context.AutocompleteActions.Clear();
                     IFunctionMetadata functionMetadata;
                     IParameterMetadata parameterMetadata;
-                    // Dynamic parameter metadata is fetched only when metadata is found and the
-                    // parameter names a provider service.
-                    if (this.Metadata.TryGetMetadata(context.FunctionToken.OverloadedFunctionIdOrFunctionId, context.ParameterToken.ParameterId, out functionMetadata, out parameterMetadata, false) && !String.IsNullOrWhiteSpace(parameterMetadata.OptionalParameterProviderServiceName))
+                    // Dynamic parameter metadata is fetched only when there is a parameter, its
+                    // metadata is found and it names a provider service.
+                    if (context.ParameterToken != null && this.Metadata.TryGetMetadata(context.FunctionToken.OverloadedFunctionIdOrFunctionId, context.ParameterToken.ParameterId, out functionMetadata, out parameterMetadata, false) && !String.IsNullOrWhiteSpace(parameterMetadata.OptionalParameterProviderServiceName))
                     {
                         DynamicParameterService.GetParameterMetadata(functionMetadata, ResolveExternalValue(context.EditToken));
                     }

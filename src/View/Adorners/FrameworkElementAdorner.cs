@@ -155,9 +155,9 @@ namespace Talrotro.FunctionBuilder.UI.View.Adorners {
         }
 
         /// <summary>
-        /// DynamicTop uses TopRight when the window root is wider than the adorning element,
-        /// otherwise CenterTop. For example, a root 800 wide with an element 300 wide gives
-        /// TopRight.
+        /// DynamicTop uses TopRight when the adorning element placed there ends inside the window
+        /// root, otherwise CenterTop. For example, a root 800 wide, an adorned element at x 400 and
+        /// 100 wide, and an element 300 wide give TopRight.
         /// </summary>
         private Rect SetPosition(Rect rect) {
             if (RelativePositioning == RelativePositioningEnum.DynamicTop) {
@@ -166,8 +166,8 @@ namespace Talrotro.FunctionBuilder.UI.View.Adorners {
                     var uie = pSource.RootVisual as UIElement;
                     if (uie != null) {
                         var parentSize = uie.RenderSize;
-                        _adornedElement.TranslatePoint(new Point(0, 0), uie);
-                        if (parentSize.Width > rect.Width) {
+                        var position = _adornedElement.TranslatePoint(new Point(0, 0), uie);
+                        if (parentSize.Width > position.X + _adornedElement.ActualWidth + Offset.X + rect.Width) {
                             return SetPosition(rect, _adornedElement, RelativePositioningEnum.TopRight, Offset);
                         }
                         else {

@@ -6,6 +6,7 @@ using Talrotro.FunctionBuilder.UI.Data;
 using Talrotro.FunctionBuilder.UI.Enumerations;
 using Talrotro.FunctionBuilder.UI.Events;
 using Talrotro.FunctionBuilder.UI.Helpers;
+using Talrotro.FunctionBuilder.UI.Hintage;
 using Talrotro.FunctionBuilder.UI.Interfaces;
 using Talrotro.FunctionBuilder.UI.UserInput;
 using Talrotro.FunctionBuilder.UI.UserInput.Interfaces;
@@ -49,6 +50,10 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Contains("BQL", Lookup(session));
 
             session.Act(UserActionEnum.TextChanged, "BD");
+            // The list's search waits until typing pauses.
+            var viewModelContext = new FunctionBuilderViewModelContext();
+            session.Resolve<IAutocomplete>().GetViewModelContext(viewModelContext);
+            Assert.True(viewModelContext.AcIsPending);
             Assert.Equal(new[] { "BDH", "BDP", "BDS" }, Lookup(session));
             session.Act(UserActionEnum.Down);
             session.Act(UserActionEnum.Tab);

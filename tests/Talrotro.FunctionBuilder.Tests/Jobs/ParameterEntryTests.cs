@@ -134,6 +134,14 @@ namespace Talrotro.FunctionBuilder.Tests.Jobs
             Assert.Same(s.Hierarchy.First(), s.Hierarchy.GetIsEditFbToken());
             s.Act(UserActionEnum.TextChanged, "Price: ");
             Assert.Equal("=Price: BDH(\"IBM US Equity\", \"PX_LAST\", \"1/1/2020\", \"12/31/2020\")", s.Formula);
+
+            // Before a nested function id the text stands in the outer value; Tab goes back to the id.
+            s = new Session("=BDP(BDP(\"IBM US Equity\",\"ID_ISIN\"),\"PX_LAST\")");
+            s.On(s.Hierarchy.GetTokensOfType<IFbFunctionToken>().Last().FunctionIdToken, UserActionEnum.Click);
+            s.Act(UserActionEnum.ShiftTab);
+            s.Act(UserActionEnum.TextChanged, "1+");
+            s.Act(UserActionEnum.Tab);
+            Assert.IsAssignableFrom<IFbFunctionIdToken>(s.Hierarchy.GetIsEditFbToken());
         }
 
         [Fact]
